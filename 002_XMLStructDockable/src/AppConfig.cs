@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Windows.Forms;
 using System.Xml;
 
 namespace XMLStructDockable
@@ -38,7 +39,7 @@ namespace XMLStructDockable
             return value;
          else
          {
-            MessageBox.Error("Der Parameter '" + parameter + "' ist nicht definiert!", "Error");
+            MessageBox.Show("Der Parameter '" + parameter + "' ist nicht definiert!", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             return "";
          }
       }

@@ -19,6 +19,7 @@ namespace XMLStructDockable
     [Flags]
     public enum LayerSaveState : short
     {
+        TB_LAYER_UNKNOWN = 0,
         lssNoGIS = 1,
         lssNoProject = 2,
         lssNoActView = 4,
