@@ -245,7 +245,7 @@ namespace ESRI.ArcGIS.ADF.Connection
 				serverName = nm;
 
 			//If this is the next round robin conn, change the name to point to the next one in the arrayList.
-			if(this.m_mode.Equals(ConnectionMode.RoundRobin))
+			if(nm == null && this.m_mode.Equals(ConnectionMode.RoundRobin))
 				serverName = this.getNextConnectionName();
 			
 			FailedConnection fc = null;
@@ -351,8 +351,10 @@ namespace ESRI.ArcGIS.ADF.Connection
 
 				//We're pinging the connection, if it's running then remove it
 				//from the list of failed connections.
-				if(checkConnection(fcon.Name))
+				if(checkConnection(fcon.Name)){
 					m_failedConnections.Remove(fcon.Name);
+					retry = true;
+				}
 			}
 			return retry;
 		}

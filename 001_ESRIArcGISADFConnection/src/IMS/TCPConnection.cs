@@ -162,6 +162,8 @@ namespace ESRI.ArcGIS.ADF.Connection.IMS
                 IPEndPoint ep = new IPEndPoint(Dns.Resolve(m_host).AddressList[0], m_port);
                 m_socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 m_socket.Connect(ep);
+                if (m_recv_timeout > 0) m_socket.ReceiveTimeout = m_recv_timeout;
+                if (m_send_timeout > 0) m_socket.SendTimeout = m_send_timeout;
             }
             catch (SocketException ex)
             {

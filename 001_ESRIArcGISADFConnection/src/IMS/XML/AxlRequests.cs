@@ -106,8 +106,8 @@ namespace ESRI.ArcGIS.ADF.Connection.IMS.XML
 			// width="400".
 			XmlElement propertiesTag = doc.CreateElement("PROPERTIES");
 			XmlElement imageSizeTag = doc.CreateElement("IMAGESIZE");
-			imageSizeTag.SetAttribute("width", Convert.ToString(width));
-			imageSizeTag.SetAttribute("height", Convert.ToString(height));
+			imageSizeTag.SetAttribute("width", Convert.ToString(width, System.Globalization.CultureInfo.InvariantCulture));
+			imageSizeTag.SetAttribute("height", Convert.ToString(height, System.Globalization.CultureInfo.InvariantCulture));
 			propertiesTag.AppendChild(imageSizeTag);
 			getImageTag.AppendChild(propertiesTag);
 			requestTag.AppendChild(getImageTag);
