@@ -661,8 +661,8 @@ namespace XMLStructDockable
                 // The error is only logged, and only if a logger is configured. The layer keeps
                 // every value read before the failure.
                 Error = true;
-                if (BranoNor.DockableWindow1Command.config.Logger != null)
-                    BranoNor.DockableWindow1Command.config.Logger.AppendLogMessage(ex.StackTrace + "\r\nDatei: " + fi.FullName + "\r\nZeile: " + 
+                if (DockableWindow1Command.config.Logger != null)
+                    DockableWindow1Command.config.Logger.AppendLogMessage(ex.StackTrace + "\r\nDatei: " + fi.FullName + "\r\nZeile: " + 
                         textReader.LineNumber.ToString() + " Spalte:" + textReader.LinePosition.ToString() + "\r\n\r\n");
             }
             return Error;

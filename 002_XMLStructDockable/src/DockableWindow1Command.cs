@@ -88,6 +88,7 @@ namespace XMLStructDockable
 
       public override void OnCreate(object hook)
       {
+         if (config == null) config = AppConfig.Load();
          if (hook != null)
             m_application = hook as IApplication;
 

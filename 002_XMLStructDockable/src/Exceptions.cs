@@ -535,7 +535,7 @@ namespace XMLStructDockable
             {
                 if (this.dictExtents.Count == 1)
                 {
-                    XMLStructDockable.ArcGISFunc.ZoomToBoundingBox(this.dictExtents.Values.First());
+                    XMLStructDockable.ArcGISFunc.ZoomTo(this.dictExtents.Values.First());
                 }
                 else
                 {

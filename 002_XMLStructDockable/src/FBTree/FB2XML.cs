@@ -597,7 +597,7 @@ namespace FBTree
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
-        private static string XPathLiteral(string value)
+        internal static string XPathLiteral(string value)
         {
             if (!value.Contains("'"))
                 return "'" + value + "'";
@@ -616,13 +616,13 @@ namespace FBTree
         /// <summary>
         /// Die Liste der Fachbereiche
         /// </summary>
-        private static List<Fachbereich> lFbs;
+        internal static List<Fachbereich> lFbs;
 
         /// <summary>
         /// Konfigurationsdatei auslesen und die Verzeichnisse in eine List<> speichern
         /// </summary>        
         /// <returns></returns>
-        private static bool ReadConfig(string sConfig, string sUser)
+        internal static bool ReadConfig(string sConfig, string sUser)
         {
             try
             {
@@ -813,7 +813,7 @@ namespace FBTree
         /// <summary>
         /// Die Liste der Zoommappen in Form von Key=user und Value=lokaler/UNC-Pfad
         /// </summary>
-        private static Dictionary<string, string> dictZooms;
+        internal static Dictionary<string, string> dictZooms;
 
         /// <summary>
         /// Dictionary der Fachbereichnamen
@@ -824,7 +824,7 @@ namespace FBTree
         /// Konfigurationsdatei auslesen und die Verzeichnisse in ein Dictionory <string,string> speichern
         /// </summary>        
         /// <returns></returns>
-        private static bool ReadZooms(string sConfig, string sUser)
+        internal static bool ReadZooms(string sConfig, string sUser)
         {
             try
             {

@@ -1,0 +1,104 @@
+// Plain stand-in for ArcObjects' Framework: the ArcMap application (document, status bar, dockable windows) that the host creates.
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using ESRI.ArcGIS.ArcMapUI;
+using ESRI.ArcGIS.esriSystem;
+using ESRI.ArcGIS.SystemUI;
+
+namespace ESRI.ArcGIS.Framework
+{
+    public interface IDocument { }
+    public interface IDocumentDirty2 { void SetClean(); }
+    public interface IDocumentInfo2 { string Author { get; set; } string Subject { get; set; } string Comments { get; set; } string DocumentTitle { get; set; } }
+
+    public interface ITemplates { int Count { get; } string this[int index] { get; } }
+    public class TemplatesClass : List<string>, ITemplates { }
+
+    public interface IStatusBar
+    {
+        void set_Message(int pane, string message);
+        void ShowProgressBar(string message, int min, int max, int step, bool onePanel);
+        void StepProgressBar();
+        void HideProgressBar();
+    }
+    public class StatusBarClass : IStatusBar
+    {
+        readonly Dictionary<int, string> messages = new Dictionary<int, string>();
+        int max, step;
+        public string get_Message(int pane) { string m; return messages.TryGetValue(pane, out m) ? m : ""; }
+        public void set_Message(int pane, string message) { messages[pane] = message; }
+        public void ShowProgressBar(string message, int min, int max, int step, bool onePanel) { this.max = max; this.step = step; ProgressPosition = min; ProgressBarVisible = true; set_Message(0, message); }
+        public void StepProgressBar() { ProgressPosition = Math.Min(max, ProgressPosition + step); }
+        public void HideProgressBar() { ProgressBarVisible = false; }
+        public bool ProgressBarVisible { get; private set; }
+        public int ProgressPosition { get; private set; }
+    }
+
+    public interface IApplication
+    {
+        IDocument Document { get; }
+        int hWnd { get; }
+        IStatusBar StatusBar { get; }
+        ITemplates Templates { get; }
+        void NewDocument(bool selectTemplate, string templatePath);
+        void SaveAsDocument(string saveAsPath, bool saveAsCopy);
+    }
+
+    public interface IDockableWindowDef { void OnCreate(object hook); int ChildHWND { get; } string Caption { get; } string Name { get; } object UserData { get; } void OnDestroy(); }
+    public interface IDockableWindow { string Caption { get; set; } string Name { get; } object UserData { get; } bool IsVisible(); void Show(bool show); }
+    public interface IDockableWindowManager { IDockableWindow GetDockableWindow(UID id); }
+
+    // A dockable window shows its definition's UserData (a Control) in the application's DockArea.
+    public class DockableWindowClass : IDockableWindow
+    {
+        readonly ApplicationClass app;
+        bool shown;
+        public DockableWindowClass(ApplicationClass app, IDockableWindowDef def) { this.app = app; Definition = def; Caption = def.Caption; }
+        public IDockableWindowDef Definition { get; private set; }
+        public string Caption { get; set; }
+        public string Name { get { return Definition.Name; } }
+        public object UserData { get { return Definition.UserData; } }
+        public bool IsVisible() { return shown; }
+        public void Show(bool show)
+        {
+            var c = UserData as Control;
+            if (c == null) return;
+            shown = show;
+            if (show && app.DockArea != null && c.Parent != app.DockArea) { c.Dock = DockStyle.Top; app.DockArea.Controls.Add(c); }
+            c.Visible = show;
+            if (show) c.BringToFront();
+        }
+    }
+
+    // The ArcMap application: one document with an empty map, a status bar and the dockable windows shown in DockArea.
+    public class ApplicationClass : IApplication, IMxApplication, IDockableWindowManager
+    {
+        readonly Dictionary<string, DockableWindowClass> windows = new Dictionary<string, DockableWindowClass>(StringComparer.OrdinalIgnoreCase);
+        public IDocument Document { get; } = new MxDocumentClass();
+        public int hWnd { get { var f = DockArea == null ? null : DockArea.FindForm(); return f != null && f.IsHandleCreated ? f.Handle.ToInt32() : 0; } }
+        public IStatusBar StatusBar { get; } = new StatusBarClass();
+        public TemplatesClass Templates { get; } = new TemplatesClass();
+        ITemplates IApplication.Templates { get { return Templates; } }
+        // Host-facing: the control in which dockable windows are shown and the tool that receives the map's mouse events.
+        public Control DockArea { get; set; }
+        public ITool ActiveTool { get; set; }
+
+        // A new document starts with an empty map (the template's content is not read).
+        public void NewDocument(bool selectTemplate, string templatePath) { ((MxDocumentClass)Document).Reset(); }
+        // There is no .mxd format here: the document only keeps the path it was saved to.
+        public void SaveAsDocument(string saveAsPath, bool saveAsCopy) { ((MxDocumentClass)Document).Path = saveAsPath; }
+
+        public IDockableWindow GetDockableWindow(UID id)
+        {
+            string guid = Convert.ToString(id == null ? null : id.Value).Trim('{', '}');
+            DockableWindowClass w;
+            if (windows.TryGetValue(guid, out w)) return w;
+            Type t = ComRegistry.FindType(guid);
+            if (t == null || !typeof(IDockableWindowDef).IsAssignableFrom(t)) return null;
+            var def = (IDockableWindowDef)Activator.CreateInstance(t);
+            def.OnCreate(this);
+            return windows[guid] = new DockableWindowClass(this, def);
+        }
+    }
+}
