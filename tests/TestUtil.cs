@@ -11,6 +11,15 @@ namespace Tests
 	{
 		public const string PgServer = "Server=127.0.0.1;Port=5433;User Id=postgres;Password=;";
 
+		/// <summary>ArcMap is one application per process: the commands' windows and ArcGISFunc's application are static. A test's new host must not find the last one's.</summary>
+		public static void ResetAddIn()
+		{
+			System.Reflection.Assembly addIn = typeof(XMLStructDockable.DockableWindow1Command).Assembly;
+			foreach (System.Reflection.FieldInfo f in addIn.GetTypes().SelectMany(t => t.GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static)).Where(f => f.FieldType == typeof(ESRI.ArcGIS.Framework.IDockableWindow)))
+				f.SetValue(null, null);
+			addIn.GetType("XMLStructDockable.ArcGISFunc").GetField("m_application", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+		}
+
 		/// <summary>Drops and creates the database; returns its connection string.</summary>
 		public static string FreshDatabase(string name)
 		{

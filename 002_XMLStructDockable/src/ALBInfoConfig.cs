@@ -54,7 +54,7 @@ namespace XMLStructDockable
                 // string built from MDBPath alone.
                 if (this.DBTyp == DBType.PostgreSQL)
                 {
-                    return "Server="+this.Server+";Port="+this.Port+";Database="+this.Database+";Encoding=Unicode;User Id="+this.User+";Password="+this.Password+";CommandTimeout=30;";
+                    return "Server="+this.Server+";Port="+this.Port+";Database="+this.Database+";User Id="+this.User+";Password="+this.Password+";CommandTimeout=30;";
                 }
                 else
                 {

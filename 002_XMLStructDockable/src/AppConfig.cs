@@ -54,6 +54,8 @@ namespace XMLStructDockable
       /// <summary>Der Benutzerabschnitt (user/@name), aus dem gelesen wurde: Windows-Benutzer oder "*".</summary>
       public string sUser = "";
       public List<Fachbereich> lFbs = new List<Fachbereich>();
+      /// <summary>Die Themenverzeichnisse (tree/dirs/dir) des Benutzerabschnitts.</summary>
+      public List<string> lDirs = new List<string>();
       public Dictionary<string, string> dictZooms = new Dictionary<string, string>();
       public string ZoomsDir = "";
       public string tbimsExport = "";
@@ -65,7 +67,8 @@ namespace XMLStructDockable
       /// <summary>
       /// Liest config.xml neben der Assembly. Benutzerabschnitt ist user[@name] des angemeldeten
       /// Benutzers (ohne Beachtung der Groß-/Kleinschreibung), sonst user[@name='*']. Fachbereiche,
-      /// Zoommappen und Exportverzeichnis liest FB2XML; relative Verzeichnisse gelten ab der Assembly.
+      /// Themenverzeichnisse, Zoommappen und Exportverzeichnis liest FB2XML; relative Verzeichnisse
+      /// gelten ab der Assembly.
       /// </summary>
       public static AppConfig Load()
       {
@@ -94,7 +97,10 @@ namespace XMLStructDockable
          if (File.Exists(path))
          {
             if (FB2XML.ReadConfig(path, cfg.sUser))
+            {
                cfg.lFbs = FB2XML.lFbs;
+               cfg.lDirs = FB2XML.lDirs.ConvertAll(FullPath);
+            }
             if (FB2XML.ReadZooms(path, cfg.sUser))
                cfg.dictZooms = FB2XML.dictZooms;
             cfg.tbimsExport = FullPath(FB2XML.save2Dir);

@@ -481,8 +481,8 @@ namespace XMLStructDockable
                             // the geometry type, which must already have been set from the layer's
                             // source. For any other geometry type no symbol is read, but
                             // UseSelSymbol is still set to true.
-                            if (aktLayer.GeometrieTyp == "generic:point") aktLayer.SelectionProps.SelSymbol = ReadClassSymbolsXML("LineSymbolizer", textReaderXML, null);
-                            else if (aktLayer.GeometrieTyp == "generic:line") aktLayer.SelectionProps.SelSymbol = ReadClassSymbolsXML("PointSymbolizer", textReaderXML, null);
+                            if (aktLayer.GeometrieTyp == "generic:point") aktLayer.SelectionProps.SelSymbol = ReadClassSymbolsXML("PointSymbolizer", textReaderXML, null);
+                            else if (aktLayer.GeometrieTyp == "generic:line") aktLayer.SelectionProps.SelSymbol = ReadClassSymbolsXML("LineSymbolizer", textReaderXML, null);
                             else if (aktLayer.GeometrieTyp == "generic:polygon") aktLayer.SelectionProps.SelSymbol = ReadClassSymbolsXML("PolygonSymbolizer", textReaderXML, null);
                             aktLayer.SelectionProps.UseSelSymbol = true;
                         }
@@ -636,10 +636,10 @@ namespace XMLStructDockable
                         else if (textReader.Name.ToLower() == "annotation" && tbLayer != null)
                         {
                             XmlDocument doc = new XmlDocument();
-                            // ReadNode consumes the whole annotation subtree and leaves the reader
-                            // after it, so its child elements are never matched by the branches
-                            // above.
-                            tbLayer.xmlANNOTATION = doc.ReadNode(textReader);
+                            // ReadNode consumes the whole annotation subtree, so its child elements are
+                            // never matched by the branches above. The subtree reader leaves this reader
+                            // on the annotation's end tag, so the next Read() reaches the element after it.
+                            tbLayer.xmlANNOTATION = doc.ReadNode(textReader.ReadSubtree());
                         }
 
                         else if (textReader.Name.ToLower() == "gis")

@@ -752,11 +752,12 @@ namespace XMLStructDockable
         {
             LayerSource src = tbLayer.lyrSrc;
             ILayer lyr = null;
+            string msg = "Datenquelle nicht unterstützt oder nicht erreichbar";
             if (src is WMSSource)
             {
                 WMSSource wms = src as WMSSource;
                 if (wms.Typ == "ags") lyr = OpenAGSLayer(wms.MapUrl, wms.User, wms.Password);
-                else if (wms.Typ == "wms") lyr = OpenWMSLayer(wms, "");
+                else if (wms.Typ == "wms") lyr = OpenWMSLayer(wms, ref msg);
             }
             else if (src is AGServiceSource)
                 lyr = OpenAGSLayer(src.Dir, (src as AGServiceSource).User, (src as AGServiceSource).Password);
@@ -797,7 +798,7 @@ namespace XMLStructDockable
                 lyr = featureLayer as ILayer;
             }
             if (lyr == null)
-                throw new Exception("Datenquelle nicht unterstützt oder nicht erreichbar");
+                throw new Exception(msg);
             return lyr;
         }
 

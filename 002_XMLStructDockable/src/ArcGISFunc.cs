@@ -20,11 +20,11 @@ namespace XMLStructDockable
     static partial class ArcGISFunc
     {
         /// <summary>
-        /// Connects a WMS group layer to src.MapUrl and returns it, or null if anything throws.
+        /// Connects a WMS group layer to src.MapUrl and returns it, or null (the error text in msgError) if anything throws.
         /// User and password are set only when a user name is given. oTBIMS forces WMS version
         /// 1.1.0 and skips SetWMSDisplayProerties.
         /// </summary>
-        private static ILayer OpenWMSLayer(WMSSource src, string msgError, bool oTBIMS = false)
+        private static ILayer OpenWMSLayer(WMSSource src, ref string msgError, bool oTBIMS = false)
         {
             ILayer oLyr = null;
             try

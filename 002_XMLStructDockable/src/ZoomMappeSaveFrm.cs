@@ -350,9 +350,9 @@ namespace XMLStructDockable
 																	{//wenn es nur eine Koordinate gibt
 																		SmallExtent ext = new SmallExtent();
 																		ext.LLX = dictExtents[keyDict].LLX - 50;
-																		ext.LLY = dictExtents[keyDict].LLY + 50;
+																		ext.LLY = dictExtents[keyDict].LLY - 50;
 																		ext.URX = dictExtents[keyDict].URX + 50;
-																		ext.URY = dictExtents[keyDict].URY - 50;
+																		ext.URY = dictExtents[keyDict].URY + 50;
 																		dictExtents[keyDict] = ext;
 																	}
 																}
@@ -370,7 +370,7 @@ namespace XMLStructDockable
 									// On an error while evaluating the result, the user can choose
 									// to continue and save the extents collected so far.
 									if (System.Windows.Forms.DialogResult.No == MessageBox.Show(" Bei der Auswertung des Dissolving trat folgender Fehler auf:\r\n" + ex.StackTrace + "\r\n\r\nSoll der Vorgang trotzdem fortgesetzt und möglicherweise schon ermittelte Betrachtungsräume gespeichert werden? ", "Fehler beim Auswerten des Dissolve-Ergebnisses", MessageBoxButtons.YesNo, MessageBoxIcon.Question))
-										return;
+										{ tbLyr.agLayer.Name = oldName; return; }
 								}
 							}
 							tbLyr.agLayer.Name = oldName;
@@ -445,7 +445,7 @@ namespace XMLStructDockable
                     XMLStructDockable.ArcGISFunc.WriteXMLDataSource(docXML, tbLyr.lyrSrc, zoom);
                 }
                 bool newConEstablished = false;
-                if (tbLyr.lyrSrc is DBSource)
+                if (tbLyr != null && tbLyr.lyrSrc is DBSource)
                 {                
                     IWorkspace pWorkSpace = XMLStructDockable.ArcGISFunc.OpenConnection(tbLyr.lyrSrc as DBSource, ref newConEstablished,false);
                     IEnumDatasetName tableDatasetName = pWorkSpace.get_DatasetNames(esriDatasetType.esriDTTable);
@@ -553,7 +553,7 @@ namespace XMLStructDockable
                 // The file is written before it is registered in the configuration, so the list
                 // only refers to saved files.
                 docXML.Save(SaveName);
-                DockableWindow1Command.config.dictZooms.Add(fileName, SaveName);
+                DockableWindow1Command.config.dictZooms[fileName] = SaveName;
                 DockableWindow1Command.config.WriteZooms();
                 
             }

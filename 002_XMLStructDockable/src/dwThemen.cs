@@ -1,12 +1,16 @@
 using System;
+using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using ESRI.ArcGIS.Framework;
+using FBTree;
 
 namespace XMLStructDockable
 {
     /// <summary>
-    /// Andockbares Fenster des Themenbrowsers (umgeschaltet von DockableWindow1Command).
+    /// Andockbares Fenster des Themenbrowsers (umgeschaltet von DockableWindow1Command): der Baum,
+    /// den FB2XML aus den Themendateien der Themenverzeichnisse baut (Wurzel, Fachbereiche, die der
+    /// Benutzer lesen darf, Gruppen, Themen). Ein Doppelklick auf ein Thema lädt es in die Karte.
     /// </summary>
     [Guid("83377eb7-d83e-4b10-b877-ffc9dbb2ebeb")]
     [ClassInterface(ClassInterfaceType.None)]
@@ -14,10 +18,97 @@ namespace XMLStructDockable
     public class dwThemen : UserControl, IDockableWindowDef
     {
         private IApplication m_application;
+        private TreeView tvThemen = new TreeView();
+        private ContextMenuStrip cmThema = new ContextMenuStrip();
 
         public dwThemen()
         {
             this.Name = "dwThemen";
+            this.Height = 600;
+            // Leere Platzhalter für die Bildindizes des Codes: 0 Fachbereich, 2 und 3 (RemoveMe; 3 die
+            // Wurzel), 1, 5-9 und 12 die Themenarten (SetThemaImageIndex).
+            ImageList images = new ImageList();
+            for (int i = 0; i <= 12; i++)
+                images.Images.Add(new Bitmap(16, 16));
+            tvThemen.Name = "tvThemen";
+            tvThemen.Dock = DockStyle.Fill;
+            tvThemen.ImageList = images;
+            tvThemen.HideSelection = false;
+            tvThemen.NodeMouseDoubleClick += new TreeNodeMouseClickEventHandler(tvThemen_NodeMouseDoubleClick);
+            // Ein Rechtsklick wählt den Knoten, dessen Menü sich öffnet.
+            tvThemen.MouseDown += delegate (object sender, MouseEventArgs e) { if (e.Button == MouseButtons.Right) tvThemen.SelectedNode = tvThemen.GetNodeAt(e.X, e.Y); };
+            cmThema.Items.Add("Thema laden", null, delegate { LoadThema(tvThemen.SelectedNode); });
+            cmThema.Items.Add("Datenquellen aus Datei aktualisieren", null, delegate { UpdateThema(tvThemen.SelectedNode); });
+            cmThema.Items.Add("Themenbaum neu einlesen", null, delegate { FillTree(); });
+            cmThema.Opening += delegate
+            {
+                bool thema = tvThemen.SelectedNode != null && tvThemen.SelectedNode.Tag is TbplusThema;
+                cmThema.Items[0].Enabled = cmThema.Items[1].Enabled = thema;
+            };
+            tvThemen.ContextMenuStrip = cmThema;
+            this.Controls.Add(tvThemen);
+        }
+
+        /// <summary>
+        /// Baut den Baum aus den Themenverzeichnissen der geladenen Konfiguration neu auf.
+        /// </summary>
+        public void FillTree()
+        {
+            if (DockableWindow1Command.config == null)
+                DockableWindow1Command.config = AppConfig.Load();
+            ThemaCollection themen = new ThemaCollection();
+            foreach (string dir in DockableWindow1Command.config.lDirs)
+                FB2XML.LadeThemen(themen, dir);
+            // Die Rechte sind die der geladenen Konfiguration, auch wenn FB2XML seither anderes gelesen hat.
+            FB2XML.lFbs = DockableWindow1Command.config.lFbs;
+            TreeNode root = FB2XML.Themen2XMLs(themen, false);
+            root.Text = "Themen";
+            root.ImageIndex = root.SelectedImageIndex = 3;
+            foreach (TreeNode tn in root.Nodes)
+                SetImageIndex(tn);
+            tvThemen.BeginUpdate();
+            tvThemen.Nodes.Clear();
+            tvThemen.Nodes.Add(root);
+            root.Expand();
+            tvThemen.EndUpdate();
+        }
+
+        private static void SetImageIndex(TreeNode tn)
+        {
+            if (tn.Tag is Thema)
+                tn.ImageIndex = tn.SelectedImageIndex = SetThemaImageIndex((Thema)tn.Tag);
+            foreach (TreeNode child in tn.Nodes)
+                SetImageIndex(child);
+        }
+
+        private void tvThemen_NodeMouseDoubleClick(object sender, TreeNodeMouseClickEventArgs e)
+        {
+            if (e.Button == MouseButtons.Left)
+                LoadThema(e.Node);
+        }
+
+        /// <summary>
+        /// Lädt das Thema des Knotens in die Fokuskarte; danach zeigt sein Symbol die Art der Layer.
+        /// </summary>
+        private void LoadThema(TreeNode tn)
+        {
+            TbplusThema th = tn == null ? null : tn.Tag as TbplusThema;
+            if (th == null)
+                return;
+            Cursor.Current = Cursors.WaitCursor;
+            ArcGISFunc.ShowTbPlusThema(th, null);
+            Cursor.Current = Cursors.Default;
+            tn.ImageIndex = tn.SelectedImageIndex = SetThemaImageIndex(th);
+        }
+
+        /// <summary>
+        /// Liest die Datenquellen eines geladenen Themas erneut aus seiner Datei.
+        /// </summary>
+        private void UpdateThema(TreeNode tn)
+        {
+            TbplusThema th = tn == null ? null : tn.Tag as TbplusThema;
+            if (th != null)
+                ArcGISFunc.UpdateThemaFromFile(ref th, th.Dateipfad);
         }
 
         /// <summary>
@@ -71,6 +162,8 @@ namespace XMLStructDockable
         public void OnCreate(object hook)
         {
             m_application = hook as IApplication;
+            ArcGISFunc.m_application = m_application;
+            FillTree();
         }
 
         public int ChildHWND

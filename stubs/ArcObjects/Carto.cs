@@ -446,7 +446,8 @@ namespace ESRI.ArcGIS.Carto
             fullExtent = e.IsEmpty ? null : e;
         }
         public ISpatialReference SpatialReference { get; set; }
-        public IEnvelope Extent { get { var e = extent.Envelope; e.SpatialReference = SpatialReference; return e; } set { if (value != null && !value.IsEmpty) extent = value.Envelope; } }
+        // Without a spatial reference of its own the extent is in an unknown coordinate system (code 0), as in ArcMap.
+        public IEnvelope Extent { get { var e = extent.Envelope; e.SpatialReference = SpatialReference ?? new SpatialReferenceClass(0); return e; } set { if (value != null && !value.IsEmpty) extent = value.Envelope; } }
         public IEnvelope FullExtent { get { if (fullExtent == null) RecalcFullExtent(); return (fullExtent ?? extent).Envelope; } set { fullExtent = value == null ? null : value.Envelope; } }
         public IMap FocusMap { get { return this; } }
         public IScreenDisplay ScreenDisplay { get { return display; } }
@@ -472,12 +473,19 @@ namespace ESRI.ArcGIS.Carto
         public IColor BackgroundColor { get; set; }
         public string ImageFormat { get; set; }
         readonly List<ILayer> layers = new List<ILayer>();
-        public override bool Connect(IName name) { DataSourceName = name; var c = name as WMSConnectionNameClass; WMSServiceDescription = c == null ? null : c.ServiceDescription; return true; }
+        // Connecting gives the layer one sublayer (or group) per top layer of the service, named by its title as ArcMap shows it.
+        public override bool Connect(IName name)
+        {
+            DataSourceName = name; var c = name as WMSConnectionNameClass; WMSServiceDescription = c == null ? null : c.ServiceDescription;
+            layers.Clear();
+            for (int i = 0; WMSServiceDescription != null && i < WMSServiceDescription.LayerDescriptionCount; i++) { var d = WMSServiceDescription.get_LayerDescription(i); layers.Add(d.LayerDescriptionCount == 0 ? CreateWMSLayer(d) : CreateWMSGroupLayers(d)); }
+            return true;
+        }
         public IWMSServiceDescription WMSServiceDescription { get; private set; }
-        public ILayer CreateWMSLayer(IWMSLayerDescription d) { return new WMSLayerClass { Name = d.Name, WMSLayerDescription = d }; }
+        public ILayer CreateWMSLayer(IWMSLayerDescription d) { return new WMSLayerClass { Name = d.Title ?? d.Name, WMSLayerDescription = d }; }
         public ILayer CreateWMSGroupLayers(IWMSLayerDescription d)
         {
-            var g = new WMSGroupLayerClass { Name = d.Name };
+            var g = new WMSGroupLayerClass { Name = d.Title ?? d.Name };
             for (int i = 0; i < d.LayerDescriptionCount; i++) { var c = d.get_LayerDescription(i); g.Add(c.LayerDescriptionCount == 0 ? CreateWMSLayer(c) : CreateWMSGroupLayers(c)); }
             return g;
         }

@@ -1,4 +1,4 @@
-// Plain stand-in for ArcObjects' DataSourcesGDB: the scratch workspace factory (a folder under the temp directory).
+// Plain stand-in for ArcObjects' DataSourcesGDB: the scratch workspace factory (one geodatabase, kept in memory, under the temp directory) and the database workspace factory (PostgreSQL).
 using System;
 using System.IO;
 using ESRI.ArcGIS.esriSystem;
@@ -9,17 +9,17 @@ namespace ESRI.ArcGIS.DataSourcesGDB
     public interface IScratchWorkspaceFactory2 { IWorkspace DefaultScratchWorkspace { get; } IWorkspace CurrentScratchWorkspace { get; set; } }
     public class ScratchWorkspaceFactoryClass : FolderWorkspaceFactory, IScratchWorkspaceFactory2
     {
-        static IWorkspace current;
+        static IWorkspace current, scratch;
         public IWorkspace DefaultScratchWorkspace
         {
-            get { string dir = Path.Combine(Path.GetTempPath(), "scratch"); Directory.CreateDirectory(dir); return OpenFromFile(dir, 0); }
+            get { string dir = Path.Combine(Path.GetTempPath(), "scratch"); Directory.CreateDirectory(dir); return scratch ?? (scratch = new WorkspaceClass(dir)); }
         }
         public IWorkspace CurrentScratchWorkspace { get { return current; } set { current = value; } }
     }
 
-    // ArcSDE connections: there is no ArcSDE here, so opening fails with a message (a PostgreSQL workspace is filled in later).
+    // Database connections: the workspace is the PostgreSQL database named by the connection properties (PgWorkspaceClass).
     public class SdeWorkspaceFactoryClass : FolderWorkspaceFactory
     {
-        public override IWorkspace Open(IPropertySet connectionProperties, int hWnd) { throw new NotSupportedException("Keine ArcSDE-Verbindung verfügbar: " + Convert.ToString(connectionProperties.GetProperty("SERVER")) + "/" + Convert.ToString(connectionProperties.GetProperty("DATABASE"))); }
+        public override IWorkspace Open(IPropertySet connectionProperties, int hWnd) { return new PgWorkspaceClass(connectionProperties); }
     }
 }

@@ -1,4 +1,4 @@
-// Plain stand-in for ArcObjects' DataSourcesRaster: the raster workspace factory and raster workspace (datasets keep their file path).
+// Plain stand-in for ArcObjects' DataSourcesRaster: the raster workspace factory and raster workspace (datasets are the image files, FileWorkspaces.cs).
 using System.IO;
 using System.Runtime.InteropServices;
 using ESRI.ArcGIS.Carto;
@@ -14,7 +14,7 @@ namespace ESRI.ArcGIS.DataSourcesRaster
         {
             string file = Path.Combine(PathName, name);
             if (!File.Exists(file)) throw new FileNotFoundException("Rasterdatei nicht gefunden: " + file, file);
-            return new RasterDatasetClass(file);
+            return RasterFiles.Open(file);
         }
     }
 

@@ -75,6 +75,9 @@ namespace ESRI.ArcGIS.Framework
     public class ApplicationClass : IApplication, IMxApplication, IDockableWindowManager
     {
         readonly Dictionary<string, DockableWindowClass> windows = new Dictionary<string, DockableWindowClass>(StringComparer.OrdinalIgnoreCase);
+        // The running ArcMap (the last one started): in-process tools such as the geoprocessor find layers by name in its map.
+        public static ApplicationClass Running { get; private set; }
+        public ApplicationClass() { Running = this; }
         public IDocument Document { get; } = new MxDocumentClass();
         public int hWnd { get { var f = DockArea == null ? null : DockArea.FindForm(); return f != null && f.IsHandleCreated ? f.Handle.ToInt32() : 0; } }
         public IStatusBar StatusBar { get; } = new StatusBarClass();

@@ -1,4 +1,5 @@
 // Plain stand-in for ArcObjects' GISClient: WMS connection names and descriptions, ArcGIS Server connections; no request leaves the machine.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using ESRI.ArcGIS.esriSystem;
@@ -6,11 +7,25 @@ using ESRI.ArcGIS.esriSystem;
 namespace ESRI.ArcGIS.GISClient
 {
     public interface IWMSConnectionName { IPropertySet ConnectionProperties { get; set; } }
-    // ServiceDescription is what a WMS would answer; the host or a test sets it (null: the service is unknown).
+    // ServiceDescription is what the WMS would answer: set here, or registered for its URL in Services by the host or a test,
+    // else a service without layers; a URL that is no http address cannot be reached.
     public class WMSConnectionNameClass : IWMSConnectionName, IName
     {
+        public static readonly Dictionary<string, IWMSServiceDescription> Services = new Dictionary<string, IWMSServiceDescription>(StringComparer.OrdinalIgnoreCase);
+        IWMSServiceDescription description;
         public IPropertySet ConnectionProperties { get; set; }
-        public IWMSServiceDescription ServiceDescription { get; set; }
+        public IWMSServiceDescription ServiceDescription
+        {
+            get
+            {
+                string url = Convert.ToString(ConnectionProperties == null ? null : ConnectionProperties.GetProperty("URL"));
+                Uri uri;
+                if (description != null || Services.TryGetValue(url, out description)) return description;
+                if (!Uri.TryCreate(url, UriKind.Absolute, out uri) || !uri.Scheme.StartsWith("http")) throw new System.Net.WebException("WMS-Dienst nicht erreichbar: " + url);
+                return description = new WMSLayerDescriptionClass { Title = uri.Host };
+            }
+            set { description = value; }
+        }
         public dynamic Open() { return this; }
     }
     public interface IWMSServiceDescription { string WMSTitle { get; } int LayerDescriptionCount { get; } IWMSLayerDescription get_LayerDescription(int index); }
@@ -43,15 +58,20 @@ namespace ESRI.ArcGIS.GISClient
         public IAGSServerObjectName Next() { return pos < items.Count ? items[pos++] : null; }
     }
     public interface IAGSServerConnection { IAGSEnumServerObjectName ServerObjectNames { get; } }
-    // The server objects are what the server would list; the host or a test fills Objects (none by default).
+    // The server objects are what the server would list: Objects, or those the host or a test registered for the connection's URL in Servers (none by default).
     public class AGSServerConnectionClass : IAGSServerConnection
     {
+        public static readonly Dictionary<string, List<IAGSServerObjectName>> Servers = new Dictionary<string, List<IAGSServerObjectName>>(StringComparer.OrdinalIgnoreCase);
+        public IPropertySet ConnectionProperties { get; set; }
         public readonly List<IAGSServerObjectName> Objects = new List<IAGSServerObjectName>();
-        public IAGSEnumServerObjectName ServerObjectNames { get { return new AGSEnumServerObjectNameClass(Objects); } }
+        public IAGSEnumServerObjectName ServerObjectNames
+        {
+            get { List<IAGSServerObjectName> l; return new AGSEnumServerObjectNameClass(Servers.TryGetValue(Convert.ToString(ConnectionProperties == null ? null : ConnectionProperties.GetProperty("URL")), out l) ? l : Objects); }
+        }
     }
     public interface IAGSServerConnectionFactory { IAGSServerConnection Open(IPropertySet connectionProperties, int hWnd); }
     public class AGSServerConnectionFactoryClass : IAGSServerConnectionFactory
     {
-        public IAGSServerConnection Open(IPropertySet connectionProperties, int hWnd) { return new AGSServerConnectionClass(); }
+        public IAGSServerConnection Open(IPropertySet connectionProperties, int hWnd) { return new AGSServerConnectionClass { ConnectionProperties = connectionProperties }; }
     }
 }

@@ -139,21 +139,20 @@ namespace ESRI.ArcGIS.Geodatabase
         public int FindField(string name) { return Fields.FindField(name); }
         public IRow CreateRow() { return new RowClass(this); }
         public IFeature CreateFeature() { return new RowClass(this); }
-        internal void StoreRow(RowClass r) { if (r.OID < 0) { r.OID = rows.Count == 0 ? 0 : rows.Max(x => x.OID) + 1; rows.Add(r); } }
+        internal virtual void StoreRow(RowClass r) { if (r.OID < 0) { r.OID = rows.Count == 0 ? 0 : rows.Max(x => x.OID) + 1; rows.Add(r); } }
         public IRow GetRow(int oid) { var r = rows.FirstOrDefault(x => x.OID == oid); if (r == null) throw new ArgumentException("Zeile " + oid + " nicht vorhanden"); return r; }
-        // The where clause is not evaluated here; a spatial filter keeps the rows whose shape envelope touches its geometry's envelope.
+        // The where clause is not evaluated here; a spatial filter keeps the rows whose shape intersects its geometry (SpatialRelation).
         public IEnumerable<IRow> Select(IQueryFilter filter)
         {
             var sf = filter as ISpatialFilter;
             if (sf == null || sf.Geometry == null) return rows;
-            IEnvelope g = sf.Geometry.Envelope;
-            return rows.Where(r => !r.Extent.IsEmpty && !(r.Extent.XMax < g.XMin || r.Extent.XMin > g.XMax || r.Extent.YMax < g.YMin || r.Extent.YMin > g.YMax));
+            return rows.Where(r => SpatialRelation.Intersects(r.Shape, sf.Geometry));
         }
         public ICursor Search(IQueryFilter filter, bool recycling) { return new CursorClass(Select(filter)); }
         IFeatureCursor IFeatureClass.Search(IQueryFilter filter, bool recycling) { return new CursorClass(Select(filter)); }
         public int RowCount(IQueryFilter filter) { return Select(filter).Count(); }
         public bool CanDelete() { return true; }
-        public void Delete() { rows.Clear(); if (Workspace != null) Workspace.datasets.Remove(this); }
+        public virtual void Delete() { rows.Clear(); if (Workspace != null) Workspace.datasets.Remove(this); }
     }
 
     public interface ISelectionSet { int Count { get; } void Add(int oid); void Search(IQueryFilter filter, bool recycling, out ICursor cursor); }
@@ -201,7 +200,7 @@ namespace ESRI.ArcGIS.Geodatabase
         public string Name { get { return System.IO.Path.GetFileName(PathName); } }
         public virtual IEnumDataset get_Datasets(esriDatasetType type) { return new EnumClass<IDataset>(datasets.Where(d => type == esriDatasetType.esriDTAny || d.Type == type)); }
         public IndexedProperty<esriDatasetType, IEnumDataset> Datasets { get { return new IndexedProperty<esriDatasetType, IEnumDataset>(get_Datasets); } }
-        public IEnumDatasetName get_DatasetNames(esriDatasetType type)
+        public virtual IEnumDatasetName get_DatasetNames(esriDatasetType type)
         {
             var names = new List<IDatasetName>(); var e = get_Datasets(type);
             for (IDataset d = e.Next(); d != null; d = e.Next()) names.Add(new TableNameClass { Name = d.Name, WorkspaceName = new WorkspaceNameClass { PathName = PathName } });

@@ -63,7 +63,7 @@ namespace ESRI.ArcGIS.Geometry
         void Expand(double dx, double dy, bool asRatio);
         void CenterAt(IPoint p);
     }
-    // Corners are handed out as new points (copies), as ArcObjects does; an envelope is empty until its coordinates are set.
+    // Corners are live points: setting one sets the envelope's coordinates; an envelope is empty until its coordinates are set.
     public class EnvelopeClass : IEnvelope
     {
         public EnvelopeClass() { XMin = YMin = XMax = YMax = double.NaN; }
@@ -73,11 +73,10 @@ namespace ESRI.ArcGIS.Geometry
         public double YMax { get; set; }
         public double Width { get { return XMax - XMin; } }
         public double Height { get { return YMax - YMin; } }
-        public IPoint LowerLeft { get { return Pt(XMin, YMin); } }
-        public IPoint UpperLeft { get { return Pt(XMin, YMax); } }
-        public IPoint UpperRight { get { return Pt(XMax, YMax); } }
-        public IPoint LowerRight { get { return Pt(XMax, YMin); } }
-        IPoint Pt(double x, double y) { return new PointClass(x, y) { SpatialReference = SpatialReference }; }
+        public IPoint LowerLeft { get { return new CornerPoint(this, false, false); } }
+        public IPoint UpperLeft { get { return new CornerPoint(this, false, true); } }
+        public IPoint UpperRight { get { return new CornerPoint(this, true, true); } }
+        public IPoint LowerRight { get { return new CornerPoint(this, true, false); } }
         // The corners are ordered, so (left, top, right, bottom) of a pixel rectangle works too.
         public void PutCoords(double xMin, double yMin, double xMax, double yMax)
         {
@@ -104,6 +103,18 @@ namespace ESRI.ArcGIS.Geometry
         public ISpatialReference SpatialReference { get; set; }
     }
 
+    class CornerPoint : IPoint
+    {
+        readonly EnvelopeClass e; readonly bool right, top;
+        public CornerPoint(EnvelopeClass e, bool right, bool top) { this.e = e; this.right = right; this.top = top; }
+        public double X { get { return right ? e.XMax : e.XMin; } set { if (right) e.XMax = value; else e.XMin = value; } }
+        public double Y { get { return top ? e.YMax : e.YMin; } set { if (top) e.YMax = value; else e.YMin = value; } }
+        public void PutCoords(double x, double y) { X = x; Y = y; }
+        public IEnvelope Envelope { get { return new PointClass(X, Y) { SpatialReference = e.SpatialReference }.Envelope; } }
+        public bool IsEmpty { get { return double.IsNaN(X) || double.IsNaN(Y); } }
+        public ISpatialReference SpatialReference { get { return e.SpatialReference; } set { e.SpatialReference = value; } }
+    }
+
     public interface IPointCollection { void AddPoint(IPoint p, ref object before, ref object after); }
     public interface IGeometryCollection { void AddGeometry(IGeometry g, ref object before, ref object after); }
     public interface IPolygon : IGeometry { }
@@ -118,6 +129,9 @@ namespace ESRI.ArcGIS.Geometry
     }
     public class RingClass : PartsGeometry, IPointCollection { public void AddPoint(IPoint p, ref object before, ref object after) { Parts.Add(new PointClass(p.X, p.Y)); } }
     public class PolygonClass : PartsGeometry, IPolygon, IGeometryCollection { public void AddGeometry(IGeometry g, ref object before, ref object after) { Parts.Add(g); } }
+    public class PathClass : PartsGeometry, IPointCollection { public void AddPoint(IPoint p, ref object before, ref object after) { Parts.Add(new PointClass(p.X, p.Y)); } }
+    public class PolylineClass : PartsGeometry, IGeometryCollection { public void AddGeometry(IGeometry g, ref object before, ref object after) { Parts.Add(g); } }
+    public class MultipointClass : PartsGeometry, IPointCollection { public void AddPoint(IPoint p, ref object before, ref object after) { Parts.Add(new PointClass(p.X, p.Y)); } }
     public class GeometryBagClass : PartsGeometry, IGeometryCollection { public void AddGeometry(IGeometry g, ref object before, ref object after) { Parts.Add(g); } }
 
     public interface IEnumGeometry { void Reset(); IGeometry Next(); }

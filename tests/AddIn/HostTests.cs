@@ -10,6 +10,7 @@ namespace Tests.AddIn
 		[Fact]
 		public void HostStartsToolbarWithItemsAndToggleWindows()
 		{
+			TestUtil.ResetAddIn();
 			using (HostForm host = new HostForm())
 			{
 				host.Show();

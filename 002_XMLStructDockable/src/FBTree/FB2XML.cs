@@ -62,7 +62,7 @@ namespace FBTree
         /// Methode zum Lesen der Themen aus den XMLs
         /// </summary>
         /// <param name="sDir">Das Verzeichnis, in dem die Themen-XML-Dateien liegen</param>
-        private static void LadeThemen(ThemaCollection themen, string sDir)
+        internal static void LadeThemen(ThemaCollection themen, string sDir)
         {
             if (!Directory.Exists(sDir))
                 return;
@@ -154,7 +154,9 @@ namespace FBTree
         /// Aus der Themensammlung eine XML-Datei pro Fachbereich erstellen
         /// </summary>
         /// <param name="themen"></param>
-        private static void Themen2XMLs(ThemaCollection themen)
+        /// <param name="export">false: nur den Baum bauen (Themenbrowser), keine Dateien schreiben</param>
+        /// <returns>Der Wurzelknoten des Baums</returns>
+        internal static TreeNode Themen2XMLs(ThemaCollection themen, bool export = true)
         {
             TreeNode tnRoot = new TreeNode();
             TreeNode tnFB = null;
@@ -204,17 +206,15 @@ namespace FBTree
                                 tnFB.Tag = new Fachbereich(tnFB.Name);
                                 (tnFB.Tag as Fachbereich).StdDir = Path.GetDirectoryName(aThema.Dateipfad);
                                 // An unconfigured subject area is added to lFbs with its directory
-                                // taken from the first theme file. It is still denied, because
-                                // fachbereichInfo stays null.
+                                // taken from the first theme file. It is denied, because its new
+                                // Fachbereich grants no right.
                                 if (!lFbs.Contains((Fachbereich)tnFB.Tag, (Fachbereich)tnFB.Tag))
                                     lFbs.Add((Fachbereich)tnFB.Tag);
                             }
 
-                            // fachbereichInfo is null when no configured subject area has this
-                            // name; the member access then throws and the empty catch drops only
-                            // this theme. The subject area node stays in the tree with a Tag that
-                            // is already set.
-                            if (!fachbereichInfo.read)
+                            // The right is read from the node's own Fachbereich, the configured
+                            // one or the new one of an unconfigured subject area.
+                            if (!(tnFB.Tag as Fachbereich).read)
                             {
                                 // Removing the node makes the next theme of this subject area
                                 // create it again. Its Tag is then null and the permission check
@@ -281,7 +281,9 @@ namespace FBTree
 
             // The whole tree is built before the export, so the output files only ever reflect the
             // full set of themes.
-            FBNodesExport(tnRoot);
+            if (export)
+                FBNodesExport(tnRoot);
+            return tnRoot;
         }
 
         /// <summary>
@@ -611,7 +613,7 @@ namespace FBTree
         /// <summary>
         /// Die Liste der Verzeichnisse
         /// </summary>
-        private static List<string> lDirs;
+        internal static List<string> lDirs;
 
         /// <summary>
         /// Die Liste der Fachbereiche
