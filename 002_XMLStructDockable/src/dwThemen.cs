@@ -37,13 +37,16 @@ namespace XMLStructDockable
             tvThemen.NodeMouseDoubleClick += new TreeNodeMouseClickEventHandler(tvThemen_NodeMouseDoubleClick);
             // Ein Rechtsklick wählt den Knoten, dessen Menü sich öffnet.
             tvThemen.MouseDown += delegate (object sender, MouseEventArgs e) { if (e.Button == MouseButtons.Right) tvThemen.SelectedNode = tvThemen.GetNodeAt(e.X, e.Y); };
-            cmThema.Items.Add("Thema laden", null, delegate { LoadThema(tvThemen.SelectedNode); });
-            cmThema.Items.Add("Datenquellen aus Datei aktualisieren", null, delegate { UpdateThema(tvThemen.SelectedNode); });
+            // Einträge mit Tag "thema" gelten für Themenknoten, mit Tag "fb" für Fachbereichsknoten.
+            cmThema.Items.Add("Thema laden", null, delegate { LoadThema(tvThemen.SelectedNode); }).Tag = "thema";
+            cmThema.Items.Add("Datenquellen aus Datei aktualisieren", null, delegate { UpdateThema(tvThemen.SelectedNode); }).Tag = "thema";
             cmThema.Items.Add("Themenbaum neu einlesen", null, delegate { FillTree(); });
             cmThema.Opening += delegate
             {
-                bool thema = tvThemen.SelectedNode != null && tvThemen.SelectedNode.Tag is TbplusThema;
-                cmThema.Items[0].Enabled = cmThema.Items[1].Enabled = thema;
+                object tag = tvThemen.SelectedNode == null ? null : tvThemen.SelectedNode.Tag;
+                foreach (ToolStripItem item in cmThema.Items)
+                    if (item.Tag != null)
+                        item.Enabled = "thema".Equals(item.Tag) ? tag is TbplusThema : tag is Fachbereich;
             };
             tvThemen.ContextMenuStrip = cmThema;
             this.Controls.Add(tvThemen);
