@@ -641,6 +641,7 @@ namespace XMLStructDockable
                                 }
                                 else if ((tbl.lyrSrc as WMSSource).Typ == "ags")
                                 {
+                                    DeleteLayerInfos(pubNam);
                                     int count = 0;
                                     foreach (string lyr in (tbl.lyrSrc as WMSSource).dictLayers.Keys)
                                     {
@@ -727,12 +728,12 @@ namespace XMLStructDockable
             m_application.NewDocument(false, tDoc);
 
 
-            // Single-quoted JSON-like text. Each AddMenuItems entry ends with a comma, which is
-            // trimmed after the last one.
+            // Single-quoted JSON-like text: an array of the menu entries. Each AddMenuItems entry
+            // ends with a comma, which is trimmed after the last one.
             string fb = "{'name':'" + fbNam + "','id':'" + fbfolderid + "','parent':'fb','type':'group','keep':true},";
             string parentNode = "";
             AddMenuItems(ref fb, parentNode, fbfolderid, tn);
-            fb = fb.TrimEnd(',');
+            fb = "[" + fb.TrimEnd(',') + "]";
             Logger.AppendLogMessage("JSON " + fb + "\n");
             string fbNumber = JSON2FB(fbNam, fb);
             Logger.AppendLogMessage("laufende Nummer FB" + fbNumber + "\n");
@@ -782,9 +783,9 @@ namespace XMLStructDockable
                             if (fi.Visible == true)
                             {
                                 string name = lf.get_Field(cField).Name;
-                                // For qualified names, only the second and third parts are kept.
-                                string[] s = name.Split(new char[] { '.' }); // funktioniert nicht bei pg-Tabellen
-                                if (s.Length > 1)
+                                // For three-part names (db.table.field) only table and field are kept.
+                                string[] s = name.Split(new char[] { '.' });
+                                if (s.Length > 2)
                                     name = s[1] + "." + s[2];
 
                                 FieldInfo += "{\"name\":\"" + name + "\",\"alias\":\"" + fi.Alias + "\"},";

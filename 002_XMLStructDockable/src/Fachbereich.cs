@@ -30,6 +30,7 @@ namespace XMLStructDockable
         public string Name
         {
             get { return name; }
+            set { name = value; }
         }
 
         public object Clone()

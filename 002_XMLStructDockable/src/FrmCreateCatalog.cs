@@ -466,7 +466,7 @@ namespace XMLStructDockable
               if (rs == null)
                 break;
               //Add rows in the Rastercatalog
-              if (i == 0)
+              if (srcRenderer == null)
                 srcRenderer = rs.Renderer;
 
               if (RasterUtils.SameRenderers(rs.Renderer, srcRenderer))
@@ -552,7 +552,7 @@ namespace XMLStructDockable
         IRasterCatalogLayer rasLayer = new RasterCatalogLayerClass();
 
         rasLayer.Create(catTable);
-        // srcRenderer stays null when layer 0 is not a raster layer, and the catalog layer then
+        // srcRenderer stays null when the map holds no raster layer, and the catalog layer then
         // keeps its default rendering.
         if (srcRenderer != null)
           rasLayer.Renderer = srcRenderer;

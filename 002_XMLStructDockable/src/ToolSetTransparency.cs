@@ -108,6 +108,8 @@ namespace XMLStructDockable
 		/// <param name="hook">Instance of the application</param>
 		public override void OnCreate(object hook)
 		{
+			if (ArcGISFunc.m_application == null)
+				ArcGISFunc.m_application = hook as IApplication;
 		}
 
 		/// <summary>
@@ -197,9 +199,9 @@ namespace XMLStructDockable
 			int nMapCol = raster2.ToPixelColumn(xMap);
 			int nMapRow = raster2.ToPixelRow(yMap);
 
-			// Negative column or row means the click fell outside this raster, so nothing changes
+			// A column or row outside the raster means the click fell outside it, so nothing changes
 			// and false is returned.
-			if (nMapCol >= 0 && nMapRow >= 0)
+			if (nMapCol >= 0 && nMapRow >= 0 && nMapCol < ((IRasterProps)raster2).Width && nMapRow < ((IRasterProps)raster2).Height)
 			{
 				// Processing for different Raster Types
 				// RGB

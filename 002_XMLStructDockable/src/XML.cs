@@ -150,21 +150,16 @@ public class Thema : IEqualityComparer<Thema>, ICloneable
    /// </summary>
    public object Clone()
    {
-      // The copy starts from the constructor, so TypeOfChange is tcNothing and GroupLayer is
-      // false. WMS, GroupName, Legende, FreigabeWMS and FreigabeWFS are not carried over, and a
-      // clone of a subclass is a plain Thema.
-      Thema b = new Thema(Dateipfad);
-
-      b.Fachbereich = Fachbereich;
+      // The copy keeps the theme's class and all its values (a TbplusThema its layers and
+      // TBVersion); only TypeOfChange starts again at tcNothing.
+      Thema b = (Thema)MemberwiseClone();
+      b.TypeOfChange = ThemaChangeType.tcNothing;
       b.Gruppe = new string[Gruppe.Length];
       Gruppe.CopyTo(b.Gruppe, 0);
-      b.Layer = Layer;
-      b.Name = Name;
       b.PosGruppe = new int[PosGruppe.Length];
       PosGruppe.CopyTo(b.PosGruppe, 0);
-      b.PosThema = PosThema;
-      // The metadata node is shared by reference, so edits to it show in both themes.
-      b.xmlMetadata = xmlMetadata;
+      // The metadata node and the layer collection are shared by reference, so edits to them
+      // show in both themes.
       return b;
    }
 }

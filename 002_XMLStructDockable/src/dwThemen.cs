@@ -1,8 +1,13 @@
 using System;
 using System.Drawing;
+using System.IO;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
+using System.Collections.Generic;
+using System.Xml;
+using ESRI.ArcGIS.Carto;
 using ESRI.ArcGIS.Framework;
+using ESRI.ArcGIS.Geometry;
 using FBTree;
 
 namespace XMLStructDockable
@@ -41,6 +46,18 @@ namespace XMLStructDockable
             cmThema.Items.Add("Thema laden", null, delegate { LoadThema(tvThemen.SelectedNode); }).Tag = "thema";
             cmThema.Items.Add("Datenquellen aus Datei aktualisieren", null, delegate { UpdateThema(tvThemen.SelectedNode); }).Tag = "thema";
             cmThema.Items.Add("Themenbaum neu einlesen", null, delegate { FillTree(); });
+            cmThema.Items.Add(RasterMenu());
+            cmThema.Items.Add("Speichern", null, delegate { SaveThema(tvThemen.SelectedNode); }).Tag = "thema";
+            cmThema.Items.Add("Eingabemaske bearbeiten", null, delegate { Extern(tvThemen.SelectedNode, "maske"); }).Tag = "thema";
+            cmThema.Items.Add("Metadaten exportieren", null, delegate { Extern(tvThemen.SelectedNode, "export"); }).Tag = "thema";
+            cmThema.Items.Add("Metadaten importieren", null, delegate { Extern(tvThemen.SelectedNode, "import"); }).Tag = "thema";
+            cmThema.Items.Add("Metadaten des Fachbereichs exportieren", null, delegate { Extern(tvThemen.SelectedNode, "export"); }).Tag = "fb";
+            cmThema.Items.Add("Metadaten in den Fachbereich importieren", null, delegate { Extern(tvThemen.SelectedNode, "import"); }).Tag = "fb";
+            cmThema.Items.Add("Fachbereichsbaum exportieren (TBIMS)", null, delegate { ExportFachbereich(tvThemen.SelectedNode); }).Tag = "fb";
+            cmThema.Items.Add("Umbenennen", null, delegate { if (tvThemen.SelectedNode != null) tvThemen.SelectedNode.BeginEdit(); });
+            cmThema.Items.Add("Löschen", null, delegate { DeleteNode(tvThemen.SelectedNode); });
+            InitPflege();
+            cmThema.Items.Add("Fachbereich für den Web-Client veröffentlichen", null, delegate { PublishFachbereich(tvThemen.SelectedNode); }).Tag = "fb";
             cmThema.Opening += delegate
             {
                 object tag = tvThemen.SelectedNode == null ? null : tvThemen.SelectedNode.Tag;
@@ -194,5 +211,298 @@ namespace XMLStructDockable
             m_application = null;
         }
         #endregion
+
+        /// <summary>
+        /// Veröffentlicht die Themen des Fachbereichs für den Web-Client (ArcGISFunc.FB2AGS): Kartendokumente
+        /// in "sd" und das Protokoll TB4AGS.log im Exportverzeichnis (tbimsexport), die Einträge in der
+        /// Datenbank von ConnString.
+        /// </summary>
+        private void PublishFachbereich(TreeNode tn)
+        {
+            if (tn == null || !(tn.Tag is Fachbereich))
+                return;
+            try
+            {
+                Directory.CreateDirectory(Path.Combine(DockableWindow1Command.config.tbimsExport, "sd"));
+                ArcGISFunc.FB2AGS(tn);
+                MessageBox.Show("Fachbereich " + tn.Name + " veröffentlicht, siehe Protokoll " + ArcGISFunc.Logger.sLogFilePath, "Veröffentlichen");
+            }
+            catch (Exception ex)
+            {
+                Cursor.Current = Cursors.Default;
+                MessageBox.Show(ex.Message, "Fehler beim Veröffentlichen des Fachbereichs " + tn.Name);
+            }
+        }
+
+        #region Themenpflege: Speichern, Umstrukturieren (TreeAction), Export, externe Werkzeuge
+        /// <summary>
+        /// Bearbeiten im Baum: Umbenennen über die Beschriftung, Verschieben durch Ziehen, Kopieren
+        /// durch Ziehen mit Strg.
+        /// </summary>
+        private void InitPflege()
+        {
+            tvThemen.LabelEdit = true;
+            tvThemen.AllowDrop = true;
+            tvThemen.BeforeLabelEdit += delegate (object sender, NodeLabelEditEventArgs e) { e.CancelEdit = e.Node.Parent == null || !Allowed(e.Node, "rename"); };
+            // Den Text setzt RenameNode selbst, erst nachdem die Dateien geschrieben sind.
+            tvThemen.AfterLabelEdit += delegate (object sender, NodeLabelEditEventArgs e) { e.CancelEdit = true; if (e.Label != null) RenameNode(e.Node, e.Label.Trim()); };
+            tvThemen.ItemDrag += delegate (object sender, ItemDragEventArgs e)
+            {
+                TreeNode tn = e.Item as TreeNode;
+                if (tn != null && tn.Parent != null && !(tn.Tag is Fachbereich))
+                    tvThemen.DoDragDrop(tn, DragDropEffects.Move | DragDropEffects.Copy);
+            };
+            tvThemen.DragOver += delegate (object sender, DragEventArgs e)
+            {
+                e.Effect = !e.Data.GetDataPresent(typeof(TreeNode)) ? DragDropEffects.None : (e.KeyState & 8) == 8 ? DragDropEffects.Copy : DragDropEffects.Move;
+            };
+            tvThemen.DragDrop += delegate (object sender, DragEventArgs e)
+            {
+                MoveNode(e.Data.GetData(typeof(TreeNode)) as TreeNode, tvThemen.GetNodeAt(tvThemen.PointToClient(new Point(e.X, e.Y))), (e.KeyState & 8) == 8);
+            };
+        }
+
+        /// <summary>Der Fachbereich des Knotens (er selbst oder ein Vorfahr); null für die Wurzel.</summary>
+        private static Fachbereich FBOf(TreeNode tn)
+        {
+            while (tn != null && !(tn.Tag is Fachbereich))
+                tn = tn.Parent;
+            return tn == null ? null : (Fachbereich)tn.Tag;
+        }
+
+        /// <summary>Ob der Fachbereich des Knotens das Recht ("rename", "write", "delete") gewährt; sonst eine Meldung.</summary>
+        private static bool Allowed(TreeNode tn, string right)
+        {
+            Fachbereich fb = FBOf(tn);
+            if (fb != null && (right == "rename" ? fb.rename : right == "write" ? fb.write : fb.delete))
+                return true;
+            MessageBox.Show("Im Fachbereich " + (fb == null ? "" : fb.Name) + " fehlt das Recht \"" + right + "\".", "Keine Berechtigung", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            return false;
+        }
+
+        /// <summary>
+        /// Speichert das geladene Thema (ArcGISFunc.WriteXML) so, wie seine Layer jetzt in der Karte
+        /// sind: Titel, Sichtbarkeit, Feldeinstellungen, Auswahl, Geometrietyp; Beschriftung und
+        /// Rasterdarstellung liest WriteXML selbst aus den Kartenlayern.
+        /// </summary>
+        private void SaveThema(TreeNode tn)
+        {
+            TbplusThema th = tn == null ? null : tn.Tag as TbplusThema;
+            if (th == null || !Allowed(tn, "write"))
+                return;
+            if (th.TbplusLayers == null || th.TbplusLayers.Count == 0)
+            {
+                MessageBox.Show("Das Thema " + th.Name + " ist nicht geladen.", "Speichern");
+                return;
+            }
+            foreach (TbPlusLayer tbLayer in th.TbplusLayers)
+            {
+                ILayer lyr = tbLayer.agLayer;
+                if (lyr == null)
+                    continue;
+                tbLayer.Title = lyr.Name;
+                tbLayer.Visible = lyr.Visible;
+                ILayerFields lf = lyr as ILayerFields;
+                for (int i = 0; lf != null && i < lf.FieldCount; i++)
+                {
+                    if (tbLayer.FieldDefs == null)
+                        tbLayer.FieldDefs = new Dictionary<string, FieldDef>();
+                    FieldDef fDef;
+                    if (!tbLayer.FieldDefs.TryGetValue(lf.get_Field(i).Name, out fDef))
+                        tbLayer.FieldDefs[lf.get_Field(i).Name] = fDef = new FieldDef { Type = lf.get_Field(i).Type.ToString().Replace("esriFieldType", "") };
+                    fDef.Visible = lf.get_FieldInfo(i).Visible;
+                    fDef.Alias = lf.get_FieldInfo(i).Alias;
+                }
+                IFeatureLayer fl = lyr as IFeatureLayer;
+                if (fl == null || fl.FeatureClass == null)
+                    continue;
+                esriGeometryType geom = fl.FeatureClass.ShapeType;
+                tbLayer.GeometrieTyp = geom == esriGeometryType.esriGeometryPolygon ? "generic:polygon" : geom == esriGeometryType.esriGeometryPolyline ? "generic:line" : "generic:point";
+                IFeatureSelection sel = lyr as IFeatureSelection;
+                tbLayer.SelectionProps.IsSelectable = fl.Selectable;
+                tbLayer.SelectionProps.BufferDistance = sel.BufferDistance;
+                tbLayer.SelectionProps.UseSelSymbol = sel.SetSelectionSymbol;
+                tbLayer.SelectionProps.SelSymbol = sel.SelectionSymbol;
+                tbLayer.SelectionProps.SelColor = sel.SelectionColor;
+            }
+            ArcGISFunc.WriteXML(th);
+        }
+
+        /// <summary>
+        /// Benennt einen Fachbereich (atFBRename, auch in config.xml, damit seine Rechte bleiben), eine
+        /// Gruppe oder ein Thema (atEtrgRename) um und schreibt die geänderten Themendateien.
+        /// </summary>
+        private void RenameNode(TreeNode tn, string name)
+        {
+            if (tn == null || tn.Parent == null || name == "" || name == tn.Text)
+                return;
+            if (name.Contains("\\") || tn.Parent.Nodes.ContainsKey(name))
+            {
+                MessageBox.Show("Der Name \"" + name + "\" ist ungültig oder schon vergeben.", "Umbenennen");
+                return;
+            }
+            if (!Allowed(tn, "rename"))
+                return;
+            Fachbereich fb = tn.Tag as Fachbereich;
+            if (fb != null)
+            {
+                try
+                {
+                    XmlDocument xdoc = new XmlDocument();
+                    xdoc.XmlResolver = null;
+                    xdoc.Load(DockableWindow1Command.config.sConfigPath);
+                    foreach (XmlElement x in xdoc.SelectNodes("configuration/user/fachbereiche/fb[@name=" + FB2XML.XPathLiteral(fb.Name) + "]"))
+                        x.SetAttribute("name", name);
+                    xdoc.Save(DockableWindow1Command.config.sConfigPath);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message, "Fehler beim Umbenennen des Fachbereichs in " + DockableWindow1Command.config.sConfigPath);
+                    return;
+                }
+                fb.Name = name;
+            }
+            tn.Text = tn.Name = name;
+            new TreeAction(fb != null ? ActionType.atFBRename : ActionType.atEtrgRename, tn).Finish();
+        }
+
+        /// <summary>
+        /// Hängt ein Thema oder eine Gruppe an das Ziel (Gruppe, Fachbereich: als letzten Eintrag;
+        /// Thema: davor) und schreibt Pfad und Position der betroffenen Themen neu. Im selben
+        /// Fachbereich atEtrgMove; in einen anderen Fachbereich ziehen die Dateien in dessen
+        /// Standardverzeichnis um, mit copy entsteht dort eine Kopie unter der nächsten freien
+        /// Version (atEtrgCopy).
+        /// </summary>
+        private void MoveNode(TreeNode tn, TreeNode target, bool copy)
+        {
+            if (tn == null || target == null || tn.Parent == null || target.Parent == null || tn.Tag is Fachbereich)
+                return;
+            for (TreeNode t = target; t != null; t = t.Parent)
+                if (t == tn)
+                    return;
+            TreeNode parent = target.Tag is Thema ? target.Parent : target;
+            int index = target.Tag is Thema ? target.Index : parent.Nodes.Count;
+            Fachbereich fbTo = FBOf(parent);
+            bool otherFB = !fbTo.Equals(FBOf(tn));
+            if (!Allowed(parent, "write") || (otherFB && !copy && !Allowed(tn, "delete")))
+                return;
+            if ((copy || otherFB) && !Directory.Exists(fbTo.StdDir))
+            {
+                MessageBox.Show("Für den Fachbereich " + fbTo.Name + " ist kein gültiges Standardverzeichnis (stddir) eingetragen.", "Fehler beim Umstrukturieren des Baumes");
+                return;
+            }
+            TreeNode oldParent = tn.Parent;
+            TreeNode node = copy ? (TreeNode)tn.Clone() : tn;
+            if (!copy)
+            {
+                if (oldParent == parent && tn.Index < index)
+                    index--;
+                tn.RemoveMe();
+            }
+            parent.Nodes.Insert(index, node);
+            // CheckChanges gibt jedem Thema des Teilbaums einen eigenen Klon als Tag, so bleibt das Original einer Kopie unberührt.
+            TreeAction ta = new TreeAction(copy || otherFB ? ActionType.atEtrgCopy : ActionType.atEtrgMove, node, !copy);
+            ta.Combine(new TreeAction(ActionType.atEtrgMove, parent));
+            if (!copy && oldParent != parent)
+                ta.Combine(new TreeAction(ActionType.atEtrgMove, oldParent));
+            ta.Finish();
+            tvThemen.SelectedNode = node;
+        }
+
+        /// <summary>
+        /// Löscht nach Rückfrage die Themendateien (.xml, .sld) unter dem Knoten, nimmt ihn aus dem Baum
+        /// (Fachbereich: atFBDelete, Gruppe oder Thema: atEtrgDelete) und schreibt die Positionen der
+        /// übrigen Einträge neu.
+        /// </summary>
+        private void DeleteNode(TreeNode tn)
+        {
+            if (tn == null || tn.Parent == null || !Allowed(tn, "delete"))
+                return;
+            if (MessageBox.Show("\"" + tn.Text + "\" mit allen Themendateien löschen?", "Löschen", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
+                return;
+            ThemaCollection tc = new ThemaCollection();
+            FindThemes(tn, ref tc);
+            try
+            {
+                foreach (Thema th in tc)
+                {
+                    File.Delete(th.Dateipfad);
+                    File.Delete(Path.ChangeExtension(th.Dateipfad, ".sld"));
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, "Fehler beim Löschen");
+            }
+            TreeNode parent = tn.Parent;
+            tn.RemoveMe();
+            new TreeAction(tn.Tag is Fachbereich ? ActionType.atFBDelete : ActionType.atEtrgDelete, parent).Finish();
+        }
+
+        /// <summary>
+        /// Schreibt den Baum des Fachbereichs für den Web-Client (FB2XML.FBNodesExport) in das
+        /// Exportverzeichnis (tbimsexport), unter dem Dateinamen, den fb.lst dort nennt.
+        /// </summary>
+        private void ExportFachbereich(TreeNode tn)
+        {
+            Fachbereich fb = tn == null ? null : tn.Tag as Fachbereich;
+            if (fb == null)
+                return;
+            if (!fb.ExportTBIMS && tn.Name.ToLower() != "editiervorlagen")
+            {
+                MessageBox.Show("Der Fachbereich " + fb.Name + " ist nicht zum Export bestimmt (export=\"true\").", "Export");
+                return;
+            }
+            TreeNode root = new TreeNode();
+            root.Nodes.Add((TreeNode)tn.Clone());
+            try
+            {
+                FB2XML.save2Dir = DockableWindow1Command.config.tbimsExport;
+                FB2XML.FBNodesExport(root);
+                MessageBox.Show("Der Fachbereich " + fb.Name + " wurde nach " + FB2XML.save2Dir + " exportiert.", "Export");
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, "Fehler beim Export des Fachbereichs " + fb.Name);
+            }
+        }
+
+        /// <summary>
+        /// Die externen Werkzeuge (UseExternals): Eingabemaske einer Themendatei ("maske"),
+        /// Metadaten-Export und -Import ("export", "import") eines Themas oder eines Fachbereichs
+        /// (dessen Standardverzeichnis).
+        /// </summary>
+        private void Extern(TreeNode tn, string job)
+        {
+            Thema th = tn == null ? null : tn.Tag as Thema;
+            Fachbereich fb = tn == null ? null : tn.Tag as Fachbereich;
+            string path = th != null ? th.Dateipfad : fb != null ? fb.StdDir : null;
+            if (path == null || (job == "import" && !Allowed(tn, "write")))
+                return;
+            bool done = true;
+            if (job == "maske")
+                UseExternals.ShowTBEditierVorschrift(path);
+            else if (job == "export")
+                done = UseExternals.ExportMetadata(path);
+            else
+                done = th != null ? UseExternals.ImportThemaMetadata(path) : UseExternals.ImportFBMetadata(path);
+            if (!done)
+                MessageBox.Show("Der Metadatenaustausch (Ressources\\MetaAustausch.dll) ist nicht installiert.", "Metadaten");
+        }
+        #endregion
+
+        /// <summary>
+        /// Menü "Rasterdatenmanager": je Formular ein Eintrag. Die Formulare lesen ihre Verzeichnislisten
+        /// aus DockableWindow1Command.config (von FillTree geladen) und speichern sie beim Schließen.
+        /// </summary>
+        private ToolStripMenuItem RasterMenu()
+        {
+            ToolStripMenuItem menu = new ToolStripMenuItem("Rasterdatenmanager");
+            menu.DropDownItems.Add("Rasterdateien laden", null, delegate { new FrmLoadRasters().Show(); });
+            menu.DropDownItems.Add("Rasterdatenkatalog erzeugen", null, delegate { new FrmCreateCatalog().Show(); });
+            menu.DropDownItems.Add("Colormaps vereinheitlichen", null, delegate { new FrmUnifyColormapsRenderer().Show(); });
+            menu.DropDownItems.Add("Ansicht in Kacheln exportieren", null, delegate { new FrmKacheln().Show(); });
+            return menu;
+        }
     }
 }

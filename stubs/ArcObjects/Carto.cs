@@ -75,7 +75,13 @@ namespace ESRI.ArcGIS.Carto
     {
         IFeatureClass featureClass;
         readonly Dictionary<int, IFieldInfo> fieldInfos = new Dictionary<int, IFieldInfo>();
-        public IFeatureClass FeatureClass { get { return featureClass; } set { featureClass = value; SelectionSet = value is ITable ? new SelectionSetClass((ITable)value) : null; } }
+        public IFeatureClass FeatureClass { get { return featureClass; } set { featureClass = value; SelectionSet = value is ITable ? new SelectionSetClass((ITable)value) : null; if (value != null && ExpressionProperties.Expression == null) ExpressionProperties.Expression = "[" + DisplayField(value.Fields) + "]"; } }
+        // As in ArcMap, a new layer's display expression is its first text field, else its OID field.
+        static string DisplayField(IFields f)
+        {
+            var fields = Enumerable.Range(0, f.FieldCount).Select(f.get_Field).ToList();
+            return (fields.FirstOrDefault(x => x.Type == esriFieldType.esriFieldTypeString) ?? fields.FirstOrDefault(x => x.Type == esriFieldType.esriFieldTypeOID) ?? new FieldClass()).Name;
+        }
         public string DataSourceType { get; set; }
         public bool Selectable { get; set; } = true;
         public string DefinitionExpression { get; set; } = "";
@@ -127,7 +133,7 @@ namespace ESRI.ArcGIS.Carto
         {
             var bands = ds as IRasterBandCollection;
             if (bands != null && bands.Count >= 3) return new RasterRGBRendererClass();
-            if (bands != null && bands.Count > 0) { bool cm; bands.Item(0).HasColormap(out cm); if (cm) return new RasterUniqueValueRendererClass(); }
+            if (bands != null && bands.Count > 0) { bool cm; bands.Item(0).HasColormap(out cm); if (cm) return DataSourcesRaster.RasterFiles.UniqueValueRenderer(ds); }
             return new RasterStretchColorRampRendererClass();
         }
         public IRaster Raster { get; private set; }

@@ -1,8 +1,6 @@
-// Plain stand-in for ArcObjects' folder workspaces on real files: shapefiles and dBase tables (NetTopologySuite.IO.Esri.Shapefile), image files with their world files (System.Drawing).
+// Plain stand-in for ArcObjects' folder workspaces on real files: shapefiles and dBase tables (NetTopologySuite.IO.Esri.Shapefile), image files with their world files (RasterFiles.cs).
 using System;
 using System.Collections.Generic;
-using System.Drawing;
-using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using ESRI.ArcGIS.DataSourcesRaster;
@@ -219,21 +217,20 @@ namespace ESRI.ArcGIS.DataSourcesFile
 namespace ESRI.ArcGIS.DataSourcesRaster
 {
     // An image file as raster dataset: a paletted image is one band with its palette as colormap, any other three bands (RGB); the extent comes from the world file, else from the pixel size.
-    public static class RasterFiles
+    public static partial class RasterFiles
     {
         public static RasterDatasetClass Open(string file)
         {
             var ds = new RasterDatasetClass(file);
             int width, height;
-            using (Image img = Image.FromFile(file))
-            {
-                width = img.Width;
-                height = img.Height;
-                if ((img.PixelFormat & PixelFormat.Indexed) != 0)
-                    ds.Colormap = new RasterColormapClass { Colors = img.Palette.Entries.Select(c => c.R | c.G << 8 | c.B << 16).ToArray() };
-                else
-                    for (int i = 1; i < 3; i++) ds.bands.Add(new RasterBandClass(ds));
-            }
+            int[] palette;
+            ds.Pixels = ReadPixels(file, out width, out height, out palette);
+            ds.Width = width;
+            ds.Height = height;
+            if (palette != null)
+                ds.Colormap = new RasterColormapClass { Colors = palette };
+            for (int i = 1; i < ds.Pixels.Length; i++) ds.bands.Add(new RasterBandClass(ds));
+            ds.AttributeTable = ReadAttributeTable(file);
             // World file: cell width, two rotation terms, cell height (negative), centre of the upper left cell.
             double[] w = { 1, 0, 0, -1, 0.5, height - 0.5 };
             string ext = Path.GetExtension(file);

@@ -81,7 +81,8 @@ namespace ESRI.ArcGIS.Framework
         public IDocument Document { get; } = new MxDocumentClass();
         public int hWnd { get { var f = DockArea == null ? null : DockArea.FindForm(); return f != null && f.IsHandleCreated ? f.Handle.ToInt32() : 0; } }
         public IStatusBar StatusBar { get; } = new StatusBarClass();
-        public TemplatesClass Templates { get; } = new TemplatesClass();
+        // ArcMap's first template is the normal template of every new document.
+        public TemplatesClass Templates { get; } = new TemplatesClass { "Normal.mxt" };
         ITemplates IApplication.Templates { get { return Templates; } }
         // Host-facing: the control in which dockable windows are shown and the tool that receives the map's mouse events.
         public Control DockArea { get; set; }
@@ -89,8 +90,8 @@ namespace ESRI.ArcGIS.Framework
 
         // A new document starts with an empty map (the template's content is not read).
         public void NewDocument(bool selectTemplate, string templatePath) { ((MxDocumentClass)Document).Reset(); }
-        // There is no .mxd format here: the document only keeps the path it was saved to.
-        public void SaveAsDocument(string saveAsPath, bool saveAsCopy) { ((MxDocumentClass)Document).Path = saveAsPath; }
+        // Writes the document in a plain form of its own (DocumentFile); a copy leaves the document's path as it was.
+        public void SaveAsDocument(string saveAsPath, bool saveAsCopy) { DocumentFile.Save((MxDocumentClass)Document, saveAsPath); if (!saveAsCopy) ((MxDocumentClass)Document).Path = saveAsPath; }
 
         public IDockableWindow GetDockableWindow(UID id)
         {

@@ -255,7 +255,7 @@ namespace ESRI.ArcGIS.Geodatabase
     }
     public class FeatureClassNameClass : TableNameClass, IFeatureClassName { public esriGeometryType ShapeType { get; set; } }
 
-    // Raster datasets, rasters and bands (the pixel work is filled in later; here they keep their state).
+    // Raster datasets, rasters and bands: they keep their state; the pixel work on the file is in RasterFiles.cs.
     public interface IRasterDataset { string CompleteName { get; } IRaster CreateDefaultRaster(); }
     public interface IRasterDatasetEdit { void AlterColormap(IRasterColormap colormap); void DeleteColormap(); }
     public interface IRasterDatasetEdit2 : IRasterDatasetEdit { void BuildAttributeTable(); }
@@ -303,8 +303,8 @@ namespace ESRI.ArcGIS.Geodatabase
         public void ComputeStatsAndHist() { if (Histogram == null) Histogram = new RasterHistogramClass(); }
         public IRasterInfo RasterInfo { get { return ds.Info; } }
         public IPixelBlock CreatePixelBlock() { return new PixelBlockClass(ds.Info.BlockWidth, ds.Info.BlockHeight); }
-        public virtual void ReadBlock(int tx, int ty, int level, IPixelBlock block) { }
-        public virtual void WriteBlock(int tx, int ty, int level, IPixelBlock block) { }
+        public virtual void ReadBlock(int tx, int ty, int level, IPixelBlock block) { DataSourcesRaster.RasterFiles.ReadBlock(ds, ds.bands.IndexOf(this), tx, ty, block); }
+        public virtual void WriteBlock(int tx, int ty, int level, IPixelBlock block) { DataSourcesRaster.RasterFiles.WriteBlock(ds, ds.bands.IndexOf(this), tx, ty, block); }
     }
     public class EnumRasterBandClass : IEnumRasterBand
     {
@@ -322,16 +322,16 @@ namespace ESRI.ArcGIS.Geodatabase
         public IRasterColormap Colormap { get; set; }
         public ITable AttributeTable { get; set; }
         public RasterInfoClass Info { get; set; } = new RasterInfoClass();
+        // Pixels of the image file, one plane per band (RasterFiles.cs).
+        public byte[][] Pixels { get; set; }
+        public int Width { get; set; }
+        public int Height { get; set; }
         public IEnvelope Extent { get { return Info.Extent; } }
         public ISpatialReference SpatialReference { get; set; }
         public IRaster CreateDefaultRaster() { return new RasterClass(this); }
-        public void AlterColormap(IRasterColormap colormap) { Colormap = colormap; }
+        public void AlterColormap(IRasterColormap colormap) { Colormap = colormap; DataSourcesRaster.RasterFiles.Save(this); }
         public void DeleteColormap() { Colormap = null; }
-        public void BuildAttributeTable()
-        {
-            var fields = new FieldsClass { new FieldClass { Name = "OID", Type = esriFieldType.esriFieldTypeOID }, new FieldClass { Name = "Value", Type = esriFieldType.esriFieldTypeInteger }, new FieldClass { Name = "Count", Type = esriFieldType.esriFieldTypeDouble } };
-            AttributeTable = new TableClass("VAT", fields, null, esriDatasetType.esriDTTable);
-        }
+        public void BuildAttributeTable() { DataSourcesRaster.RasterFiles.BuildAttributeTable(this); }
         public int Count { get { return bands.Count; } }
         public IRasterBand Item(int index) { return bands[index]; }
         public IEnumRasterBand Bands { get { return new EnumRasterBandClass(bands); } }
@@ -340,7 +340,7 @@ namespace ESRI.ArcGIS.Geodatabase
         public void Delete() { if (System.IO.File.Exists(CompleteName)) System.IO.File.Delete(CompleteName); }
     }
 
-    public class RasterClass : IRaster2, IRasterBandCollection
+    public class RasterClass : IRaster2, IRasterBandCollection, IRasterProps
     {
         readonly RasterDatasetClass ds;
         public RasterClass(RasterDatasetClass dataset) { ds = dataset; }
@@ -348,7 +348,9 @@ namespace ESRI.ArcGIS.Geodatabase
         public ITable AttributeTable { get { return ds.AttributeTable; } }
         public int ToPixelColumn(double x) { return (int)Math.Floor((x - ds.Info.Origin.X) / ds.Info.CellSize.X); }
         public int ToPixelRow(double y) { return (int)Math.Floor((ds.Info.Origin.Y - y) / ds.Info.CellSize.Y); }
-        public virtual object GetPixelValue(int band, int column, int row) { return null; }
+        public virtual object GetPixelValue(int band, int column, int row) { return DataSourcesRaster.RasterFiles.PixelValue(ds, band, column, row); }
+        public int Width { get { return ds.Width; } }
+        public int Height { get { return ds.Height; } }
         public int Count { get { return ds.Count; } }
         public IRasterBand Item(int index) { return ds.Item(index); }
         public IEnumRasterBand Bands { get { return ds.Bands; } }

@@ -1,4 +1,4 @@
-// Plain stand-in for ArcObjects' Output: TIFF exporters that keep their settings (writing the image file is filled in later).
+// Plain stand-in for ArcObjects' Output: TIFF exporters that keep their settings; FinishExporting writes the image and its world file (RasterFiles.cs).
 using ESRI.ArcGIS.Display;
 using ESRI.ArcGIS.Geometry;
 
@@ -26,7 +26,7 @@ namespace ESRI.ArcGIS.Output
         public bool OutputWorldFile { get; set; }
         public bool ClipToGraphicExtent { get; set; }
         public virtual int StartExporting() { return 0; }
-        public virtual void FinishExporting() { }
+        public virtual void FinishExporting() { DataSourcesRaster.RasterFiles.Export(this); }
         public void Cleanup() { }
     }
     public class ExportTIFFClass : ExportTIFF { }

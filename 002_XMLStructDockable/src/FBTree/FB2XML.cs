@@ -43,8 +43,8 @@ namespace FBTree
             if (!ReadConfig(sConfigPath, User))
                 return 0;
 
-            if(FBNames != null && FBNames != "")
-                Fachbereiche = FBNames.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+            // Ohne Namen gelten wieder alle Fachbereiche (der Filter ist statisch).
+            Fachbereiche = string.IsNullOrEmpty(FBNames) ? null : FBNames.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
             ThemaCollection themen = new ThemaCollection();
             
