@@ -124,8 +124,7 @@ namespace Tests.AddIn
 				INSERT INTO eigentuemer VALUES ('A', '1', 'Müller, Bernd', 'Hauptstraße 5', '1/2'), ('A', '1', 'Müller, Anna', 'Hauptstraße 5', '1/2'),
 					('B', '2', 'Gemeinde Musterstadt', 'Rathausplatz 1', '1/1'), ('C', '2', 'Gemeinde Musterstadt', 'Rathausplatz 1', '1/1');");
 
-			// ArcGISFunc's application is static (first hook wins): a host of an earlier test may hold it
-			ArcGISFunc.m_application = null;
+			TestUtil.ResetAddIn();
 			if (DockableWindow1Command.config == null)
 				DockableWindow1Command.config = AppConfig.Load();
 			Dictionary<string, string> saved = DockableWindow1Command.config.Parameters;

@@ -5,9 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using System.Xml.Linq;
-using ArcMapHost;
 using ESRI.ArcGIS.Carto;
-using ESRI.ArcGIS.DataSourcesFile;
 using ESRI.ArcGIS.Geodatabase;
 using ESRI.ArcGIS.Geometry;
 using ESRI.ArcGIS.GISClient;
@@ -31,23 +29,20 @@ namespace Tests.AddIn
 				+ "<user name='*'><tree><dirs><dir>Themen</dir></dirs></tree><fachbereiche><fb name='Umwelt'><permissions><group name='leser' read='true'/></permissions></fb>"
 				+ "<fb name='Dienste'><permissions><group name='leser' read='true'/></permissions></fb></fachbereiche><groups><group name='leser'><user>"
 				+ Environment.UserName.ToLower() + "</user></group></groups><tbimsexport>" + Path.Combine(dir, "export") + "</tbimsexport></user></configuration>");
-			IFeatureWorkspace ws = (IFeatureWorkspace)new ShapefileWorkspaceFactoryClass().OpenFromFile(data, 0);
-			IFeatureClass fc = ws.CreateFeatureClass("brunnen", new FieldsClass { new FieldClass { Name = "FID", Type = esriFieldType.esriFieldTypeOID },
-				new FieldClass { Name = "Shape", Type = esriFieldType.esriFieldTypeGeometry, GeometryDef = new GeometryDefClass { GeometryType = esriGeometryType.esriGeometryPoint } },
-				new FieldClass { Name = "NAME", Type = esriFieldType.esriFieldTypeString, Length = 20 } }, null, null, esriFeatureType.esriFTSimple, "Shape", "");
+			IFeatureClass fc = TestUtil.PointShapefile(data, "brunnen");
 			IFeature f = fc.CreateFeature();
 			f.Shape = new PointClass(4500010, 5500010);
 			f.Store();
 			WMSConnectionNameClass.Services["http://127.0.0.1/test-wms"] = new WMSLayerDescriptionClass { Title = "Geobasis", Children = { new WMSLayerDescriptionClass { Name = "karten", Title = "Karten", Children = { new WMSLayerDescriptionClass { Name = "dgk5", Title = "DGK 5" } } } } };
 			AGSServerConnectionClass.Servers["http://127.0.0.1:6080/arcgis/services"] = new List<IAGSServerObjectName> { new AGSServerObjectNameClass { Name = "Geo/Karte", Type = "MapServer" } };
 
-			Theme(dir, "brunnen", @"Umwelt\Wasser\Brunnen", @"1\1", "<NamedLayer><Name>brunnen</Name><Title>Brunnen</Title><Active>True</Active><Visible>True</Visible>"
+			TestUtil.Theme(dir, "brunnen", @"Umwelt\Wasser\Brunnen", @"1\1", "<NamedLayer><Name>brunnen</Name><Title>Brunnen</Title><Active>True</Active><Visible>True</Visible>"
 				+ "<Source><Shape><Dir>" + data + "</Dir><File>brunnen.shp</File></Shape></Source><Table><Fields><Field Name='NAME' Visible='True' Type='String' Alias='Bezeichnung'/></Fields></Table>"
 				+ "<GIS><ArcView3/><ArcGIS/><Geomedia/></GIS></NamedLayer>");
 			File.WriteAllText(Path.Combine(dir, "Themen", "brunnen.sld"), "<StyledLayerDescriptor><NamedLayer><Name>brunnen</Name><UserStyle><FeatureTypeStyle>"
 				+ "<SemanticTypeIdentifier>generic:point</SemanticTypeIdentifier></FeatureTypeStyle></UserStyle></NamedLayer></StyledLayerDescriptor>");
-			Theme(dir, "grundkarte", @"Umwelt\Grundkarte", "2", Web("WMS='true'", "http://127.0.0.1/test-wms", "<Layer Name='dgk5' TOCPath='Karten£DGK 5'/>"));
-			Theme(dir, "karte", @"Dienste\Karte", "1", Web("WMS='false' AGS='true'", "http://127.0.0.1:6080/arcgis/rest/services/Geo/Karte/MapServer", "<Layer Name='0' TOCPath='Straßen'/><Layer Name='1' TOCPath='Gewässer'/>"));
+			TestUtil.Theme(dir, "grundkarte", @"Umwelt\Grundkarte", "2", Web("WMS='true'", "http://127.0.0.1/test-wms", "<Layer Name='dgk5' TOCPath='Karten£DGK 5'/>"));
+			TestUtil.Theme(dir, "karte", @"Dienste\Karte", "1", Web("WMS='false' AGS='true'", "http://127.0.0.1:6080/arcgis/rest/services/Geo/Karte/MapServer", "<Layer Name='0' TOCPath='Straßen'/><Layer Name='1' TOCPath='Gewässer'/>"));
 			return dir;
 		}
 
@@ -56,41 +51,24 @@ namespace Tests.AddIn
 			return "<NamedLayer " + type + "><MapUrl>" + url + "</MapUrl><Version/><SRS/><BackgroundColor/><Transparency/><Format/><Title>Karte</Title><Layers ListAllLayers='False'>" + layers + "</Layers></NamedLayer>";
 		}
 
-		static void Theme(string dir, string file, string treePath, string position, string layers)
-		{
-			File.WriteAllText(Path.Combine(dir, "Themen", file + ".xml"), "<?xml version='1.0' encoding='utf-8'?><LayerGroup Language='DE' Name='" + treePath.Split('\\').Last()
-				+ "' TreePath='" + treePath + "' Position='" + position + "' Layer='False' Group='False'>" + layers + "</LayerGroup>", System.Text.Encoding.UTF8);
-		}
-
 		/// <summary>Publishes the Fachbereich twice through the theme tree's menu entry in the host, checks the messages shown and the program folder, and deletes it.</summary>
 		static void PublishTwice(string dir, string fb, Action<List<string>> check)
 		{
-			string programDir = DockableWindow1Command.ProgramDir;
-			AppConfig config = DockableWindow1Command.config;
-			TestUtil.ResetAddIn();
-			DockableWindow1Command.ProgramDir = dir;
-			DockableWindow1Command.config = null;
 			ArcGISFunc.Logger = null;
 			ArcGISFunc.ConnString = null;
 			try
 			{
-				using (HostForm host = new HostForm())
+				TestUtil.WithThemeWindow(dir, (host, tv) =>
 				{
-					host.Show();
-					host.Click(host.Items[0]);
-					TreeView tv = (TreeView)host.DockArea.Controls.Cast<Control>().Single(c => c.Visible).Controls.Find("tvThemen", true).Single();
 					tv.SelectedNode = tv.Nodes[0].Nodes[fb];
 					ToolStripItem item = tv.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == "Fachbereich für den Web-Client veröffentlichen");
 					check(TestUtil.CloseDialogs(() => { item.PerformClick(); item.PerformClick(); }));
-				}
+				});
 			}
 			finally
 			{
-				DockableWindow1Command.ProgramDir = programDir;
-				DockableWindow1Command.config = config;
 				ArcGISFunc.Logger = null;
 				ArcGISFunc.ConnString = null;
-				Directory.Delete(dir, true);
 			}
 		}
 

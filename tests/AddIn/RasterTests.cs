@@ -44,26 +44,8 @@ namespace Tests.AddIn
 
 		static void WithHost(Action<HostForm, string> test)
 		{
-			string dir = Data(), programDir = DockableWindow1Command.ProgramDir;
-			AppConfig config = DockableWindow1Command.config;
-			TestUtil.ResetAddIn();
-			DockableWindow1Command.ProgramDir = dir;
-			DockableWindow1Command.config = null;
-			try
-			{
-				using (HostForm host = new HostForm())
-				{
-					host.Show();
-					host.Click(host.Items[0]);
-					test(host, dir);
-				}
-			}
-			finally
-			{
-				DockableWindow1Command.ProgramDir = programDir;
-				DockableWindow1Command.config = config;
-				Directory.Delete(dir, true);
-			}
+			string dir = Data();
+			TestUtil.WithThemeWindow(dir, (host, tv) => test(host, dir));
 		}
 
 		/// <summary>Opens a form from the theme tree's menu "Rasterdatenmanager".</summary>

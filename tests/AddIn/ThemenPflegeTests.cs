@@ -6,10 +6,8 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
-using ArcMapHost;
 using ESRI.ArcGIS.ArcMapUI;
 using ESRI.ArcGIS.Carto;
-using ESRI.ArcGIS.DataSourcesFile;
 using ESRI.ArcGIS.Display;
 using ESRI.ArcGIS.Geodatabase;
 using ESRI.ArcGIS.Geometry;
@@ -44,31 +42,6 @@ namespace Tests.AddIn
 			File.WriteAllText(path, "<?xml version='1.0' encoding='utf-8'?><LayerGroup Language='DE' Name='" + treePath.Split('\\').Last() + "' Fachbereich='" + treePath.Split('\\')[0]
 				+ "' TreePath='" + treePath + "' Position='" + position + "' Layer='True' Group='False' Date=''>" + layers + "</LayerGroup>");
 			return path;
-		}
-
-		static void WithHost(string dir, Action<HostForm, TreeView> test)
-		{
-			string programDir = DockableWindow1Command.ProgramDir;
-			AppConfig config = DockableWindow1Command.config;
-			DockableWindow1Command.ProgramDir = dir;
-			DockableWindow1Command.config = null;
-			TestUtil.ResetAddIn();
-			try
-			{
-				using (HostForm host = new HostForm())
-				{
-					host.Show();
-					host.Click(host.Items[0]);
-					Control window = host.DockArea.Controls.Cast<Control>().Single(c => c.Visible);
-					test(host, (TreeView)window.Controls.Find("tvThemen", true).Single());
-				}
-			}
-			finally
-			{
-				DockableWindow1Command.ProgramDir = programDir;
-				DockableWindow1Command.config = config;
-				Directory.Delete(dir, true);
-			}
 		}
 
 		static TreeNode Node(TreeView tv, string path)
@@ -126,10 +99,7 @@ namespace Tests.AddIn
 		{
 			string dir = ProgramDir("Kataster:read='true' write='true'"), data = Path.Combine(dir, "daten");
 			Directory.CreateDirectory(data);
-			IFeatureWorkspace ws = (IFeatureWorkspace)new ShapefileWorkspaceFactoryClass().OpenFromFile(data, 0);
-			IFeatureClass fc = ws.CreateFeatureClass("flst", new FieldsClass { new FieldClass { Name = "FID", Type = esriFieldType.esriFieldTypeOID },
-				new FieldClass { Name = "Shape", Type = esriFieldType.esriFieldTypeGeometry, GeometryDef = new GeometryDefClass { GeometryType = esriGeometryType.esriGeometryPoint } },
-				new FieldClass { Name = "NAME", Type = esriFieldType.esriFieldTypeString, Length = 20 } }, null, null, esriFeatureType.esriFTSimple, "Shape", "");
+			IFeatureClass fc = TestUtil.PointShapefile(data, "flst");
 			IFeature f = fc.CreateFeature();
 			f.Shape = new PointClass(4500010, 5500010);
 			f.Store();
@@ -144,7 +114,7 @@ namespace Tests.AddIn
 				+ "<GIS><ArcGIS><AutoLabel DisplayLabels='True'><AutoLabelClass Display='True' MaxScale='0' MinScale='0'><Text IsSimple='True'><Expression>[NAME]</Expression></Text></AutoLabelClass></AutoLabel></ArcGIS></GIS></NamedLayer>"
 				+ "<NamedLayer><Name>dgm</Name><Title>Höhen</Title><Visible>True</Visible>" + extent + "<Source><Image><Dir>" + data + "</Dir><File>dgm.png</File></Image></Source></NamedLayer>");
 
-			WithHost(dir, (host, tv) =>
+			TestUtil.WithThemeWindow(dir, (host, tv) =>
 			{
 				TreeNode node = Node(tv, @"Kataster\Basis\Flurstücke");
 				Menu(tv, node, "Thema laden");
@@ -193,7 +163,7 @@ namespace Tests.AddIn
 			string geb = Theme(dir, @"Kataster\geb", @"Kataster\Gebäude", "1"), flst = Theme(dir, @"Kataster\flst", @"Kataster\Flurstücke", "2");
 			string ortho = Theme(dir, @"Kataster\kat_ortho_1", @"Kataster\Basis\Ortho", @"3\1"), leitung = Theme(dir, @"Wasser\leitung", @"Wasser\Leitungen", "1");
 			File.WriteAllText(Path.Combine(dir, "Themen", "Wasser", "kat_ortho_2.xml"), "<belegt/>");
-			WithHost(dir, (host, tv) =>
+			TestUtil.WithThemeWindow(dir, (host, tv) =>
 			{
 				// the external tools: the native DLLs are absent here
 				Assert.Empty(TestUtil.CloseDialogs(() => Menu(tv, Node(tv, @"Kataster\Gebäude"), "Eingabemaske bearbeiten")));
@@ -255,7 +225,7 @@ namespace Tests.AddIn
 
 			// from the theme window: the menu entry of a Fachbereich exports that one
 			File.Delete(Path.Combine(export, "kataster.xml"));
-			WithHost(dir, (host, tv) =>
+			TestUtil.WithThemeWindow(dir, (host, tv) =>
 			{
 				Assert.Contains("exportiert", TestUtil.CloseDialogs(() => Menu(tv, Node(tv, "Kataster"), "Fachbereichsbaum exportieren (TBIMS)")).Single());
 				Assert.True(File.Exists(Path.Combine(export, "kataster.xml")));

@@ -6,10 +6,8 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
-using ArcMapHost;
 using ESRI.ArcGIS.ArcMapUI;
 using ESRI.ArcGIS.Carto;
-using ESRI.ArcGIS.DataSourcesFile;
 using ESRI.ArcGIS.Display;
 using ESRI.ArcGIS.esriSystem;
 using ESRI.ArcGIS.Geodatabase;
@@ -30,44 +28,13 @@ namespace Tests.AddIn
 			File.WriteAllText(Path.Combine(dir, "config.xml"), "<configuration><user name='*'><tree><dirs><dir>Themen</dir></dirs></tree><fachbereiche>"
 				+ "<fb name='Kataster'><permissions><group name='leser' read='true'/></permissions></fb><fb name='Wasser'><permissions><group name='andere' read='true'/></permissions></fb>"
 				+ "</fachbereiche><groups><group name='leser'><user>" + Environment.UserName.ToLower() + "</user></group><group name='andere'><user>niemand</user></group></groups></user></configuration>");
-			Theme(dir, "flst", @"Kataster\Flurstücke", "2");
-			Theme(dir, "geb", @"Kataster\Gebäude", "1");
-			Theme(dir, "ortho", @"Kataster\Basis\Ortho", @"3\1");
-			Theme(dir, "leitung", @"Wasser\Leitungen", "1");
-			Theme(dir, @"Fremd\a", @"Fremd\A", "1");
-			Theme(dir, @"Fremd\b", @"Fremd\B", "2");
+			TestUtil.Theme(dir, "flst", @"Kataster\Flurstücke", "2");
+			TestUtil.Theme(dir, "geb", @"Kataster\Gebäude", "1");
+			TestUtil.Theme(dir, "ortho", @"Kataster\Basis\Ortho", @"3\1");
+			TestUtil.Theme(dir, "leitung", @"Wasser\Leitungen", "1");
+			TestUtil.Theme(dir, @"Fremd\a", @"Fremd\A", "1");
+			TestUtil.Theme(dir, @"Fremd\b", @"Fremd\B", "2");
 			return dir;
-		}
-
-		static void Theme(string dir, string file, string treePath, string position, string layers = "")
-		{
-			File.WriteAllText(Path.Combine(dir, "Themen", file + ".xml"), "<?xml version='1.0' encoding='utf-8'?><LayerGroup Language='DE' Name='" + treePath.Split('\\').Last()
-				+ "' TreePath='" + treePath + "' Position='" + position + "' Layer='False' Group='False'>" + layers + "</LayerGroup>", System.Text.Encoding.UTF8);
-		}
-
-		/// <summary>Starts the host on the program folder's configuration and shows the theme window with its first toolbar button.</summary>
-		static void WithHost(string dir, Action<HostForm, TreeView> test)
-		{
-			string programDir = DockableWindow1Command.ProgramDir;
-			AppConfig config = DockableWindow1Command.config;
-			DockableWindow1Command.ProgramDir = dir;
-			DockableWindow1Command.config = null;
-			try
-			{
-				using (HostForm host = new HostForm())
-				{
-					host.Show();
-					host.Click(host.Items[0]);
-					Control window = host.DockArea.Controls.Cast<Control>().Single(c => c.Visible);
-					test(host, (TreeView)window.Controls.Find("tvThemen", true).Single());
-				}
-			}
-			finally
-			{
-				DockableWindow1Command.ProgramDir = programDir;
-				DockableWindow1Command.config = config;
-				Directory.Delete(dir, true);
-			}
 		}
 
 		static string Tree(TreeNode tn)
@@ -84,7 +51,7 @@ namespace Tests.AddIn
 		[Fact]
 		public void WindowShowsReadableFachbereicheInPositionOrder()
 		{
-			WithHost(ProgramDir(), (host, tv) =>
+			TestUtil.WithThemeWindow(ProgramDir(), (host, tv) =>
 			{
 				// Wasser may not be read, Fremd is configured for nobody: neither appears (no theme of Fremd either)
 				Assert.Equal("Themen(3)[Kataster(0)[Gebäude(0),Flurstücke(0),Basis(0)[Ortho(0)]]]", Tree(tv.Nodes.Cast<TreeNode>().Single()));
@@ -101,10 +68,7 @@ namespace Tests.AddIn
 			string dir = ProgramDir(), data = Path.Combine(dir, "daten");
 			Directory.CreateDirectory(data);
 			// a point shapefile written through the shapefile workspace
-			IFeatureWorkspace ws = (IFeatureWorkspace)new ShapefileWorkspaceFactoryClass().OpenFromFile(data, 0);
-			IFeatureClass fc = ws.CreateFeatureClass("punkte", new FieldsClass { new FieldClass { Name = "FID", Type = esriFieldType.esriFieldTypeOID },
-				new FieldClass { Name = "Shape", Type = esriFieldType.esriFieldTypeGeometry, GeometryDef = new GeometryDefClass { GeometryType = esriGeometryType.esriGeometryPoint } },
-				new FieldClass { Name = "NAME", Type = esriFieldType.esriFieldTypeString, Length = 20 } }, null, null, esriFeatureType.esriFTSimple, "Shape", "");
+			IFeatureClass fc = TestUtil.PointShapefile(data, "punkte");
 			foreach (string name in new[] { "Brunnen", "Quelle" })
 			{
 				IFeature f = fc.CreateFeature();
@@ -124,7 +88,7 @@ namespace Tests.AddIn
 			WMSConnectionNameClass.Services["http://127.0.0.1/test-wms"] = service;
 
 			string gis = "<SelectionProperties Selectable='false' StandardColor='false'/><GIS><ArcView3/><ArcGIS/><Geomedia/></GIS></NamedLayer>";
-			Theme(dir, "gemischt", @"Kataster\Gemischt", "3",
+			TestUtil.Theme(dir, "gemischt", @"Kataster\Gemischt", "3",
 				"<NamedLayer><Name>punkte</Name><Title>Punkte</Title><Active>True</Active><Visible>False</Visible>"
 				+ "<Extent EPSG='31468'><LowerLeft Xmin='4500000' Ymin='5500000'/><UpperRight Xmax='4500100' Ymax='5500050.5'/></Extent>"
 				+ "<Source><BrowseName/><Definition/><Shape><Dir>" + data + "</Dir><File>punkte.shp</File></Shape></Source>"
@@ -139,10 +103,10 @@ namespace Tests.AddIn
 				+ "<Transparency>30</Transparency><Format>image/png</Format><Title>DGK</Title><Layers ListAllLayers='False'><Layer Name='dgk5' TOCPath='Karten£DGK 5'/></Layers></NamedLayer>");
 			File.WriteAllText(Path.Combine(dir, "Themen", "gemischt.sld"), "<StyledLayerDescriptor><NamedLayer><Name>punkte</Name><UserStyle><FeatureTypeStyle>"
 				+ "<SemanticTypeIdentifier>generic:point</SemanticTypeIdentifier></FeatureTypeStyle></UserStyle></NamedLayer></StyledLayerDescriptor>");
-			Theme(dir, "defekt", @"Kataster\Defekt", "4", "<NamedLayer WMS='true'><MapUrl>keine-adresse</MapUrl><Version/><SRS/><BackgroundColor/><Transparency/><Format/>"
+			TestUtil.Theme(dir, "defekt", @"Kataster\Defekt", "4", "<NamedLayer WMS='true'><MapUrl>keine-adresse</MapUrl><Version/><SRS/><BackgroundColor/><Transparency/><Format/>"
 				+ "<Title>Defekt</Title><Layers ListAllLayers='True'/></NamedLayer>");
 
-			WithHost(dir, (host, tv) =>
+			TestUtil.WithThemeWindow(dir, (host, tv) =>
 			{
 				TreeNode node = tv.Nodes[0].Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == "Gemischt");
 				DoubleClick(tv, node);

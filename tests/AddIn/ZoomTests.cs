@@ -9,7 +9,6 @@ using ArcMapHost;
 using ESRI.ArcGIS.ArcMapUI;
 using ESRI.ArcGIS.Carto;
 using ESRI.ArcGIS.esriSystem;
-using ESRI.ArcGIS.Framework;
 using ESRI.ArcGIS.Geodatabase;
 using ESRI.ArcGIS.Geometry;
 using Npgsql;
@@ -23,7 +22,6 @@ namespace Tests.AddIn
 	{
 		readonly string dir = Path.Combine(Path.GetTempPath(), "zoomtests_" + Guid.NewGuid().ToString("N"));
 		readonly AppConfig oldConfig = DockableWindow1Command.config;
-		readonly IApplication oldApp = ArcGISFunc.m_application;
 		readonly AppConfig cfg;
 		HostForm host;
 		ZoomMappeShowDw window;
@@ -41,11 +39,9 @@ namespace Tests.AddIn
 		/// <summary>Starts the host (the add-in reads cfg) and shows the zoom window with the toolbar command.</summary>
 		void Start()
 		{
-			// The add-in keeps its windows in statics (one ArcMap per process): a new host starts without them
-			ZoomMappeSaveDwCommand.m_dockableWindow = dwAdresssucheCommand.m_dockableWindow = dwALBSuchenCommandNAS.m_dockableWindow = null;
+			TestUtil.ResetAddIn();
 			host = new HostForm();
 			host.Show();
-			ArcGISFunc.m_application = host.App;
 			host.Click(host.Items.Single(i => i.ProgID.EndsWith("ZoomMappeSaveDwCommand")));
 			window = (ZoomMappeShowDw)ZoomMappeSaveDwCommand.m_dockableWindow.UserData;
 		}
@@ -54,9 +50,8 @@ namespace Tests.AddIn
 		{
 			if (host != null)
 				host.Dispose();
-			ZoomMappeSaveDwCommand.m_dockableWindow = dwAdresssucheCommand.m_dockableWindow = dwALBSuchenCommandNAS.m_dockableWindow = null;
+			TestUtil.ResetAddIn();
 			DockableWindow1Command.config = oldConfig;
-			ArcGISFunc.m_application = oldApp;
 			Directory.Delete(dir, true);
 		}
 
