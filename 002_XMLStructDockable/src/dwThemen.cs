@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Collections.Generic;
@@ -254,11 +255,11 @@ namespace XMLStructDockable
             };
             tvThemen.DragOver += delegate (object sender, DragEventArgs e)
             {
-                e.Effect = !e.Data.GetDataPresent(typeof(TreeNode)) ? DragDropEffects.None : (e.KeyState & 8) == 8 ? DragDropEffects.Copy : DragDropEffects.Move;
+                e.Effect = !e.Data.GetDataPresent(typeof(TreeNode)) ? DragDropEffects.None : ((e.KeyState & 8) == 8 || (ModifierKeys & Keys.Control) == Keys.Control) ? DragDropEffects.Copy : DragDropEffects.Move;
             };
             tvThemen.DragDrop += delegate (object sender, DragEventArgs e)
             {
-                MoveNode(e.Data.GetData(typeof(TreeNode)) as TreeNode, tvThemen.GetNodeAt(tvThemen.PointToClient(new Point(e.X, e.Y))), (e.KeyState & 8) == 8);
+                MoveNode(e.Data.GetData(typeof(TreeNode)) as TreeNode, tvThemen.GetNodeAt(tvThemen.PointToClient(new Point(e.X, e.Y))), (e.KeyState & 8) == 8 || (ModifierKeys & Keys.Control) == Keys.Control);
             };
         }
 
@@ -301,6 +302,9 @@ namespace XMLStructDockable
                 if (lyr == null)
                     continue;
                 tbLayer.Title = lyr.Name;
+                // WriteXML schreibt für Web-Layer den Titel der Quelle
+                if (tbLayer.lyrSrc is WMSSource)
+                    ((WMSSource)tbLayer.lyrSrc).Title = lyr.Name;
                 tbLayer.Visible = lyr.Visible;
                 ILayerFields lf = lyr as ILayerFields;
                 for (int i = 0; lf != null && i < lf.FieldCount; i++)
@@ -459,7 +463,11 @@ namespace XMLStructDockable
             {
                 FB2XML.save2Dir = DockableWindow1Command.config.tbimsExport;
                 FB2XML.FBNodesExport(root);
-                MessageBox.Show("Der Fachbereich " + fb.Name + " wurde nach " + FB2XML.save2Dir + " exportiert.", "Export");
+                // FBNodesExport schreibt einen Fachbereich nur unter dem Dateinamen, den fb.lst ihm gibt
+                string file = tn.Name.ToLower() == "editiervorlagen" ? "editiervorlagen.xml" : File.ReadLines(Path.Combine(FB2XML.save2Dir, "fb.lst"))
+                    .Select(line => line.Split('=')).Where(line => line[0] == fb.Name).Select(line => line[1]).FirstOrDefault();
+                MessageBox.Show(file == null ? "Nichts exportiert: fb.lst in " + FB2XML.save2Dir + " hat keinen Eintrag für den Fachbereich " + fb.Name + "."
+                    : "Der Fachbereich " + fb.Name + " wurde nach " + Path.Combine(FB2XML.save2Dir, file) + " exportiert.", "Export");
             }
             catch (Exception ex)
             {

@@ -3,7 +3,8 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
-using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
 using ESRI.ArcGIS.ArcMapUI;
@@ -71,11 +72,41 @@ namespace Tests.AddIn
 			node.EndEdit(false);
 		}
 
-		/// <summary>Drops node on target as the mouse would, with Ctrl for a copy.</summary>
+		[DllImport("libX11.so.6")] static extern IntPtr XOpenDisplay(IntPtr name);
+		[DllImport("libX11.so.6")] static extern int XCloseDisplay(IntPtr display);
+		[DllImport("libX11.so.6")] static extern int XFlush(IntPtr display);
+		[DllImport("libX11.so.6")] static extern byte XKeysymToKeycode(IntPtr display, IntPtr keysym);
+		[DllImport("libXtst.so.6")] static extern int XTestFakeKeyEvent(IntPtr display, uint keycode, bool press, IntPtr delay);
+		[DllImport("libXtst.so.6")] static extern int XTestFakeButtonEvent(IntPtr display, uint button, bool press, IntPtr delay);
+		[DllImport("libXtst.so.6")] static extern int XTestFakeMotionEvent(IntPtr display, int screen, int x, int y, IntPtr delay);
+
+		/// <summary>Drags node onto target with the X server's mouse (XTest), Ctrl held for a copy: Mono gets the events as from a user.</summary>
 		static void Drag(TreeView tv, TreeNode node, TreeNode target, bool ctrl)
 		{
-			Point p = tv.PointToScreen(new Point(target.Bounds.X + 2, target.Bounds.Y + target.Bounds.Height / 2));
-			typeof(TreeView).GetMethod("OnDragDrop", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tv, new object[] { new DragEventArgs(new DataObject(node), ctrl ? 9 : 1, p.X, p.Y, DragDropEffects.All, DragDropEffects.Move) });
+			tv.FindForm().SetBounds(0, 0, 620, 460); // within xvfb-run's screen
+			Application.DoEvents();
+			Point from = tv.PointToScreen(new Point(node.Bounds.X + 4, node.Bounds.Y + node.Bounds.Height / 2)), to = tv.PointToScreen(new Point(target.Bounds.X + 4, target.Bounds.Y + target.Bounds.Height / 2));
+			bool done = false;
+			new Thread(() =>
+			{
+				IntPtr d = XOpenDisplay(IntPtr.Zero);
+				uint control = XKeysymToKeycode(d, (IntPtr)0xffe3);
+				Action<Func<int>> step = e => { e(); XFlush(d); Thread.Sleep(100); };
+				step(() => XTestFakeMotionEvent(d, -1, from.X, from.Y, IntPtr.Zero));
+				if (ctrl) step(() => XTestFakeKeyEvent(d, control, true, IntPtr.Zero));
+				step(() => XTestFakeButtonEvent(d, 1, true, IntPtr.Zero));
+				for (int i = 1; i <= 8; i++)
+					step(() => XTestFakeMotionEvent(d, -1, from.X + (to.X - from.X) * i / 8, from.Y + (to.Y - from.Y) * i / 8, IntPtr.Zero));
+				step(() => XTestFakeButtonEvent(d, 1, false, IntPtr.Zero));
+				if (ctrl) step(() => XTestFakeKeyEvent(d, control, false, IntPtr.Zero));
+				XCloseDisplay(d);
+				done = true;
+			}).Start();
+			for (int settle = 0; settle < 30; settle += done ? 1 : 0)
+			{
+				Application.DoEvents();
+				Thread.Sleep(10);
+			}
 		}
 
 		/// <summary>The named LayerGroup attributes of the theme file, joined by "|".</summary>
@@ -113,6 +144,8 @@ namespace Tests.AddIn
 				+ "<SelectionProperties Selectable='True' StandardColor='False'><SelectionColor RGBColor='255'/></SelectionProperties><Table><Fields><Field Name='NAME' Visible='True' Alias='Bezeichnung'/></Fields></Table>"
 				+ "<GIS><ArcGIS><AutoLabel DisplayLabels='True'><AutoLabelClass Display='True' MaxScale='0' MinScale='0'><Text IsSimple='True'><Expression>[NAME]</Expression></Text></AutoLabelClass></AutoLabel></ArcGIS></GIS></NamedLayer>"
 				+ "<NamedLayer><Name>dgm</Name><Title>Höhen</Title><Visible>True</Visible>" + extent + "<Source><Image><Dir>" + data + "</Dir><File>dgm.png</File></Image></Source></NamedLayer>");
+			Theme(dir, @"Kataster\karte", @"Kataster\Karte", "2", "<NamedLayer WMS='true'><MapUrl>http://127.0.0.1/test-wms</MapUrl><Version>1.1.1</Version><SRS>EPSG:31468</SRS>"
+				+ "<BackgroundColor TransparentBackground='False'/><Transparency>0</Transparency><Format>image/png</Format><Title>TK25 (WMS)</Title><Layers ListAllLayers='True'/></NamedLayer>");
 
 			TestUtil.WithThemeWindow(dir, (host, tv) =>
 			{
@@ -153,6 +186,15 @@ namespace Tests.AddIn
 				IElementCollection none;
 				flst.AnnotationProperties.QueryItem(0, out label, out none, out none);
 				Assert.Equal(new object[] { false, true, 1, "[NAME]" }, new object[] { flst.Visible, flst.DisplayAnnotation, flst.AnnotationProperties.Count, ((ILabelEngineLayerProperties)label).Expression });
+
+				// a web layer renamed in the map is saved and loaded under its new name
+				map.ClearLayers();
+				Menu(tv, Node(tv, @"Kataster\Karte"), "Thema laden");
+				map.get_Layer(0).Name = "Topokarte";
+				Menu(tv, Node(tv, @"Kataster\Karte"), "Speichern");
+				map.ClearLayers();
+				Menu(tv, Node(tv, @"Kataster\Karte"), "Thema laden");
+				Assert.Equal("Topokarte", map.get_Layer(0).Name);
 			});
 		}
 
@@ -179,7 +221,7 @@ namespace Tests.AddIn
 				Drag(tv, Node(tv, @"Kataster\Flurstücke"), Node(tv, @"Kataster\Basis"), false);
 				Assert.Equal(@"Kataster\Basis\Flurstücke|1\1 1\0", Attr(flst, "TreePath", "Position") + " " + Attr(ortho, "Position"));
 
-				// copy with Ctrl into Wasser: a new file under the next free version, the original stays
+				// copy with Ctrl into Wasser: a new file under the next free version, the original stays where it was
 				Drag(tv, Node(tv, @"Kataster\Basis\Ortho"), Node(tv, "Wasser"), true);
 				string copy = Path.Combine(dir, "Themen", "Wasser", "kat_ortho_3.xml");
 				Assert.Equal(@"Wasser|Wasser\\Ortho|\1 Kataster\Basis\Ortho \0", Attr(copy, "Fachbereich", "TreePath", "Position") + " " + Attr(ortho, "TreePath") + " " + Attr(leitung, "Position"));
@@ -227,8 +269,13 @@ namespace Tests.AddIn
 			File.Delete(Path.Combine(export, "kataster.xml"));
 			TestUtil.WithThemeWindow(dir, (host, tv) =>
 			{
-				Assert.Contains("exportiert", TestUtil.CloseDialogs(() => Menu(tv, Node(tv, "Kataster"), "Fachbereichsbaum exportieren (TBIMS)")).Single());
+				Assert.Contains(Path.Combine(export, "kataster.xml") + " exportiert", TestUtil.CloseDialogs(() => Menu(tv, Node(tv, "Kataster"), "Fachbereichsbaum exportieren (TBIMS)")).Single());
 				Assert.True(File.Exists(Path.Combine(export, "kataster.xml")));
+				// without its line in fb.lst nothing is written, and the message says why
+				File.Delete(Path.Combine(export, "kataster.xml"));
+				File.WriteAllLines(Path.Combine(export, "fb.lst"), new[] { "Wasser=wasser.xml" });
+				Assert.Contains("keinen Eintrag für den Fachbereich Kataster", TestUtil.CloseDialogs(() => Menu(tv, Node(tv, "Kataster"), "Fachbereichsbaum exportieren (TBIMS)")).Single());
+				Assert.False(File.Exists(Path.Combine(export, "kataster.xml")));
 			});
 		}
 	}
