@@ -343,7 +343,9 @@ namespace XMLStructDockable
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.FinalReleaseComObject(aLayerFactory);
+                // Ohne COM (Mono) ist die Fabrik ein gewöhnliches Objekt.
+                if (System.Runtime.InteropServices.Marshal.IsComObject(aLayerFactory))
+                    System.Runtime.InteropServices.Marshal.FinalReleaseComObject(aLayerFactory);
             }
             return fLay;
         }

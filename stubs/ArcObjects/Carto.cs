@@ -521,6 +521,13 @@ namespace ESRI.ArcGIS.Carto
     public interface IMapServerSublayer : ILayer { ILayerDescription LayerDescription { get; } }
     public interface IMapServerGroupLayer : ILayer, ICompositeLayer { }
     public interface ILayerDescription { int ID { get; } }
-    // Without a server here the factory creates no layers.
-    public class FeatureServerLayerFactoryClass : ILayerFactory { public IEnumLayer Create(object name) { return new EnumLayerClass(new ILayer[0]); } }
+    // A FeatureServer service of the catalog (GISClient.cs) gives one feature layer named after it, without features.
+    public class FeatureServerLayerFactoryClass : ILayerFactory
+    {
+        public IEnumLayer Create(object name)
+        {
+            var so = name as IAGSServerObjectName;
+            return new EnumLayerClass(so == null ? new ILayer[0] : new ILayer[] { new FeatureLayerClass { Name = so.Name, FeatureClass = new TableClass(so.Name, null, null, esriDatasetType.esriDTFeatureClass) } });
+        }
+    }
 }

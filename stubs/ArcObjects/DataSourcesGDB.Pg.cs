@@ -1,9 +1,14 @@
-// Plain stand-in for an ArcSDE database workspace on PostgreSQL: ExecuteSQL and the list of tables go to the database through Npgsql.
+// Plain stand-in for an ArcSDE database workspace on PostgreSQL: ExecuteSQL, the list of tables and opening a table go to the database through Npgsql.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Npgsql;
+using NetTopologySuite.IO;
+using ESRI.ArcGIS.DataSourcesFile;
 using ESRI.ArcGIS.esriSystem;
 using ESRI.ArcGIS.Geodatabase;
+using ESRI.ArcGIS.Geometry;
+using Nts = NetTopologySuite.Geometries;
 
 namespace ESRI.ArcGIS.DataSourcesGDB
 {
@@ -38,6 +43,52 @@ namespace ESRI.ArcGIS.DataSourcesGDB
             using (var r = new NpgsqlCommand("SELECT table_schema || '.' || table_name FROM information_schema.tables WHERE table_type = 'BASE TABLE' AND table_schema NOT IN ('pg_catalog', 'information_schema')", c).ExecuteReader())
                 while (r.Read()) names.Add(new TableNameClass { Name = database + "." + r.GetString(0) });
             return new EnumClass<IDatasetName>(names);
+        }
+
+        // A table (schema.table, also database.schema.table) is read into memory when opened: its columns are the fields; the first
+        // bytea column holds the shape as WKB (NetTopologySuite), which makes the table a feature class of the kind of its first shape.
+        public override ITable OpenTable(string name)
+        {
+            var parts = name.Split('.').ToList();
+            if (parts.Count == 3 && parts[0] == database) parts.RemoveAt(0);
+            var fields = new FieldsClass();
+            var values = new List<object[]>();
+            int shape = -1;
+            using (var c = Open())
+            using (var r = new NpgsqlCommand("SELECT * FROM " + string.Join(".", parts.Select(new NpgsqlCommandBuilder().QuoteIdentifier)), c).ExecuteReader())
+            {
+                for (int i = 0; i < r.FieldCount; i++)
+                {
+                    Type t = r.GetFieldType(i);
+                    if (t == typeof(byte[]) && shape < 0) shape = i;
+                    fields.Add(new FieldClass { Name = r.GetName(i), GeometryDef = i == shape ? new GeometryDefClass() : null,
+                        Type = i == shape ? esriFieldType.esriFieldTypeGeometry : t == typeof(int) || t == typeof(short) || t == typeof(long) ? esriFieldType.esriFieldTypeInteger
+                            : t == typeof(double) || t == typeof(float) || t == typeof(decimal) ? esriFieldType.esriFieldTypeDouble : esriFieldType.esriFieldTypeString });
+                }
+                while (r.Read())
+                {
+                    var v = new object[r.FieldCount];
+                    r.GetValues(v);
+                    values.Add(v);
+                }
+            }
+            var table = new TableClass(name, fields, this, shape < 0 ? esriDatasetType.esriDTTable : esriDatasetType.esriDTFeatureClass);
+            foreach (object[] v in values)
+            {
+                var row = (RowClass)table.CreateRow();
+                for (int i = 0; i < v.Length; i++)
+                    if (i != shape) row.set_Value(i, v[i]);
+                    else if (v[i] is byte[])
+                    {
+                        Nts.Geometry g = new WKBReader().Read((byte[])v[i]);
+                        if (table.ShapeType == esriGeometryType.esriGeometryNull)
+                            ((GeometryDefClass)fields.get_Field(shape).GeometryDef).GeometryType = g is Nts.Point ? esriGeometryType.esriGeometryPoint
+                                : g is Nts.MultiPoint ? esriGeometryType.esriGeometryMultipoint : g.Dimension == Nts.Dimension.Curve ? esriGeometryType.esriGeometryPolyline : esriGeometryType.esriGeometryPolygon;
+                        row.Shape = ShapefileTableClass.FromNts(g);
+                    }
+                row.Store();
+            }
+            return table;
         }
     }
 }

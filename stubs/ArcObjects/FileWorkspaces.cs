@@ -157,7 +157,7 @@ namespace ESRI.ArcGIS.DataSourcesFile
                 : t == esriGeometryType.esriGeometryPolyline ? NtsShapeType.PolyLine : NtsShapeType.Polygon;
         }
 
-        static IGeometry FromNts(Nts.Geometry g)
+        internal static IGeometry FromNts(Nts.Geometry g)
         {
             if (g == null || g.IsEmpty) return null;
             if (g is Nts.Point) return new PointClass(g.Coordinate.X, g.Coordinate.Y);

@@ -1,6 +1,7 @@
-// Plain stand-in for ArcObjects' GISClient: WMS connection names and descriptions, ArcGIS Server connections; no request leaves the machine.
+// Plain stand-in for ArcObjects' GISClient: WMS connection names and descriptions, ArcGIS Server connections with the services of a catalog file; no request leaves the machine.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using ESRI.ArcGIS.esriSystem;
 
@@ -58,15 +59,22 @@ namespace ESRI.ArcGIS.GISClient
         public IAGSServerObjectName Next() { return pos < items.Count ? items[pos++] : null; }
     }
     public interface IAGSServerConnection { IAGSEnumServerObjectName ServerObjectNames { get; } }
-    // The server objects are what the server would list: Objects, or those the host or a test registered for the connection's URL in Servers (none by default).
+    // The server objects are what the server lists: the lines of the catalog agsservices.txt beside this assembly,
+    // "<server URL ending in /services> <Folder/Name> <MapServer|FeatureServer>", whose URL is the connection's; none without it.
     public class AGSServerConnectionClass : IAGSServerConnection
     {
-        public static readonly Dictionary<string, List<IAGSServerObjectName>> Servers = new Dictionary<string, List<IAGSServerObjectName>>(StringComparer.OrdinalIgnoreCase);
         public IPropertySet ConnectionProperties { get; set; }
-        public readonly List<IAGSServerObjectName> Objects = new List<IAGSServerObjectName>();
         public IAGSEnumServerObjectName ServerObjectNames
         {
-            get { List<IAGSServerObjectName> l; return new AGSEnumServerObjectNameClass(Servers.TryGetValue(Convert.ToString(ConnectionProperties == null ? null : ConnectionProperties.GetProperty("URL")), out l) ? l : Objects); }
+            get
+            {
+                string url = Convert.ToString(ConnectionProperties == null ? null : ConnectionProperties.GetProperty("URL")).TrimEnd('/');
+                string catalog = Path.Combine(Path.GetDirectoryName(typeof(AGSServerConnectionClass).Assembly.Location), "agsservices.txt");
+                return new AGSEnumServerObjectNameClass(!File.Exists(catalog) ? new IAGSServerObjectName[0] : File.ReadAllLines(catalog)
+                    .Select(line => line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries))
+                    .Where(p => p.Length == 3 && string.Equals(p[0].TrimEnd('/'), url, StringComparison.OrdinalIgnoreCase))
+                    .Select(p => (IAGSServerObjectName)new AGSServerObjectNameClass { Name = p[1], Type = p[2] }));
+            }
         }
     }
     public interface IAGSServerConnectionFactory { IAGSServerConnection Open(IPropertySet connectionProperties, int hWnd); }

@@ -37,7 +37,7 @@ namespace ESRI.ArcGIS.DataSourcesRaster
                 if (map != null && tif.GetField(TiffTag.BITSPERSAMPLE)[0].ToInt() == 8)
                 {
                     ushort[] r = map[0].ToUShortArray(), g = map[1].ToUShortArray(), b = map[2].ToUShortArray();
-                    palette = Enumerable.Range(0, r.Length).Select(i => r[i] >> 8 | (g[i] >> 8) << 8 | (b[i] >> 8) << 16).ToArray();
+                    palette = Enumerable.Range(0, r.Length).Select(i => r[i] / 257 | (g[i] / 257) << 8 | (b[i] / 257) << 16).ToArray();
                     byte[] plane = new byte[width * height], line = new byte[tif.ScanlineSize()];
                     for (int y = 0; y < height; y++)
                     {

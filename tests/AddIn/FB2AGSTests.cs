@@ -19,7 +19,7 @@ namespace Tests.AddIn
 	{
 		static readonly string Schema = Path.Combine(Path.GetDirectoryName(typeof(ArcGISFunc).Assembly.Location), "sql", "fb2ags.sql");
 
-		/// <summary>A program folder whose config.xml names the database and the export folder "export"; Fachbereich Umwelt: a point shapefile and a WMS; Dienste: an ArcGIS Server service.</summary>
+		/// <summary>A program folder whose config.xml names the database and the export folder "export"; Fachbereich Umwelt: a point shapefile and a WMS; Dienste: an ArcGIS Server map service and feature service.</summary>
 		static string ProgramDir(string connString)
 		{
 			string dir = Path.Combine(Path.GetTempPath(), "fb2ags_" + Guid.NewGuid().ToString("N")), data = Path.Combine(dir, "daten");
@@ -34,7 +34,8 @@ namespace Tests.AddIn
 			f.Shape = new PointClass(4500010, 5500010);
 			f.Store();
 			WMSConnectionNameClass.Services["http://127.0.0.1/test-wms"] = new WMSLayerDescriptionClass { Title = "Geobasis", Children = { new WMSLayerDescriptionClass { Name = "karten", Title = "Karten", Children = { new WMSLayerDescriptionClass { Name = "dgk5", Title = "DGK 5" } } } } };
-			AGSServerConnectionClass.Servers["http://127.0.0.1:6080/arcgis/services"] = new List<IAGSServerObjectName> { new AGSServerObjectNameClass { Name = "Geo/Karte", Type = "MapServer" } };
+			// the ArcGIS Server's services: the stand-in's catalog beside its assembly
+			File.WriteAllText(Path.Combine(Path.GetDirectoryName(typeof(AGSServerConnectionClass).Assembly.Location), "agsservices.txt"), "http://127.0.0.1:6080/arcgis/services Geo/Karte MapServer\nhttp://127.0.0.1:6080/arcgis/services Geo/Punkte FeatureServer\n");
 
 			TestUtil.Theme(dir, "brunnen", @"Umwelt\Wasser\Brunnen", @"1\1", "<NamedLayer><Name>brunnen</Name><Title>Brunnen</Title><Active>True</Active><Visible>True</Visible>"
 				+ "<Source><Shape><Dir>" + data + "</Dir><File>brunnen.shp</File></Shape></Source><Table><Fields><Field Name='NAME' Visible='True' Type='String' Alias='Bezeichnung'/></Fields></Table>"
@@ -43,6 +44,7 @@ namespace Tests.AddIn
 				+ "<SemanticTypeIdentifier>generic:point</SemanticTypeIdentifier></FeatureTypeStyle></UserStyle></NamedLayer></StyledLayerDescriptor>");
 			TestUtil.Theme(dir, "grundkarte", @"Umwelt\Grundkarte", "2", Web("WMS='true'", "http://127.0.0.1/test-wms", "<Layer Name='dgk5' TOCPath='Karten£DGK 5'/>"));
 			TestUtil.Theme(dir, "karte", @"Dienste\Karte", "1", Web("WMS='false' AGS='true'", "http://127.0.0.1:6080/arcgis/rest/services/Geo/Karte/MapServer", "<Layer Name='0' TOCPath='Straßen'/><Layer Name='1' TOCPath='Gewässer'/>"));
+			TestUtil.Theme(dir, "punkte", @"Dienste\Punkte", "2", Web("WMS='false' AGS='true'", "http://127.0.0.1:6080/arcgis/rest/services/Geo/Punkte/FeatureServer", ""));
 			return dir;
 		}
 
@@ -132,7 +134,8 @@ namespace Tests.AddIn
 			string conn = Database("fb2ags_ags"), dir = ProgramDir(conn);
 			PublishTwice(dir, "Dienste", messages => Assert.Equal(2, messages.Count));
 			Assert.Equal(new[] { "Karte|0|0|", "Karte|1|1|" }, Rows(conn, "SELECT thema, idx, title, fieldinfos FROM layers ORDER BY idx"));
-			Assert.Equal(new[] { "Karte|ags_dynamic|http://127.0.0.1:6080/arcgis/rest/services/Geo/Karte/MapServer" }, Rows(conn, "SELECT name, type, link FROM agservices"));
+			Assert.Equal(new[] { "Karte|ags_dynamic|http://127.0.0.1:6080/arcgis/rest/services/Geo/Karte/MapServer", "Punkte|ags_dynamic|http://127.0.0.1:6080/arcgis/rest/services/Geo/Punkte/FeatureServer" },
+				Rows(conn, "SELECT name, type, link FROM agservices ORDER BY name"));
 		}
 
 		[Fact]

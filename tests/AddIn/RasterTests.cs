@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using System.Xml.Linq;
+using BitMiracle.LibTiff.Classic;
 using ArcMapHost;
 using ESRI.ArcGIS.ArcMapUI;
 using ESRI.ArcGIS.Carto;
@@ -30,6 +31,13 @@ namespace Tests.AddIn
 			Directory.CreateDirectory(Path.Combine(dir, "kacheln"));
 			Raster(dir, "pal1", 0, 3, 4, Pal1, (x, y) => (x + y) % 4);
 			Raster(dir, "pal2", 4, 3, 4, Pal2, (x, y) => (x + 2 * y) % 4);
+			// pal2's colour map as other programs write it: 16-bit values that are not multiples of 257 (grey 128 as 33096)
+			using (Tiff tif = Tiff.Open(Path.Combine(dir, "pal2.tif"), "r+"))
+			{
+				ushort[][] map = tif.GetField(TiffTag.COLORMAP).Take(3).Select(c => c.ToUShortArray().Select(v => (ushort)(v < 65535 ? v + 200 : v)).ToArray()).ToArray();
+				tif.SetField(TiffTag.COLORMAP, map[0], map[1], map[2]);
+				tif.RewriteDirectory();
+			}
 			Raster(dir, "rgb", 0, 6, 8, null, (x, y) => 10 * x, (x, y) => 20 * y, (x, y) => 7);
 			File.WriteAllText(Path.Combine(dir, "config.xml"), "<configuration><user name='*'><raster><srcDir>" + dir + "</srcDir><srcDir>" + Path.Combine(dir, "kacheln")
 				+ "</srcDir><destDir>" + Path.Combine(dir, "kat") + "</destDir></raster></user></configuration>");

@@ -132,28 +132,36 @@ namespace Tests.AddIn
 		}
 
 		[Fact]
-		public void DatabaseLayerGetsZoomsTableAndTrigger()
+		public void DatabaseThemeLoadsAndItsZoomFolderGetsZoomsTableAndTrigger()
 		{
-			Start();
 			string cs = TestUtil.FreshDatabase("zoomtests");
-			TestUtil.Execute(cs, "CREATE TABLE public.flurstueck (id int)");
-			IFeatureLayer lyr = AddPoints("Flurstueck", "Flur", 1000, 2000, "1");
-			IPropertySet props = new PropertySetClass();
-			foreach (string[] p in new[] { new[] { "SERVER", "127.0.0.1,5433" }, new[] { "DATABASE", "zoomtests" }, new[] { "USER", "postgres" }, new[] { "PASSWORD", "" } })
-				props.SetProperty(p[0], p[1]);
-			DBSource src = new DBSource { Connection = "127.0.0.1/zoomtests", Type = "PostgreSQL", Tables = new[] { "public.flurstueck" }, connectionProps = props };
-			// The loaded theme that holds the layer hangs in the theme browser's tree
-			TbplusThema th = new TbplusThema(Path.Combine(dir, "flst.xml")) { TbplusLayers = new TbPlusLayerCollection { new TbPlusLayer { agLayer = lyr, lyrSrc = src } } };
-			TreeView tree = new TreeView();
-			tree.Nodes.Add(new TreeNode("Flurstücke") { Tag = th });
-			((Control)host.App.GetDockableWindow(new UIDClass { Value = "{83377eb7-d83e-4b10-b877-ffc9dbb2ebeb}" }).UserData).Controls.Add(tree);
+			// the table as the README makes it: the shape as WKB in a bytea column (the point 1000, 2000)
+			TestUtil.Execute(cs, "CREATE TABLE public.flurstueck (id int, flur text, shape bytea); INSERT INTO public.flurstueck VALUES (1, '7', decode('01010000000000000000408f400000000000409f40', 'hex'))");
+			Directory.CreateDirectory(Path.Combine(dir, "Themen"));
+			File.WriteAllText(Path.Combine(dir, "Themen", "flst.xml"), "<LayerGroup Language='DE' Name='Flurstücke' Fachbereich='Kataster' TreePath='Kataster\\Flurstücke' Position='1' Layer='True' Group='False'>"
+				+ "<NamedLayer><Name>flurstueck</Name><Title>Flurstücke DB</Title><Visible>True</Visible><Source><Database DirectConnect='False'><Type>PostgreSQL</Type>"
+				+ "<Connection Authentication='DBMS' Version='SDE.Default'>127.0.0.1/zoomtests</Connection><ConnectionProperties SERVER='127.0.0.1,5433' DATABASE='zoomtests' USER='postgres' PASSWORD=''/>"
+				+ "<Tables>public.flurstueck</Tables><Geometry>shape</Geometry></Database></Source></NamedLayer></LayerGroup>");
+			cfg.lDirs.Add(Path.Combine(dir, "Themen"));
+			cfg.lFbs.Add(new Fachbereich("Kataster") { read = true });
+			Start();
+			// loaded from the theme browser: the table's rows with their values and shapes
+			host.Click(host.Items[0]);
+			TreeView tv = (TreeView)host.DockArea.Controls.Find("tvThemen", true).Single();
+			tv.SelectedNode = tv.Nodes[0].Nodes["Kataster"].Nodes["Flurstücke"];
+			Assert.Empty(TestUtil.CloseDialogs(() => tv.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == "Thema laden").PerformClick()));
+			host.RefreshState();
+			host.LayerList.SelectedIndex = 0;
+			IFeatureLayer lyr = (IFeatureLayer)((IMxDocument)host.App.Document).FocusMap.get_Layer(0);
+			IFeature f = lyr.FeatureClass.Search(null, false).NextFeature();
+			Assert.Equal(new object[] { "Flurstücke DB", esriGeometryType.esriGeometryPoint, "7", 1000.0, 2000.0 }, new object[] { lyr.Name, lyr.FeatureClass.ShapeType, f.get_Value(1), ((IPoint)f.Shape).X, ((IPoint)f.Shape).Y });
 
-			Assert.Equal(new[] { "Betrachtungsraum bezeichnen" }, Save("Kataster", f => { }));
+			Assert.Equal(new[] { "Betrachtungsraum bezeichnen" }, Save("Kataster", s => { }));
 			Assert.Equal("public.flurstueck", Load(cfg.dictZooms["Kataster"]).SelectSingleNode("//Database/Tables").InnerText);
-			TestUtil.Execute(cs, "INSERT INTO public.flurstueck VALUES (1)");
+			TestUtil.Execute(cs, "INSERT INTO public.flurstueck VALUES (2, '8', NULL)");
 			Assert.Equal("public.flurstueck", Scalar(cs, "SELECT srctable FROM public.zooms"));
 			// Saving again finds the zooms table ("<db>.public.zooms") and leaves it as it is
-			Assert.Equal(new[] { "Betrachtungsraum bezeichnen", "Betrachtungsraum überschreiben?" }, Save("Kataster", f => { }));
+			Assert.Equal(new[] { "Betrachtungsraum bezeichnen", "Betrachtungsraum überschreiben?" }, Save("Kataster", s => { }));
 			Assert.Equal(1L, Scalar(cs, "SELECT count(*) FROM pg_trigger WHERE tgname = 'trig_upd_zooms' AND tgrelid = 'public.flurstueck'::regclass"));
 		}
 
