@@ -52,11 +52,52 @@ namespace Tests
 			}
 		}
 
-		/// <summary>Writes Themen\file.xml of the program folder: a theme header (no Fachbereich attribute) with the given layers.</summary>
-		public static void Theme(string dir, string file, string treePath, string position, string layers = "")
+		/// <summary>Writes Themen\file.xml of the program folder (file may name a subfolder): a theme header with the given layers; returns its path.</summary>
+		public static string Theme(string dir, string file, string treePath, string position, string layers = "")
 		{
-			File.WriteAllText(Path.Combine(dir, "Themen", file + ".xml"), "<?xml version='1.0' encoding='utf-8'?><LayerGroup Language='DE' Name='" + treePath.Split('\\').Last()
-				+ "' TreePath='" + treePath + "' Position='" + position + "' Layer='False' Group='False'>" + layers + "</LayerGroup>", System.Text.Encoding.UTF8);
+			string path = Path.Combine(new[] { dir, "Themen" }.Concat(file.Split('\\')).ToArray()) + ".xml";
+			File.WriteAllText(path, "<?xml version='1.0' encoding='utf-8'?><LayerGroup Language='DE' Name='" + treePath.Split('\\').Last() + "' Fachbereich='" + treePath.Split('\\')[0]
+				+ "' TreePath='" + treePath + "' Position='" + position + "' Layer='True' Group='False' Date=''>" + layers + "</LayerGroup>");
+			return path;
+		}
+
+		/// <summary>A tree as text: each node's text, image index and children.</summary>
+		public static string Tree(TreeNode tn)
+		{
+			return tn.Text + "(" + tn.ImageIndex + ")" + (tn.Nodes.Count == 0 ? "" : "[" + string.Join(",", tn.Nodes.Cast<TreeNode>().Select(Tree)) + "]");
+		}
+
+		/// <summary>Starts and shows the host; while the add-in creates its windows, the loaded configuration has the given settings.</summary>
+		public static HostForm Host(Dictionary<string, string> settings)
+		{
+			ResetAddIn();
+			if (DockableWindow1Command.config == null)
+				DockableWindow1Command.config = AppConfig.Load();
+			Dictionary<string, string> saved = DockableWindow1Command.config.Parameters;
+			DockableWindow1Command.config.Parameters = new Dictionary<string, string>(saved);
+			foreach (KeyValuePair<string, string> kv in settings)
+				DockableWindow1Command.config.Parameters[kv.Key] = kv.Value;
+			HostForm host;
+			try { host = new HostForm(); }
+			finally { DockableWindow1Command.config.Parameters = saved; }
+			host.Show();
+			return host;
+		}
+
+		/// <summary>The map's extent: xmin, ymin, xmax, ymax.</summary>
+		public static double[] Extent(HostForm host)
+		{
+			ESRI.ArcGIS.Geometry.IEnvelope e = ((ESRI.ArcGIS.ArcMapUI.IMxDocument)host.App.Document).ActiveView.Extent;
+			return new[] { e.XMin, e.YMin, e.XMax, e.YMax };
+		}
+
+		/// <summary>Calls a static member of ArcGISFunc; ref arguments come back in the array.</summary>
+		public static object Call(string name, params object[] args)
+		{
+			System.Reflection.MethodInfo m = typeof(ArcGISFunc).GetMethods(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)
+				.Single(x => x.Name == name && x.GetParameters().Length == args.Length);
+			try { return m.Invoke(null, args); }
+			catch (System.Reflection.TargetInvocationException e) { throw e.InnerException; }
 		}
 
 		/// <summary>An empty point shapefile with the fields FID, Shape and NAME (text of 20) in the folder.</summary>

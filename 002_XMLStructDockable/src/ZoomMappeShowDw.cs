@@ -18,7 +18,6 @@ namespace XMLStructDockable
     public class ZoomMappeShowDw : UserControl, IDockableWindowDef
     {
         private IApplication m_application;
-        private string zoomMappeName = "";
         private Dictionary<string, IEnvelope> dictExtents = new Dictionary<string, IEnvelope>();
         private Label lblZooms;
         private ListBox lbZooms;
@@ -44,11 +43,10 @@ namespace XMLStructDockable
         }
 
         /// <summary>
-        /// Übernimmt Name und Ausschnitte der geöffneten Zoommappe und listet die Ausschnitte.
+        /// Übernimmt die Ausschnitte der geöffneten Zoommappe und listet sie unter ihrem Namen.
         /// </summary>
         public void Init(string name, Dictionary<string, IEnvelope> extents)
         {
-            zoomMappeName = name;
             dictExtents = extents;
             lblExtents.Text = "Ausschnitte der Zoommappe " + name + ":";
             lbExtents.Items.Clear();

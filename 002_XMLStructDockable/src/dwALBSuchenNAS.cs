@@ -242,9 +242,7 @@ namespace XMLStructDockable
                 int idx = featureLayer.FeatureClass.FindField("FLSTID");
                 if (idx < 0)
                     continue;
-                IQueryFilter filter = new QueryFilterClass();
-                filter.WhereClause = "FLSTID = '" + flstId.Replace("'", "''") + "'";
-                IFeatureCursor cursor = featureLayer.FeatureClass.Search(filter, false);
+                IFeatureCursor cursor = featureLayer.FeatureClass.Search(null, false);
                 for (IFeature feature = cursor.NextFeature(); feature != null; feature = cursor.NextFeature())
                 {
                     if (Convert.ToString(feature.get_Value(idx)) == flstId)

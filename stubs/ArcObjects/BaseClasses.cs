@@ -7,10 +7,9 @@ namespace ESRI.ArcGIS.ADF.BaseClasses
 {
     public abstract class BaseCommand : ICommand
     {
-        protected string m_category, m_caption, m_message, m_toolTip, m_name, m_helpFile;
+        protected string m_category, m_caption, m_message, m_toolTip, m_name;
         protected Bitmap m_bitmap;
         protected bool m_enabled = true, m_checked;
-        protected int m_helpID;
 
         public virtual string Caption { get { return m_caption; } }
         public virtual string Category { get { return m_category; } }
@@ -20,7 +19,6 @@ namespace ESRI.ArcGIS.ADF.BaseClasses
         public virtual string Name { get { return m_name; } }
         public virtual string Tooltip { get { return m_toolTip; } }
         public virtual int Bitmap { get { return m_bitmap == null ? 0 : m_bitmap.GetHbitmap().ToInt32(); } }
-        public virtual int HelpContextID { get { return m_helpID; } }
         public abstract void OnCreate(object hook);
         public abstract void OnClick();
     }
@@ -34,10 +32,6 @@ namespace ESRI.ArcGIS.ADF.BaseClasses
         public virtual void OnMouseDown(int Button, int Shift, int X, int Y) { }
         public virtual void OnMouseMove(int Button, int Shift, int X, int Y) { }
         public virtual void OnMouseUp(int Button, int Shift, int X, int Y) { }
-        public virtual void OnDblClick() { }
-        public virtual void OnKeyDown(int keyCode, int Shift) { }
-        public virtual void OnKeyUp(int keyCode, int Shift) { }
-        public virtual bool OnContextMenu(int X, int Y) { return false; }
         public virtual void Refresh(int hDC) { }
         public virtual bool Deactivate() { return true; }
     }

@@ -320,9 +320,9 @@ namespace ESRI.ArcGIS.Carto
         public double AnnotationMinimumScale { get; set; }
     }
 
-    public enum esriOverposterPointPlacementMethod { esriAroundPoint = 0, esriOnTopPoint = 1, esriSpecifiedAngles = 2, esriRotationField = 3, esriAroundVertices = 4 }
-    public enum esriOverposterPolygonPlacementMethod { esriAlwaysHorizontal = 0, esriAlwaysStraight = 1, esriMixedStrategy = 2 }
-    public enum esriLabelRotationType { esriRotateLabelGeographic = 0, esriRotateLabelArithmetic = 1, esriRotateLabelAV3 = 2, esriRotateLabelRadians = 3 }
+    public enum esriOverposterPointPlacementMethod { esriAroundPoint, esriOnTopPoint, esriSpecifiedAngles, esriRotationField, esriAroundVertices }
+    public enum esriOverposterPolygonPlacementMethod { esriAlwaysHorizontal, esriAlwaysStraight, esriMixedStrategy }
+    public enum esriLabelRotationType { esriRotateLabelGeographic, esriRotateLabelArithmetic, esriRotateLabelAV3, esriRotateLabelRadians }
     public interface IPointPlacementPriorities { int AboveCenter { get; set; } int AboveLeft { get; set; } int AboveRight { get; set; } int BelowCenter { get; set; } int BelowLeft { get; set; } int BelowRight { get; set; } int CenterLeft { get; set; } int CenterRight { get; set; } }
     public class PointPlacementPrioritiesClass : IPointPlacementPriorities { public int AboveCenter { get; set; } = 2; public int AboveLeft { get; set; } = 2; public int AboveRight { get; set; } = 1; public int BelowCenter { get; set; } = 3; public int BelowLeft { get; set; } = 3; public int BelowRight { get; set; } = 2; public int CenterLeft { get; set; } = 3; public int CenterRight { get; set; } = 2; }
     public interface ILineLabelPlacementPriorities
@@ -387,8 +387,6 @@ namespace ESRI.ArcGIS.Carto
         IndexedProperty<int, ILayer> Layer { get; }
         IEnumLayer get_Layers(UID uid, bool recursive);
         void AddLayer(ILayer layer);
-        void DeleteLayer(ILayer layer);
-        void MoveLayer(ILayer layer, int toIndex);
         void ClearLayers();
         void ClearMapSurrounds();
         void ClearSelection();
@@ -417,7 +415,7 @@ namespace ESRI.ArcGIS.Carto
         public MapClass()
         {
             extent.PutCoords(0, 0, DisplayTransformationClass.Width, DisplayTransformationClass.Height);
-            display = new ScreenDisplayClass(new DisplayTransformationClass(() => Extent, e => Extent = e));
+            display = new ScreenDisplayClass(new DisplayTransformationClass(() => Extent));
         }
         public List<IStandaloneTable> StandaloneTables { get; } = new List<IStandaloneTable>();
         public void AddStandaloneTable(IStandaloneTable table) { StandaloneTables.Add(table); }
@@ -440,8 +438,6 @@ namespace ESRI.ArcGIS.Carto
             if (SpatialReference == null) SpatialReference = layer.SpatialReference;
             if (layers.Count == 1 && !layer.AreaOfInterest.IsEmpty) { RecalcFullExtent(); Extent = FullExtent; }
         }
-        public void DeleteLayer(ILayer layer) { layers.Remove(layer); }
-        public void MoveLayer(ILayer layer, int toIndex) { if (layers.Remove(layer)) layers.Insert(Math.Min(Math.Max(toIndex, 0), layers.Count), layer); }
         public void ClearLayers() { layers.Clear(); }
         public void ClearMapSurrounds() { }
         public void ClearSelection() { foreach (var fs in layers.OfType<IFeatureSelection>()) fs.Clear(); }

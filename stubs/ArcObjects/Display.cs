@@ -35,9 +35,9 @@ namespace ESRI.ArcGIS.Display
         }
     }
 
-    public enum esriSimpleFillStyle { esriSFSSolid = 0, esriSFSNull = 1, esriSFSHorizontal = 2, esriSFSVertical = 3, esriSFSForwardDiagonal = 4, esriSFSBackwardDiagonal = 5, esriSFSCross = 6, esriSFSDiagonalCross = 7 }
-    public enum esriSimpleLineStyle { esriSLSSolid = 0, esriSLSDash = 1, esriSLSDot = 2, esriSLSDashDot = 3, esriSLSDashDotDot = 4, esriSLSNull = 5, esriSLSInsideFrame = 6 }
-    public enum esriSimpleMarkerStyle { esriSMSCircle = 0, esriSMSSquare = 1, esriSMSCross = 2, esriSMSX = 3, esriSMSDiamond = 4 }
+    public enum esriSimpleFillStyle { }
+    public enum esriSimpleLineStyle { }
+    public enum esriSimpleMarkerStyle { }
 
     public interface ISymbol { }
     public interface IFillSymbol : ISymbol { IColor Color { get; set; } ILineSymbol Outline { get; set; } }
@@ -104,13 +104,13 @@ namespace ESRI.ArcGIS.Display
         public ILineSymbol Outline { get; set; }
     }
 
-    public enum esriMaskStyle { esriMSNone = 0, esriMSHalo = 1 }
+    public enum esriMaskStyle { esriMSNone, esriMSHalo }
     public interface IMask { IFillSymbol MaskSymbol { get; set; } double MaskSize { get; set; } esriMaskStyle MaskStyle { get; set; } }
 
-    public enum esriTextHorizontalAlignment { esriTHALeft = 0, esriTHACenter = 1, esriTHARight = 2, esriTHAFull = 3 }
-    public enum esriTextVerticalAlignment { esriTVATop = 0, esriTVACenter = 1, esriTVABaseline = 2, esriTVABottom = 3 }
-    public enum esriTextPosition { esriTPNormal = 0, esriTPSuperscript = 1, esriTPSubscript = 2 }
-    public enum esriTextCase { esriTCNormal = 0, esriTCLowercase = 1, esriTCAllCaps = 2, esriTCSmallCaps = 3 }
+    public enum esriTextHorizontalAlignment { esriTHALeft, esriTHACenter, esriTHARight, esriTHAFull }
+    public enum esriTextVerticalAlignment { esriTVATop, esriTVACenter, esriTVABaseline, esriTVABottom }
+    public enum esriTextPosition { esriTPNormal, esriTPSuperscript, esriTPSubscript }
+    public enum esriTextCase { esriTCNormal, esriTCLowercase, esriTCAllCaps, esriTCSmallCaps }
 
     public interface ITextSymbol : ISymbol
     {
@@ -164,15 +164,14 @@ namespace ESRI.ArcGIS.Display
 
     public struct tagRECT { public int left, top, right, bottom; }
 
-    public interface IDisplayTransformation { double Resolution { get; set; } IEnvelope VisibleBounds { get; set; } IPoint ToMapPoint(int x, int y); void FromMapPoint(IPoint mapPoint, out int x, out int y); }
+    public interface IDisplayTransformation { double Resolution { get; set; } IPoint ToMapPoint(int x, int y); void FromMapPoint(IPoint mapPoint, out int x, out int y); }
     // Maps a fixed device frame of Width x Height pixels linearly onto the view's current extent (y grows downwards on the device).
     public class DisplayTransformationClass : IDisplayTransformation
     {
         public const int Width = 800, Height = 600;
-        readonly Func<IEnvelope> getExtent; readonly Action<IEnvelope> setExtent;
-        public DisplayTransformationClass(Func<IEnvelope> getExtent, Action<IEnvelope> setExtent) { this.getExtent = getExtent; this.setExtent = setExtent; }
+        readonly Func<IEnvelope> getExtent;
+        public DisplayTransformationClass(Func<IEnvelope> getExtent) { this.getExtent = getExtent; }
         public double Resolution { get; set; } = 96;
-        public IEnvelope VisibleBounds { get { return getExtent(); } set { setExtent(value); } }
         public IPoint ToMapPoint(int x, int y)
         {
             IEnvelope e = getExtent();

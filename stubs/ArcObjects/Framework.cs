@@ -25,14 +25,12 @@ namespace ESRI.ArcGIS.Framework
     public class StatusBarClass : IStatusBar
     {
         readonly Dictionary<int, string> messages = new Dictionary<int, string>();
-        int max, step;
         public string get_Message(int pane) { string m; return messages.TryGetValue(pane, out m) ? m : ""; }
         public void set_Message(int pane, string message) { messages[pane] = message; }
-        public void ShowProgressBar(string message, int min, int max, int step, bool onePanel) { this.max = max; this.step = step; ProgressPosition = min; ProgressBarVisible = true; set_Message(0, message); }
-        public void StepProgressBar() { ProgressPosition = Math.Min(max, ProgressPosition + step); }
+        public void ShowProgressBar(string message, int min, int max, int step, bool onePanel) { ProgressBarVisible = true; set_Message(0, message); }
+        public void StepProgressBar() { }
         public void HideProgressBar() { ProgressBarVisible = false; }
         public bool ProgressBarVisible { get; private set; }
-        public int ProgressPosition { get; private set; }
     }
 
     public interface IApplication

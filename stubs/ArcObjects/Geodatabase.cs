@@ -7,10 +7,10 @@ using ESRI.ArcGIS.Geometry;
 
 namespace ESRI.ArcGIS.Geodatabase
 {
-    public enum esriFieldType { esriFieldTypeInteger = 1, esriFieldTypeDouble = 3, esriFieldTypeString = 4, esriFieldTypeOID = 6, esriFieldTypeGeometry = 7, esriFieldTypeBlob = 8, esriFieldTypeRaster = 9 }
-    public enum esriDatasetType { esriDTAny = 1, esriDTFeatureClass = 5, esriDTTable = 10, esriDTRasterDataset = 12 }
-    public enum esriFeatureType { esriFTSimple = 1 }
-    public enum esriSpatialRelEnum { esriSpatialRelIntersects = 1 }
+    public enum esriFieldType { esriFieldTypeInteger, esriFieldTypeDouble, esriFieldTypeString, esriFieldTypeOID, esriFieldTypeGeometry, esriFieldTypeBlob, esriFieldTypeRaster }
+    public enum esriDatasetType { esriDTAny, esriDTFeatureClass, esriDTTable }
+    public enum esriFeatureType { esriFTSimple }
+    public enum esriSpatialRelEnum { esriSpatialRelIntersects }
 
     public interface IField { string Name { get; } string AliasName { get; } esriFieldType Type { get; } int Length { get; } IGeometryDef GeometryDef { get; } }
     public interface IFieldEdit : IField { string Name_2 { set; } string AliasName_2 { set; } esriFieldType Type_2 { set; } int Length_2 { set; } IGeometryDef GeometryDef_2 { set; } }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace ESRI.ArcGIS.Geometry
 {
-    public enum esriGeometryType { esriGeometryNull = 0, esriGeometryPoint = 1, esriGeometryMultipoint = 2, esriGeometryPolyline = 3, esriGeometryPolygon = 4 }
+    public enum esriGeometryType { esriGeometryNull, esriGeometryPoint, esriGeometryMultipoint, esriGeometryPolyline, esriGeometryPolygon }
 
     public interface ISpatialReference { int FactoryCode { get; } }
     public interface IProjectedCoordinateSystem : ISpatialReference { }

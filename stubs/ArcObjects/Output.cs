@@ -4,7 +4,7 @@ using ESRI.ArcGIS.Geometry;
 
 namespace ESRI.ArcGIS.Output
 {
-    public enum esriExportImageType { esriExportImageTypeTrueColor = 1, esriExportImageTypeCMYK = 4 }
+    public enum esriExportImageType { esriExportImageTypeTrueColor, esriExportImageTypeCMYK }
     public interface IExport { double Resolution { get; set; } IEnvelope PixelBounds { get; set; } string ExportFileName { get; set; } string Filter { get; } int StartExporting(); void FinishExporting(); void Cleanup(); }
     public interface IExportTIFF { bool GeoTiff { get; set; } }
     public interface IExportImage { esriExportImageType ImageType { get; set; } IColor BackgroundColor { get; set; } }

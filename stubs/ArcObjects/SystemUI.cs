@@ -8,7 +8,6 @@ namespace ESRI.ArcGIS.SystemUI
         string Category { get; }
         bool Checked { get; }
         bool Enabled { get; }
-        int HelpContextID { get; }
         string Message { get; }
         string Name { get; }
         string Tooltip { get; }
@@ -20,10 +19,6 @@ namespace ESRI.ArcGIS.SystemUI
     {
         int Cursor { get; }
         bool Deactivate();
-        bool OnContextMenu(int x, int y);
-        void OnDblClick();
-        void OnKeyDown(int keyCode, int shift);
-        void OnKeyUp(int keyCode, int shift);
         void OnMouseDown(int button, int shift, int x, int y);
         void OnMouseMove(int button, int shift, int x, int y);
         void OnMouseUp(int button, int shift, int x, int y);

@@ -39,7 +39,7 @@ namespace ESRI.ArcGIS.esriSystem
 
     public interface ITrackCancel { }
 
-    public enum esriJobStatus { esriJobSucceeded = 4, esriJobFailed = 5 }
+    public enum esriJobStatus { esriJobSucceeded, esriJobFailed }
 
     // CreateObject by ProgID or GUID: looks for the class carrying that [ProgId] or [Guid] in the loaded assemblies.
     public static class ComRegistry

@@ -45,7 +45,7 @@ namespace Tests.AddIn
 					Assert.Equal("Altdorf", details["gemarkung"]);
 					Assert.Equal("Hauptstraße", details["strasse"]);
 					Assert.Equal(new[] { "Müller, Anna", "Müller, Bernd" }, Texts(w, "lvEigentuemer"));
-					Assert.Equal(new double[] { 0, 0, 100, 100 }, Extent(host));
+					Assert.Equal(new double[] { 0, 0, 100, 100 }, TestUtil.Extent(host));
 
 					// A parcel clicked in the map is not zoomed to again when chosen in the result
 					SetExtent(host, 0, 0, 200, 150);
@@ -53,7 +53,7 @@ namespace Tests.AddIn
 					ClickAt(host, 75, 75);
 					result.SelectedIndex = 1;
 					Assert.Equal("B", Details(w)["flstid"]);
-					Assert.Equal(new double[] { 0, 0, 200, 150 }, Extent(host));
+					Assert.Equal(new double[] { 0, 0, 200, 150 }, TestUtil.Extent(host));
 
 					// Owner kind: only parcels with an owner of that kind
 					((ComboBox)w.Controls["cbEigentuemerart"]).SelectedIndex = 2;
@@ -124,15 +124,7 @@ namespace Tests.AddIn
 				INSERT INTO eigentuemer VALUES ('A', '1', 'Müller, Bernd', 'Hauptstraße 5', '1/2'), ('A', '1', 'Müller, Anna', 'Hauptstraße 5', '1/2'),
 					('B', '2', 'Gemeinde Musterstadt', 'Rathausplatz 1', '1/1'), ('C', '2', 'Gemeinde Musterstadt', 'Rathausplatz 1', '1/1');");
 
-			TestUtil.ResetAddIn();
-			if (DockableWindow1Command.config == null)
-				DockableWindow1Command.config = AppConfig.Load();
-			Dictionary<string, string> saved = DockableWindow1Command.config.Parameters;
-			DockableWindow1Command.config.Parameters = new Dictionary<string, string>(saved) { ["DBTyp"] = "PostgreSQL", ["Server"] = "127.0.0.1", ["Port"] = port, ["Database"] = database, ["User"] = "postgres", ["Password"] = "", ["FLSTLayer"] = "Flurstücke" };
-			HostForm host;
-			try { host = new HostForm(); }
-			finally { DockableWindow1Command.config.Parameters = saved; }
-			host.Show();
+			HostForm host = TestUtil.Host(new Dictionary<string, string> { ["DBTyp"] = "PostgreSQL", ["Server"] = "127.0.0.1", ["Port"] = port, ["Database"] = database, ["User"] = "postgres", ["Password"] = "", ["FLSTLayer"] = "Flurstücke" });
 			w = (dwALBSuchenNAS)dwALBSuchenCommandNAS.m_dockableWindow.UserData;
 
 			FieldsClass fields = new FieldsClass { new FieldClass { Name = "OBJECTID", Type = esriFieldType.esriFieldTypeOID },
@@ -171,12 +163,6 @@ namespace Tests.AddIn
 			IEnvelope e = new EnvelopeClass();
 			e.PutCoords(xmin, ymin, xmax, ymax);
 			((IMxDocument)host.App.Document).ActiveView.Extent = e;
-		}
-
-		private static double[] Extent(HostForm host)
-		{
-			IEnvelope e = ((IMxDocument)host.App.Document).ActiveView.Extent;
-			return new[] { e.XMin, e.YMin, e.XMax, e.YMax };
 		}
 
 		private static string[] Texts(Control w, string name)

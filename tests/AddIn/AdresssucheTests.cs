@@ -2,12 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using ArcMapHost;
-using ESRI.ArcGIS.ArcMapUI;
 using ESRI.ArcGIS.Framework;
-using ESRI.ArcGIS.Geometry;
 using XMLStructDockable;
 using Xunit;
 
@@ -39,15 +36,15 @@ namespace Tests.AddIn
 
 				orte.SelectedIndex = 1;
 				Assert.Equal(new[] { "Am Markt", "Bahnhofstraße" }, Texts(strassen));
-				Assert.Equal(new double[] { 3000, 5000, 3400, 5300 }, Extent(host));
+				Assert.Equal(new double[] { 3000, 5000, 3400, 5300 }, TestUtil.Extent(host));
 
 				strassen.SelectedIndex = 1;
 				Assert.Equal(new[] { "2", "10" }, Texts(hausnr));
-				Assert.Equal(new double[] { 3100, 5100, 3200, 5200 }, Extent(host));
+				Assert.Equal(new double[] { 3100, 5100, 3200, 5200 }, TestUtil.Extent(host));
 
 				// The house number centres the map on its point, keeping the street's scale
 				hausnr.SelectedIndex = 1;
-				Assert.Equal(new double[] { 3130, 5110, 3230, 5210 }, Extent(host));
+				Assert.Equal(new double[] { 3130, 5110, 3230, 5210 }, TestUtil.Extent(host));
 
 				// Another place: its own streets, no house numbers left over
 				orte.SelectedIndex = 0;
@@ -72,15 +69,7 @@ namespace Tests.AddIn
 		/// <summary>A host whose address window reads the given database and port from the configuration.</summary>
 		private static HostForm Host(string database, string port, out dwAdresssuche w)
 		{
-			TestUtil.ResetAddIn();
-			if (DockableWindow1Command.config == null)
-				DockableWindow1Command.config = AppConfig.Load();
-			Dictionary<string, string> saved = DockableWindow1Command.config.Parameters;
-			DockableWindow1Command.config.Parameters = new Dictionary<string, string>(saved) { ["server"] = "127.0.0.1", ["port"] = port, ["database"] = database, ["user"] = "postgres", ["password"] = "" };
-			HostForm host;
-			try { host = new HostForm(); }
-			finally { DockableWindow1Command.config.Parameters = saved; }
-			host.Show();
+			HostForm host = TestUtil.Host(new Dictionary<string, string> { ["server"] = "127.0.0.1", ["port"] = port, ["database"] = database, ["user"] = "postgres", ["password"] = "" });
 			w = (dwAdresssuche)dwAdresssucheCommand.m_dockableWindow.UserData;
 			return host;
 		}
@@ -88,12 +77,6 @@ namespace Tests.AddIn
 		private static string[] Texts(ListBox lb)
 		{
 			return lb.Items.Cast<object>().Select(o => o.ToString()).ToArray();
-		}
-
-		private static double[] Extent(HostForm host)
-		{
-			IEnvelope e = ((IMxDocument)host.App.Document).ActiveView.Extent;
-			return new[] { e.XMin, e.YMin, e.XMax, e.YMax };
 		}
 	}
 }

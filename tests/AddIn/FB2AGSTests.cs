@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using ESRI.ArcGIS.Carto;
@@ -148,17 +147,12 @@ namespace Tests.AddIn
 			ArcGISFunc.Logger = new LogFile { sLogFilePath = Path.GetTempFileName() };
 			try
 			{
-				Call("DBConnect", conn, false);
-				Call("WriteLayerInfo2DB", "Netz", 0, lyr, "");
+				TestUtil.Call("DBConnect", conn, false);
+				TestUtil.Call("WriteLayerInfo2DB", "Netz", 0, lyr, "");
 			}
 			finally { File.Delete(ArcGISFunc.Logger.sLogFilePath); ArcGISFunc.Logger = null; ArcGISFunc.conn.Close(); }
 			Assert.Equal(new[] { "Netz|[{\"name\":\"leitung.art\",\"alias\":\"leitung.art\"},{\"name\":\"leitung.dn\",\"alias\":\"netz.leitung.dn\"}]|${LEITUNG.ART}" },
 				Rows(conn, "SELECT thema, fieldinfos, maptips FROM layers"));
-		}
-
-		static object Call(string name, params object[] args)
-		{
-			return typeof(ArcGISFunc).GetMethod(name, BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, args);
 		}
 	}
 }

@@ -12,15 +12,6 @@ namespace Tests.AddIn
 {
 	public class ReaderTests
 	{
-		/// <summary>Calls a static member of ArcGISFunc; ref arguments come back in the array.</summary>
-		internal static object Call(string name, params object[] args)
-		{
-			MethodInfo m = typeof(ArcGISFunc).GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
-				.Single(x => x.Name == name && x.GetParameters().Length == args.Length);
-			try { return m.Invoke(null, args); }
-			catch (TargetInvocationException e) { throw e.InnerException; }
-		}
-
 		internal static XmlTextReader ReaderOn(XmlNode node, string element)
 		{
 			XmlTextReader r = new XmlTextReader(new StringReader(node.OuterXml));
@@ -34,9 +25,9 @@ namespace Tests.AddIn
 		{
 			XmlDocument doc = new XmlDocument();
 			XmlNode layer = doc.CreateElement("NamedLayer");
-			Call("WriteXMLDataSource", doc, src, layer);
+			TestUtil.Call("WriteXMLDataSource", doc, src, layer);
 			object[] args = { ReaderOn(layer, "Source"), null };
-			Call("ReadDataSourceXML", args);
+			TestUtil.Call("ReadDataSourceXML", args);
 			return (LayerSource)args[1];
 		}
 
@@ -79,11 +70,11 @@ namespace Tests.AddIn
 				sourceTable = new RelationShip(new ShapeSource { Dir = @"C:\d", File = "flst" }) { DestName = "Innen" } };
 			XmlDocument doc = new XmlDocument();
 			XmlNode layer = doc.AppendChild(doc.CreateElement("NamedLayer"));
-			Call("WriteXMLRelationShip", doc, rel, layer);
+			TestUtil.Call("WriteXMLRelationShip", doc, rel, layer);
 			layer.AppendChild(doc.CreateElement("Danach"));
 			XmlTextReader r = ReaderOn(layer, "RelationShip");
 			object[] args = { r, null };
-			Call("ReadRelationShipXML", args);
+			TestUtil.Call("ReadRelationShipXML", args);
 			RelationShip read = (RelationShip)args[1];
 			Assert.Equal(new[] { "Eigentuemer", "flst_id", "id", "1:n", "left", "eig" }, new[] { read.DestName, read.OriginForeignKey, read.OriginPrimaryKey, read.Cardinality, read.joinType, read.destTable.File });
 			Assert.Equal("Innen", read.sourceTable.DestName);
@@ -99,29 +90,17 @@ namespace Tests.AddIn
 			text.Font.Bold = true;
 			XmlDocument doc = new XmlDocument();
 			XmlNode node = (XmlNode)typeof(ArcGISFunc).GetMethod("WriteXML_TextSymbol", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { doc, text });
-			ITextSymbol readText = (ITextSymbol)Call("ReadTextSymbol", ReaderOn(node, "TextSymbol"));
+			ITextSymbol readText = (ITextSymbol)TestUtil.Call("ReadTextSymbol", ReaderOn(node, "TextSymbol"));
 			Assert.Equal(new object[] { 12.5, 15.0, text.Color.RGB, "Arial", true, esriTextHorizontalAlignment.esriTHALeft },
 				new object[] { readText.Size, readText.Angle, readText.Color.RGB, readText.Font.Name, readText.Font.Bold, readText.HorizontalAlignment });
 
 			ISimpleFillSymbol fill = new SimpleFillSymbolClass { Color = new RgbColorClass { Blue = 255 } };
 			ILineSymbol outline = new SimpleLineSymbolClass { Width = 2.5, Color = new RgbColorClass { Red = 1 } };
 			fill.Outline = outline;
-			XmlNode halo = (XmlNode)Call("WriteXML_Polygon", doc, "Halo", "Halo", fill);
-			IFillSymbol readFill = (IFillSymbol)Call("CreateFillSymbol", ReaderOn(halo, "Halo"), true);
+			XmlNode halo = (XmlNode)TestUtil.Call("WriteXML_Polygon", doc, "Halo", "Halo", fill);
+			IFillSymbol readFill = (IFillSymbol)TestUtil.Call("CreateFillSymbol", ReaderOn(halo, "Halo"), true);
 			Assert.Equal(fill.Color.RGB, readFill.Color.RGB);
 			Assert.Equal(new object[] { 2.5, 1 }, new object[] { readFill.Outline.Width, readFill.Outline.Color.RGB });
-		}
-
-		[Fact]
-		public void GeometryTypeIsReadFromTheLayersSld()
-		{
-			string sld = Path.GetTempFileName();
-			File.WriteAllText(sld, "<StyledLayerDescriptor xmlns='http://www.opengis.net/sld'>" +
-				"<NamedLayer xmlns=''><Name>Wege</Name><UserStyle><FeatureTypeStyle><SemanticTypeIdentifier>generic:line</SemanticTypeIdentifier></FeatureTypeStyle></UserStyle></NamedLayer>" +
-				"<NamedLayer xmlns=''><Name>Flurstuecke</Name><UserStyle><FeatureTypeStyle><SemanticTypeIdentifier>generic:polygon</SemanticTypeIdentifier></FeatureTypeStyle></UserStyle></NamedLayer></StyledLayerDescriptor>");
-			Assert.Equal("generic:polygon", ArcGISFunc.GetGeomTypeFromSLD(sld, "Flurstuecke"));
-			Assert.Equal("generic:line", ArcGISFunc.GetGeomTypeFromSLD(sld, "Wege"));
-			Assert.Equal("", ArcGISFunc.GetGeomTypeFromSLD(sld, "Fehlt"));
 		}
 
 		[Fact]

@@ -37,25 +37,12 @@ namespace Tests.AddIn
 			return dir;
 		}
 
-		static string Theme(string dir, string file, string treePath, string position, string layers = "")
-		{
-			string path = Path.Combine(new[] { dir, "Themen" }.Concat(file.Split('\\')).ToArray()) + ".xml";
-			File.WriteAllText(path, "<?xml version='1.0' encoding='utf-8'?><LayerGroup Language='DE' Name='" + treePath.Split('\\').Last() + "' Fachbereich='" + treePath.Split('\\')[0]
-				+ "' TreePath='" + treePath + "' Position='" + position + "' Layer='True' Group='False' Date=''>" + layers + "</LayerGroup>");
-			return path;
-		}
-
 		static TreeNode Node(TreeView tv, string path)
 		{
 			TreeNode tn = tv.Nodes[0];
 			foreach (string name in path.Split('\\'))
 				tn = tn.Nodes[name];
 			return tn;
-		}
-
-		static string Tree(TreeNode tn)
-		{
-			return tn.Text + (tn.Nodes.Count == 0 ? "" : "[" + string.Join(",", tn.Nodes.Cast<TreeNode>().Select(Tree)) + "]");
 		}
 
 		static void Menu(TreeView tv, TreeNode node, string text)
@@ -138,13 +125,13 @@ namespace Tests.AddIn
 				bmp.Save(Path.Combine(data, "dgm.png"), ImageFormat.Png);
 			File.WriteAllLines(Path.Combine(data, "dgm.pgw"), new[] { "10", "0", "0", "-10", "4500005", "5500015" });
 			string extent = "<Extent EPSG='31468'><LowerLeft Xmin='4500000' Ymin='5500000'/><UpperRight Xmax='4500040' Ymax='5500020.5'/></Extent>";
-			string file = Theme(dir, @"Kataster\flst", @"Kataster\Basis\Flurstücke", @"1\2",
+			string file = TestUtil.Theme(dir, @"Kataster\flst", @"Kataster\Basis\Flurstücke", @"1\2",
 				"<NamedLayer><Name>flst</Name><Title>Flurstücke</Title><Visible>True</Visible>" + extent + "<Source><Shape><Dir>" + data + "</Dir><File>flst.shp</File></Shape></Source>"
 				+ "<RelationShip><DestName>eigentuemer</DestName><Source><dBase><Dir>" + data + "</Dir><File>eig.dbf</File></dBase></Source><OriginForeignKey>FLST</OriginForeignKey><JoinType>esriLeftOuterJoin</JoinType></RelationShip>"
 				+ "<SelectionProperties Selectable='True' StandardColor='False'><SelectionColor RGBColor='255'/></SelectionProperties><Table><Fields><Field Name='NAME' Visible='True' Alias='Bezeichnung'/></Fields></Table>"
 				+ "<GIS><ArcGIS><AutoLabel DisplayLabels='True'><AutoLabelClass Display='True' MaxScale='0' MinScale='0'><Text IsSimple='True'><Expression>[NAME]</Expression></Text></AutoLabelClass></AutoLabel></ArcGIS></GIS></NamedLayer>"
 				+ "<NamedLayer><Name>dgm</Name><Title>Höhen</Title><Visible>True</Visible>" + extent + "<Source><Image><Dir>" + data + "</Dir><File>dgm.png</File></Image></Source></NamedLayer>");
-			Theme(dir, @"Kataster\karte", @"Kataster\Karte", "2", "<NamedLayer WMS='true'><MapUrl>http://127.0.0.1/test-wms</MapUrl><Version>1.1.1</Version><SRS>EPSG:31468</SRS>"
+			TestUtil.Theme(dir, @"Kataster\karte", @"Kataster\Karte", "2", "<NamedLayer WMS='true'><MapUrl>http://127.0.0.1/test-wms</MapUrl><Version>1.1.1</Version><SRS>EPSG:31468</SRS>"
 				+ "<BackgroundColor TransparentBackground='False'/><Transparency>0</Transparency><Format>image/png</Format><Title>TK25 (WMS)</Title><Layers ListAllLayers='True'/></NamedLayer>");
 
 			TestUtil.WithThemeWindow(dir, (host, tv) =>
@@ -202,8 +189,8 @@ namespace Tests.AddIn
 		public void TreeEditsRewriteThemeFiles()
 		{
 			string dir = ProgramDir("Kataster:read='true' write='true' rename='true' delete='true'", "Wasser:read='true' write='true' delete='true'");
-			string geb = Theme(dir, @"Kataster\geb", @"Kataster\Gebäude", "1"), flst = Theme(dir, @"Kataster\flst", @"Kataster\Flurstücke", "2");
-			string ortho = Theme(dir, @"Kataster\kat_ortho_1", @"Kataster\Basis\Ortho", @"3\1"), leitung = Theme(dir, @"Wasser\leitung", @"Wasser\Leitungen", "1");
+			string geb = TestUtil.Theme(dir, @"Kataster\geb", @"Kataster\Gebäude", "1"), flst = TestUtil.Theme(dir, @"Kataster\flst", @"Kataster\Flurstücke", "2");
+			string ortho = TestUtil.Theme(dir, @"Kataster\kat_ortho_1", @"Kataster\Basis\Ortho", @"3\1"), leitung = TestUtil.Theme(dir, @"Wasser\leitung", @"Wasser\Leitungen", "1");
 			File.WriteAllText(Path.Combine(dir, "Themen", "Wasser", "kat_ortho_2.xml"), "<belegt/>");
 			TestUtil.WithThemeWindow(dir, (host, tv) =>
 			{
@@ -238,7 +225,7 @@ namespace Tests.AddIn
 				Assert.Equal(new object[] { false, 2 }, new object[] { File.Exists(copy), Node(tv, "Wasser").ImageIndex });
 
 				Menu(tv, tv.Nodes[0], "Themenbaum neu einlesen");
-				Assert.Equal("Themen[Liegenschaften[Häuser,Basis[Ortho,Flurstücke]]]", Tree(tv.Nodes[0]));
+				Assert.Equal("Themen(3)[Liegenschaften(0)[Häuser(0),Basis(0)[Ortho(0),Flurstücke(0)]]]", TestUtil.Tree(tv.Nodes[0]));
 			});
 		}
 
@@ -246,9 +233,9 @@ namespace Tests.AddIn
 		public void WebClientFilesAreExportedForReadableFachbereiche()
 		{
 			string dir = ProgramDir("Kataster:read='true'", "Wasser:read='false'", "Editiervorlagen:read='true'"), export = Path.Combine(dir, "export"), cfg = Path.Combine(dir, "config.xml");
-			string flst = Theme(dir, @"Kataster\flst", @"Kataster\Basis\Flurstücke", @"1\2");
-			Theme(dir, @"Wasser\leitung", @"Wasser\Leitungen", "1");
-			Theme(dir, @"Editiervorlagen\adresse", @"Editiervorlagen\Adressen\Adresse", @"1\1");
+			string flst = TestUtil.Theme(dir, @"Kataster\flst", @"Kataster\Basis\Flurstücke", @"1\2");
+			TestUtil.Theme(dir, @"Wasser\leitung", @"Wasser\Leitungen", "1");
+			TestUtil.Theme(dir, @"Editiervorlagen\adresse", @"Editiervorlagen\Adressen\Adresse", @"1\1");
 			File.WriteAllLines(Path.Combine(export, "fb.lst"), new[] { "Kataster=kataster.xml", "Wasser=wasser.xml" });
 			FB2XML exporter = new FB2XML();
 			Assert.Equal(1, exporter.GetFachbereicheTree(cfg, "*", "Editiervorlagen,Wasser"));

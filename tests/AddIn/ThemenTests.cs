@@ -37,11 +37,6 @@ namespace Tests.AddIn
 			return dir;
 		}
 
-		static string Tree(TreeNode tn)
-		{
-			return tn.Text + "(" + tn.ImageIndex + ")" + (tn.Nodes.Count == 0 ? "" : "[" + string.Join(",", tn.Nodes.Cast<TreeNode>().Select(Tree)) + "]");
-		}
-
 		static void DoubleClick(TreeView tv, TreeNode node)
 		{
 			typeof(TreeView).GetMethod("OnNodeMouseDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance)
@@ -54,7 +49,7 @@ namespace Tests.AddIn
 			TestUtil.WithThemeWindow(ProgramDir(), (host, tv) =>
 			{
 				// Wasser may not be read, Fremd is configured for nobody: neither appears (no theme of Fremd either)
-				Assert.Equal("Themen(3)[Kataster(0)[Gebäude(0),Flurstücke(0),Basis(0)[Ortho(0)]]]", Tree(tv.Nodes.Cast<TreeNode>().Single()));
+				Assert.Equal("Themen(3)[Kataster(0)[Gebäude(0),Flurstücke(0),Basis(0)[Ortho(0)]]]", TestUtil.Tree(tv.Nodes.Cast<TreeNode>().Single()));
 				TreeNode fb = tv.Nodes[0].Nodes[0];
 				Assert.Equal("Kataster", ((Fachbereich)fb.Tag).Name);
 				Assert.Equal(@"Themen\Kataster\Basis\Ortho", fb.Nodes[2].Nodes[0].FullPath);
@@ -153,25 +148,19 @@ namespace Tests.AddIn
 			});
 		}
 
-		static object Call(string name, params object[] args)
-		{
-			try { return typeof(ArcGISFunc).GetMethod(name, BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, args); }
-			catch (TargetInvocationException e) { throw e.InnerException; }
-		}
-
 		[Fact]
 		public void LayerReaderStopsAtGisAndReadsSelectionSymbolOfLineLayers()
 		{
 			// <GIS> directly after </Annotation>: the reader stops there, the Geomedia title is not the layer's
 			object[] args = { new XmlTextReader(new StringReader("<NamedLayer><Name>l</Name><Title>Leitungen</Title><Annotation><Text/></Annotation>"
 				+ "<GIS><Geomedia><Title>Legende</Title></Geomedia></GIS></NamedLayer>")), new TbPlusLayer(), new FileInfo("x.xml") };
-			Assert.False((bool)Call("ReadNamedLayerXML", args));
+			Assert.False((bool)TestUtil.Call("ReadNamedLayerXML", args));
 			TbPlusLayer layer = (TbPlusLayer)args[1];
 			Assert.Equal("Leitungen", layer.Title);
 			Assert.Equal("Annotation", layer.xmlANNOTATION.Name);
 
 			layer.GeometrieTyp = "generic:line";
-			Call("ReadSelectionProperties", new XmlTextReader(new StringReader("<SelectionProperties Selectable='true' StandardColor='false'><SelSymbol Name=''>"
+			TestUtil.Call("ReadSelectionProperties", new XmlTextReader(new StringReader("<SelectionProperties Selectable='true' StandardColor='false'><SelSymbol Name=''>"
 				+ "<SType Name='Single'/><SLayer Index='-1' RGBColor='255' Width='3'/></SelSymbol></SelectionProperties>")), layer);
 			Assert.Equal(3, ((ILineSymbol)layer.SelectionProps.SelSymbol).Width);
 		}

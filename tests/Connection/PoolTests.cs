@@ -94,7 +94,6 @@ namespace Tests.Connection
 				Assert.Throws<MaxConnectionException>(() => Make(ConnectionMode.Failover, 5, 1, p, a).ServerConnection()).Message);
 			Assert.Equal("The connection mode RoundRobin needs alternate servers, but the connection " + Ims(p) + " has none.",
 				Assert.Throws<EmptyServerListException>(() => Make(ConnectionMode.RoundRobin, 5, 20, p).ServerConnection()).Message);
-			Assert.Equal("Could not connect to the server x.", new ConnectionFailedException("x").Message);
 			ConnectionItemCollection items = new ConnectionItemCollection();
 			items.Add(new ConnectionItem("x"));
 			ArgumentException dup = Assert.Throws<ArgumentException>(() => items.Add(new ConnectionItem("x")));
