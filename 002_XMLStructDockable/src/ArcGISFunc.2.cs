@@ -382,8 +382,7 @@ namespace XMLStructDockable
                     dba.UpdateCommand.Parameters.AddWithValue("@lfn", dsgfimap.Tables["fachbereich"].Rows[0]["lfn_fachbereich"]);
                     Logger.AppendLogMessage(dba.UpdateCommand.CommandText + "\n");
                     int result = dba.UpdateCommand.ExecuteNonQuery();
-                    // On update this returns the affected-row count, not the lfn key.
-                    return result.ToString();
+                    return lfn;
                 }
                 else
                 {
@@ -398,9 +397,8 @@ namespace XMLStructDockable
                     dba.InsertCommand.Parameters.AddWithValue("@name", fb ?? "");
                     dba.InsertCommand.Parameters.AddWithValue("@json", json);
                     Logger.AppendLogMessage(dba.InsertCommand.CommandText + "\n");
-                    // ExecuteNonQuery returns the row count (normally "1"), not the value produced
-                    // by RETURNING.
-                    return dba.InsertCommand.ExecuteNonQuery().ToString(); 
+                    // The new key is the value produced by RETURNING.
+                    return Convert.ToString(dba.InsertCommand.ExecuteScalar());
                 }
             }
             catch (Exception ex)
@@ -790,11 +788,11 @@ namespace XMLStructDockable
                 XmlNodeList lyrSrcs = doc.DocumentElement.SelectNodes("NamedLayer/Source");
                 if (lyrSrcs != null && lyrSrcs.Count > 0 && thema.TbplusLayers != null && thema.TbplusLayers.Count > 0)
                 {
-                    // Only layers that have a source are kept, so lyrSources must line up one to
-                    // one with the Source nodes in the file. When the counts differ, nothing is
-                    // rewritten and the file stays as it is, because matching by position would
-                    // then pair the wrong layers.
-                    List<LayerSource> lyrSources = thema.TbplusLayers.Where(tblyr => tblyr.lyrSrc != null && tblyr.lyrSrc != null).Select(tblyr => tblyr.lyrSrc).ToList();
+                    // Only layers that have a source and are no web layers (these are written without
+                    // a Source node) are kept, so lyrSources must line up one to one with the Source
+                    // nodes in the file. When the counts differ, nothing is rewritten and the file
+                    // stays as it is, because matching by position would then pair the wrong layers.
+                    List<LayerSource> lyrSources = thema.TbplusLayers.Where(tblyr => tblyr.lyrSrc != null && !(tblyr.lyrSrc is WMSSource)).Select(tblyr => tblyr.lyrSrc).ToList();
                     if (lyrSources != null && lyrSources.Count == lyrSrcs.Count)
                     {
                         // Source node i is paired with lyrSources[i] purely by position. This

@@ -59,8 +59,7 @@ namespace XMLStructDockable {
           sldFeatureTypeStyle.AppendChild(sldRule);
         } else if (iRasterRenderer is IRasterStretchColorRampRenderer) {
           IColorRamp iColorRamp = (iRasterRenderer as IRasterStretchColorRampRenderer).ColorRamp;
-          // -1 means "no background value"; show2 below stays false in that case, so no
-          // Value/Threshold pairs are written unless a background is set.
+          // -1 means "no background value"; every class with pixels is then written.
           double bereich = -1;
           if (iRasterRenderer is IRasterStretch2) {
             if ((iRasterRenderer as IRasterStretch2).Background) {
@@ -139,7 +138,7 @@ namespace XMLStructDockable {
               if ((iRasterHistogram.Counts as double[])[histindex] > 0) {
                 IColor iColor = iColorRamp.get_Color(histindex);
                 iColor.UseWindowsDithering = true;
-                bool show2 = false;
+                bool show2 = true;
                 if (bereich >= 0) {
                   show2 = true;
                   // The class whose number equals the background value is skipped so background
@@ -222,8 +221,9 @@ namespace XMLStructDockable {
                 XmlNode sldPropertyIsLessThan = sldXML.CreateElement("ogc:PropertyIsLessThan",
                   XMLUtils.ogcNamespaceUri);
                 sldPropertyIsLessThan.AppendChild(XMLUtils.CreateTextNode(sldXML, "ogc:PropertyName", "PIXEL"));
-                // The last class has no break i + 1; the call then throws and the upper bound
-                // stays without a Literal, leaving that range open at the top.
+                // Break i + 1 is the class's upper bound (there are ClassCount + 1 breaks). Should
+                // the call throw, the upper bound stays without a Literal, leaving that range open
+                // at the top.
                 try {
                   sldPropertyIsLessThan.
                     AppendChild(XMLUtils.CreateTextNode(sldXML, "ogc:Literal", (iRasterRenderer as
@@ -265,8 +265,9 @@ namespace XMLStructDockable {
                   AppendChild(XMLUtils.CreateTextNode(sldXML, "Categorize", ""));
                 int MapSize = (iRasterBand.Colormap.Colors as double[]).GetUpperBound(0) + 1;
                 double[] NaN2 = (iRasterHistogram.Counts as double[]);
-                double[] Grenzen = new double[(iRasterRenderer as IRasterClassifyColorRampRenderer).ClassCount];
-                for (int i = 0; i < (iRasterRenderer as IRasterClassifyColorRampRenderer).ClassCount; i++) {
+                // ClassCount classes lie between ClassCount + 1 breaks.
+                double[] Grenzen = new double[(iRasterRenderer as IRasterClassifyColorRampRenderer).ClassCount + 1];
+                for (int i = 0; i <= (iRasterRenderer as IRasterClassifyColorRampRenderer).ClassCount; i++) {
                   Grenzen[i] = (iRasterRenderer as IRasterClassifyColorRampRenderer).get_Break(i);
                 }
                 int count;
@@ -280,11 +281,10 @@ namespace XMLStructDockable {
                 sldCategorize.AppendChild(XMLUtils.CreateTextNode(sldXML, "LookupValue", "Rasterdata"));
                 for (int i = 0; i < count; i++) {
                   if ((MapSize == 16 ? NaN2[i * 17] : NaN2[i]) > 0) {
-                    // The loop stops two short of the last break, so the top class ranges are
-                    // never matched. The first class includes its lower break (>=); every later
-                    // class excludes it (>), so a value on a shared break falls into the lower
-                    // class only.
-                    for (int j = 0; j < (Grenzen.GetUpperBound(0) - 1); j++) {
+                    // Class j lies between break j and break j + 1. The first class includes its
+                    // lower break (>=); every later class excludes it (>), so a value on a shared
+                    // break falls into the lower class only.
+                    for (int j = 0; j < Grenzen.GetUpperBound(0); j++) {
                       if (j == 0) {
                         if (i >= Grenzen[j] && i <= Grenzen[j + 1]) {
                           // Only classes with non-zero colour transparency are written; fully

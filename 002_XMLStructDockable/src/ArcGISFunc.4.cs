@@ -101,16 +101,15 @@ namespace XMLStructDockable
                         }
                         else if (textReaderXML.Name.ToLower() == "text")
                         {
-                            // This value is overwritten three lines below, so the "IsSimple"
-                            // attribute has no lasting effect. A missing attribute still throws
-                            // here, though, and that ends the read.
-                            labelEngineLayerProperties.IsExpressionSimple = (textReaderXML.GetAttribute("IsSimple").ToLower() == "true");
+                            // The "IsSimple" attribute is applied after the parser below. A missing
+                            // attribute throws here, and that ends the read.
+                            bool isSimple = (textReaderXML.GetAttribute("IsSimple").ToLower() == "true");
                             string s;
                             // ReadExpression returns the parser and, through "s", the expression
                             // text. The parser is set before the expression, so the text is
                             // interpreted by that parser.
                             labelEngineLayerProperties.ExpressionParser = ReadExpression(textReaderXML, out s);
-                            labelEngineLayerProperties.IsExpressionSimple = true;
+                            labelEngineLayerProperties.IsExpressionSimple = isSimple;
                             labelEngineLayerProperties.Expression = s;
                         }
                         else if (textReaderXML.Name.ToLower() == "textsymbol")
@@ -138,25 +137,24 @@ namespace XMLStructDockable
                             double d;
                             try
                             {
-                                // Every priority below is taken from the "AboveCenter" attribute,
-                                // so all fifteen positions get the same value. If that attribute
-                                // does not parse, all of them keep their defaults.
+                                // Each priority is taken from the attribute of its position; one that
+                                // does not parse keeps its default.
                                 ILineLabelPlacementPriorities priorities = labelEngineLayerProperties.BasicOverposterLayerProperties.LineLabelPlacementPriorities;
-                                if (int.TryParse(textReaderXML.GetAttribute("AboveCenter"), out i)) priorities.AboveAfter = i;
-                                if (int.TryParse(textReaderXML.GetAttribute("AboveCenter"), out i)) priorities.AboveAlong = i;
-                                if (int.TryParse(textReaderXML.GetAttribute("AboveCenter"), out i)) priorities.AboveBefore = i;
-                                if (int.TryParse(textReaderXML.GetAttribute("AboveCenter"), out i)) priorities.AboveEnd = i;
-                                if (int.TryParse(textReaderXML.GetAttribute("AboveCenter"), out i)) priorities.AboveStart = i;
-                                if (int.TryParse(textReaderXML.GetAttribute("AboveCenter"), out i)) priorities.BelowAfter = i;
-                                if (int.TryParse(textReaderXML.GetAttribute("AboveCenter"), out i)) priorities.BelowAlong = i;
-                                if (int.TryParse(textReaderXML.GetAttribute("AboveCenter"), out i)) priorities.BelowBefore = i;
-                                if (int.TryParse(textReaderXML.GetAttribute("AboveCenter"), out i)) priorities.BelowEnd = i;
-                                if (int.TryParse(textReaderXML.GetAttribute("AboveCenter"), out i)) priorities.BelowStart = i;
-                                if (int.TryParse(textReaderXML.GetAttribute("AboveCenter"), out i)) priorities.CenterAfter = i;
-                                if (int.TryParse(textReaderXML.GetAttribute("AboveCenter"), out i)) priorities.CenterAlong = i;
-                                if (int.TryParse(textReaderXML.GetAttribute("AboveCenter"), out i)) priorities.CenterBefore = i;
-                                if (int.TryParse(textReaderXML.GetAttribute("AboveCenter"), out i)) priorities.CenterEnd = i;
-                                if (int.TryParse(textReaderXML.GetAttribute("AboveCenter"), out i)) priorities.CenterStart = i;
+                                if (int.TryParse(textReaderXML.GetAttribute("AboveAfter"), out i)) priorities.AboveAfter = i;
+                                if (int.TryParse(textReaderXML.GetAttribute("AboveAlong"), out i)) priorities.AboveAlong = i;
+                                if (int.TryParse(textReaderXML.GetAttribute("AboveBefore"), out i)) priorities.AboveBefore = i;
+                                if (int.TryParse(textReaderXML.GetAttribute("AboveEnd"), out i)) priorities.AboveEnd = i;
+                                if (int.TryParse(textReaderXML.GetAttribute("AboveStart"), out i)) priorities.AboveStart = i;
+                                if (int.TryParse(textReaderXML.GetAttribute("BelowAfter"), out i)) priorities.BelowAfter = i;
+                                if (int.TryParse(textReaderXML.GetAttribute("BelowAlong"), out i)) priorities.BelowAlong = i;
+                                if (int.TryParse(textReaderXML.GetAttribute("BelowBefore"), out i)) priorities.BelowBefore = i;
+                                if (int.TryParse(textReaderXML.GetAttribute("BelowEnd"), out i)) priorities.BelowEnd = i;
+                                if (int.TryParse(textReaderXML.GetAttribute("BelowStart"), out i)) priorities.BelowStart = i;
+                                if (int.TryParse(textReaderXML.GetAttribute("CenterAfter"), out i)) priorities.CenterAfter = i;
+                                if (int.TryParse(textReaderXML.GetAttribute("CenterAlong"), out i)) priorities.CenterAlong = i;
+                                if (int.TryParse(textReaderXML.GetAttribute("CenterBefore"), out i)) priorities.CenterBefore = i;
+                                if (int.TryParse(textReaderXML.GetAttribute("CenterEnd"), out i)) priorities.CenterEnd = i;
+                                if (int.TryParse(textReaderXML.GetAttribute("CenterStart"), out i)) priorities.CenterStart = i;
                                 // The offset goes to LineLabelPosition, the same object the
                                 // "lineposition" element edits as well, so whichever element comes
                                 // later wins.

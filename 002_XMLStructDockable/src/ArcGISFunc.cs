@@ -77,6 +77,7 @@ namespace XMLStructDockable
                             ly = tbWMSLayer.CreateWMSGroupLayers(layerDescription);
                             ly.Visible = true;
                             ly.Name = layerDescription.Name;
+                            tbWMSLayer.InsertLayer(ly, 0);
                         }
                         SetWMSProjection(GetSRS(src.CRS), tbWMSLayer);
                         if (!oTBIMS) SetWMSDisplayProerties(src, tbWMSLayer as ILayer);
@@ -611,7 +612,7 @@ namespace XMLStructDockable
                         }
                         try
                         {
-                            run_py_cmd(pytool, myParams + " -s " + pubNam + " -f " + fbfolderid + " -t " + th.Name);
+                            run_py_cmd(pytool, myParams + " -s " + pubNam + " -f " + fbfolderid + " -t \"" + th.Name + "\"");
                         }
                         catch (Exception x)
                         {

@@ -248,11 +248,11 @@ namespace XMLStructDockable
                         {
                             string[] arNameParts = newFilePrefix.Split('_');
                             int iVersion = 0;
-                            // The third underscore-separated part of the file name is read as a
+                            // A third and last underscore-separated part of the file name is read as a
                             // version number. For example, "Wasser_Hydrant_3.xml" is copied as
-                            // "Wasser_Hydrant_4.xml". Names without such a part get "_1" appended
-                            // instead.
-                            if (arNameParts.Length > 2 && int.TryParse(arNameParts[2], out iVersion))
+                            // "Wasser_Hydrant_4.xml". Other names get "_1" appended instead, as the
+                            // version must end the name for the search below.
+                            if (arNameParts.Length == 3 && int.TryParse(arNameParts[2], out iVersion))
                             {
                                 ((Thema)node2Check.Tag).Dateipfad = sFBDir + System.IO.Path.DirectorySeparatorChar +
                                     System.IO.Path.GetFileName(himFile).Replace("_" + iVersion + ".xml",
@@ -483,7 +483,7 @@ namespace XMLStructDockable
 
         XPathResultType IXsltContextFunction.ReturnType
         {
-            get { return XPathResultType.Boolean; }
+            get { return XPathResultType.String; }
         }
 
         /// <summary>

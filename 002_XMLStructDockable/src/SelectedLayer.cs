@@ -24,11 +24,10 @@ namespace XMLStructDockable
         }
 
         /// <summary>
-        /// This constructor leaves every field at its type default.
+        /// No layer yet: empty source type, unknown state.
         /// </summary>
-        public SelectedLayer()
+        public SelectedLayer() : this(null, "", LayerSaveState.TB_LAYER_UNKNOWN)
         {
-            new SelectedLayer(null, "", LayerSaveState.TB_LAYER_UNKNOWN);
         }
     }
 }

@@ -329,8 +329,10 @@ namespace XMLStructDockable
 
 					IRasterColormap colormap = rasterBands.Item(0).Colormap;
 					// The colormap colours are used both to size the classes and as the RGB
-					// source, indexed by the value in the attribute table.
-					int[] colors = rasterBands.Item(0).Colormap.Colors as int[];
+					// source, indexed by the value in the attribute table. Without a colormap
+					// (e.g. elevation data) there is a class per row, in the colour of the
+					// catalog renderer's class that holds its value.
+					int[] colors = colormap == null ? null : colormap.Colors as int[];
                     
 					// Read colors and values 
 					if (raster2.AttributeTable == null)
@@ -359,10 +361,10 @@ namespace XMLStructDockable
 						// The class count comes from the colormap length, while the loop runs over
 						// table rows. If there are more rows than colormap entries, indexing
 						// rasterClassColor goes out of range.
-						uvr.set_ClassCount(0, colors.GetLength(0));
+						uvr.set_ClassCount(0, colors == null ? count : colors.GetLength(0));
 						uvr.Field = "Value";
 
-						IColor[] rasterClassColor = new IColor[colors.GetLength(0)];
+						IColor[] rasterClassColor = new IColor[colors == null ? count : colors.GetLength(0)];
 
 						for (int i = 0; i < count; i++)
 						{
@@ -384,9 +386,20 @@ namespace XMLStructDockable
 							{
 								rasterClassColor[i].NullColor = true;
 							}
-							else
+							else if (colors != null)
 							{
                                 (rasterClassColor[i] as IRgbColor).RGB = (colormap.Colors as int[])[(int)row.Value[1]];
+							}
+							else
+							{
+								for (int c = 0; c < (catLyrRenderer as IRasterRendererClassInfo).ClassCount; c++)
+								{
+									double classMin, classMax;
+									int classCol;
+									(catLyrRenderer as IRasterRendererClassInfo).QueryNumberClass(c, out classMin, out classMax, out classCol);
+									if (Convert.ToDouble(row.Value[1]) >= classMin && Convert.ToDouble(row.Value[1]) <= classMax)
+										(rasterClassColor[i] as IRgbColor).RGB = classCol;
+								}
 							}
 
 							fillSymb.Color = rasterClassColor[i];

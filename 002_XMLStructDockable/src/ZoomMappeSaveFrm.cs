@@ -172,6 +172,7 @@ namespace XMLStructDockable
 				}
 				else
 				{
+					string oldName = null;
 					try
 					{
 						if (cbFields.CheckedItems == null || cbFields.CheckedItems.Count <= 0)
@@ -224,7 +225,7 @@ namespace XMLStructDockable
 						IVariantArray parameter = new VarArrayClass();
 						// Das Inputfeature zuweisen
 						
-						string oldName = tbLyr.agLayer.Name;
+						oldName = tbLyr.agLayer.Name;
 						// The input layer is renamed only for the duration of the dissolve. The
 						// output name and the lookup below both use this temporary name, and the
 						// original name is restored after the dissolve attempt.
@@ -389,6 +390,11 @@ namespace XMLStructDockable
 					}
 					catch (Exception ex)
 					{
+						// Nothing is saved; a renamed layer gets its name back.
+						if (oldName != null)
+							tbLyr.agLayer.Name = oldName;
+						MessageBox.Show(ex.Message, "Fehler beim Dissolve-Vorgang", MessageBoxButtons.OK, MessageBoxIcon.Error);
+						return;
 					}
 					}
 				

@@ -300,7 +300,13 @@ namespace ESRI.ArcGIS.Geodatabase
         public IRasterHistogram Histogram { get; private set; }
         public IRasterDataset RasterDataset { get { return ds; } }
         public void HasColormap(out bool has) { has = ds.Colormap != null; }
-        public void ComputeStatsAndHist() { if (Histogram == null) Histogram = new RasterHistogramClass(); }
+        // The histogram counts the band's pixels per value (0..255).
+        public void ComputeStatsAndHist()
+        {
+            double[] counts = new double[256];
+            if (ds.Pixels != null) foreach (byte v in ds.Pixels[ds.bands.IndexOf(this)]) counts[v]++;
+            Histogram = new RasterHistogramClass { Counts = counts };
+        }
         public IRasterInfo RasterInfo { get { return ds.Info; } }
         public IPixelBlock CreatePixelBlock() { return new PixelBlockClass(ds.Info.BlockWidth, ds.Info.BlockHeight); }
         public virtual void ReadBlock(int tx, int ty, int level, IPixelBlock block) { DataSourcesRaster.RasterFiles.ReadBlock(ds, ds.bands.IndexOf(this), tx, ty, block); }

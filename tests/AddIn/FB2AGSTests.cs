@@ -97,6 +97,8 @@ namespace Tests.AddIn
 		public void PublishingAFachbereichWritesItsRowsDocumentsAndLog()
 		{
 			string conn = Database("fb2ags_job"), dir = ProgramDir(conn), export = Path.Combine(dir, "export");
+			// another Fachbereich was published before: Umwelt's menu row gets the key 2
+			TestUtil.Execute(conn, "INSERT INTO fachbereich (name, json) VALUES ('Wasser', '[]')");
 			PublishTwice(dir, "Umwelt", messages =>
 			{
 				Assert.Equal(2, messages.Count);
@@ -108,11 +110,11 @@ namespace Tests.AddIn
 				Assert.Equal(new[] { "Brunnen|0|Brunnen|[{\"name\":\"FID\",\"alias\":\"FID\"},{\"name\":\"Shape\",\"alias\":\"Shape\"},{\"name\":\"NAME\",\"alias\":\"Bezeichnung\"}]|${NAME}" },
 					Rows(conn, "SELECT * FROM layers"));
 				// the menu: the Fachbereich, its themes and groups (ids from the tree positions), each theme with its thema.idx
-				Assert.Equal(new[] { "1|Umwelt|[{\"name\":\"Umwelt\",\"id\":\"fb_Umwelt\",\"parent\":\"fb\",\"type\":\"group\",\"keep\":true},"
+				Assert.Equal(new[] { "2|Umwelt|[{\"name\":\"Umwelt\",\"id\":\"fb_Umwelt\",\"parent\":\"fb\",\"type\":\"group\",\"keep\":true},"
 					+ "{\"parent\":\"fb_Umwelt\",\"keep\":true,\"name\":\"Grundkarte\",\"id\":\"fb_Umwelt_2\",\"type\":\"layer\",\"treetype\":\"web\", \"lyrIdx\":\"1\"},"
 					+ "{\"parent\":\"fb_Umwelt\",\"keep\":true,\"name\":\"Wasser\",\"id\":\"fb_Umwelt_1\",\"type\":\"group\"},"
 					+ "{\"parent\":\"fb_Umwelt_1\",\"keep\":true,\"name\":\"Brunnen\",\"id\":\"fb_Umwelt_1_1\",\"type\":\"layer\",\"treetype\":\"point\", \"lyrIdx\":\"2\"}]" },
-					Rows(conn, "SELECT * FROM fachbereich"));
+					Rows(conn, "SELECT * FROM fachbereich WHERE name = 'Umwelt'"));
 
 				XElement mxd = XElement.Load(Path.Combine(export, "sd", "Brunnen.mxd"));
 				Assert.Equal(new[] { "Brunnen", "Beispiel Geodaten AG" }, new[] { (string)mxd.Attribute("Title"), (string)mxd.Attribute("Author") });
@@ -120,8 +122,10 @@ namespace Tests.AddIn
 				Assert.Equal("http://127.0.0.1/test-wms", XElement.Load(Path.Combine(export, "sd", "Grundkarte.mxd")).Element("Map").Element("Layer").Attribute("Source").Value);
 				// ArcGIS's Python is not on this machine: the service definition is not made, the log says why, and publishing goes on
 				string log = File.ReadAllText(Path.Combine(export, "TB4AGS.log"));
-				Assert.Contains("C:\\Python27\\ArcGIS10.4\\python.exe \"" + dir + "\\MXD2SD.py\" -w " + Path.Combine(export, "sd") + Path.DirectorySeparatorChar + " -c \"\" -s Brunnen -f fb_Umwelt -t Brunnen", log);
+				Assert.Contains("C:\\Python27\\ArcGIS10.4\\python.exe \"" + dir + "\\MXD2SD.py\" -w " + Path.Combine(export, "sd") + Path.DirectorySeparatorChar + " -c \"\" -s Brunnen -f fb_Umwelt -t \"Brunnen\"", log);
 				Assert.Equal(2, log.Split(new[] { "2 Themen im Fachbereich gefunden" }, StringSplitOptions.None).Length - 1);
+				// the key of the Fachbereich's row, when it is inserted and when it is updated
+				Assert.Equal(2, log.Split(new[] { "laufende Nummer FB2\n" }, StringSplitOptions.None).Length - 1);
 				Assert.DoesNotContain("fehlgeschlagen", log);
 				Assert.DoesNotContain("konnte nicht", log);
 			});

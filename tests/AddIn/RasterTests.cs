@@ -209,8 +209,8 @@ namespace Tests.AddIn
 		/// <summary>A class-info renderer of no special kind, as ArcMap's colour map renderer.</summary>
 		class ColormapRenderer : RasterRendererBase, IRasterRendererClassInfo
 		{
-			public int ClassCount { get { return 0; } }
-			public void QueryNumberClass(int index, out double min, out double max, out int color) { min = max = color = 0; }
+			public int ClassCount { get { return 1; } }
+			public void QueryNumberClass(int index, out double min, out double max, out int color) { min = 0; max = 255; color = 0x123456; }
 		}
 
 		[Fact]
@@ -261,6 +261,12 @@ namespace Tests.AddIn
 				Assert.True(File.Exists(Path.Combine(dir, "pal2.tif.vat.dbf")));
 				Assert.True(((IFillSymbol)uv.get_Symbol(0, 3)).Color.NullColor);
 				Assert.Equal(Pal2[1], ((IFillSymbol)uv.get_Symbol(0, 1)).Color.RGB);
+
+				// a raster without a colour map (as elevation data): the other values keep the colour of their class
+				rgb.Renderer = new ColormapRenderer();
+				Select(host, rgb);
+				click(3.5, 4.5);
+				Assert.Equal(0x123456, ((IFillSymbol)((IRasterUniqueValueRenderer)rgb.Renderer).get_Symbol(0, 1)).Color.RGB);
 			});
 		}
 	}

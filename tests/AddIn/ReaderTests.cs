@@ -115,7 +115,7 @@ namespace Tests.AddIn
 				"<fb name='Umwelt'><permissions><group name='andere' read='true' write='true'/></permissions></fb></fachbereiche>" +
 				"<Zooms><Zoom name='Stadt' path='" + Path.Combine(dir, "Stadt.xml") + "'/></Zooms></user>" +
 				"<user name='*'><fachbereiche><fb name='Falsch'/></fachbereiche></user>" +
-				"<groups><group name='leser'><user>" + user.ToLower() + "</user></group></groups></configuration>");
+				"<groups><group name='leser'><user>" + user.ToUpper() + "</user></group></groups></configuration>");
 			string old = DockableWindow1Command.ProgramDir;
 			DockableWindow1Command.ProgramDir = dir;
 			try

@@ -9,6 +9,7 @@ using System.Windows.Forms;
 using System.Xml;
 using ESRI.ArcGIS.ArcMapUI;
 using ESRI.ArcGIS.Carto;
+using ESRI.ArcGIS.DataSourcesRaster;
 using ESRI.ArcGIS.Display;
 using ESRI.ArcGIS.Geodatabase;
 using ESRI.ArcGIS.Geometry;
@@ -186,10 +187,45 @@ namespace Tests.AddIn
 		}
 
 		[Fact]
+		public void RasterRulesGiveEachPixelValueItsColour()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "sld_" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			try
+			{
+				// band 0 holds the values 50 and 200; pal.tif's colour map comes as doubles
+				RasterFiles.WritePixels(Path.Combine(dir, "rgb.png"), 2, 1, new[] { new byte[] { 50, 200 }, new byte[2], new byte[2] }, null);
+				RasterFiles.WritePixels(Path.Combine(dir, "pal.tif"), 2, 1, new[] { new byte[] { 50, 200 } }, new int[256]);
+				Func<string, IRasterRenderer, string[]> categorize = (file, renderer) =>
+				{
+					IRasterLayer layer = new RasterLayerClass();
+					layer.CreateFromDataset(FrmLoadRasters.OpenRasterFileAsGeoDatset(dir, file));
+					if (file == "pal.tif")
+						((RasterDatasetClass)((IRaster2)layer.Raster).RasterDataset).Colormap = new RasterColormapClass { Colors = new double[256] };
+					layer.Renderer = renderer;
+					XmlDocument sld = new XmlDocument();
+					XmlNode style = sld.AppendChild(sld.CreateElement("FeatureTypeStyle"));
+					TestUtil.Call("WriteRasterTags", sld, style, layer);
+					return style.SelectNodes("//Categorize/*").Cast<XmlNode>().Select(n => n.InnerText).ToArray();
+				};
+				// a stretched colour ramp without background value: each value in its ramp colour
+				Assert.Equal(new[] { "Rasterdata", "#323232", "50", "#C8C8C8", "200" }, categorize("rgb.png", new RasterStretchColorRampRendererClass()));
+				// classes with a colour map: the top class too
+				RasterClassifyColorRampRendererClass classes = new RasterClassifyColorRampRendererClass { ClassCount = 2 };
+				classes.set_Break(1, 100);
+				classes.set_Break(2, 255);
+				classes.set_Symbol(0, new SimpleFillSymbolClass { Color = new RgbColorClass { RGB = 0x0000FF } });
+				classes.set_Symbol(1, new SimpleFillSymbolClass { Color = new RgbColorClass { RGB = 0x00FF00 } });
+				Assert.Equal(new[] { "Rasterdata", "#FF0000", "50", "#00FF00", "200" }, categorize("pal.tif", classes));
+			}
+			finally { Directory.Delete(dir, true); }
+		}
+
+		[Fact]
 		public void TreeEditsRewriteThemeFiles()
 		{
 			string dir = ProgramDir("Kataster:read='true' write='true' rename='true' delete='true'", "Wasser:read='true' write='true' delete='true'");
-			string geb = TestUtil.Theme(dir, @"Kataster\geb", @"Kataster\Gebäude", "1"), flst = TestUtil.Theme(dir, @"Kataster\flst", @"Kataster\Flurstücke", "2");
+			string geb = TestUtil.Theme(dir, @"Kataster\kat_geb_1_alt", @"Kataster\Gebäude", "1"), flst = TestUtil.Theme(dir, @"Kataster\flst", @"Kataster\Flurstücke", "2");
 			string ortho = TestUtil.Theme(dir, @"Kataster\kat_ortho_1", @"Kataster\Basis\Ortho", @"3\1"), leitung = TestUtil.Theme(dir, @"Wasser\leitung", @"Wasser\Leitungen", "1");
 			File.WriteAllText(Path.Combine(dir, "Themen", "Wasser", "kat_ortho_2.xml"), "<belegt/>");
 			TestUtil.WithThemeWindow(dir, (host, tv) =>
@@ -214,6 +250,10 @@ namespace Tests.AddIn
 				Assert.Equal(@"Wasser|Wasser\\Ortho|\1 Kataster\Basis\Ortho \0", Attr(copy, "Fachbereich", "TreePath", "Position") + " " + Attr(ortho, "TreePath") + " " + Attr(leitung, "Position"));
 				Assert.Equal(new[] { ortho, copy }, new[] { @"Kataster\Basis\Ortho", @"Wasser\Ortho" }.Select(n => ((TbplusThema)Node(tv, n).Tag).Dateipfad));
 
+				// a copy beside its file, whose third name part is a number but not the last part: the next free name with "_1"
+				Drag(tv, Node(tv, @"Kataster\Häuser"), Node(tv, @"Kataster\Basis"), true);
+				Assert.Equal(@"Kataster\Basis\Häuser", Attr(Path.Combine(dir, "Themen", "Kataster", "kat_geb_1_alt_1.xml"), "TreePath"));
+
 				// rename the Fachbereich: its themes and the configuration follow
 				Rename(tv, Node(tv, "Kataster"), "Liegenschaften");
 				Assert.Equal(@"Liegenschaften|Liegenschaften\Basis\Flurstücke", Attr(flst, "Fachbereich", "TreePath"));
@@ -225,7 +265,7 @@ namespace Tests.AddIn
 				Assert.Equal(new object[] { false, 2 }, new object[] { File.Exists(copy), Node(tv, "Wasser").ImageIndex });
 
 				Menu(tv, tv.Nodes[0], "Themenbaum neu einlesen");
-				Assert.Equal("Themen(3)[Liegenschaften(0)[Häuser(0),Basis(0)[Ortho(0),Flurstücke(0)]]]", TestUtil.Tree(tv.Nodes[0]));
+				Assert.Equal("Themen(3)[Liegenschaften(0)[Häuser(0),Basis(0)[Ortho(0),Flurstücke(0),Häuser(0)]]]", TestUtil.Tree(tv.Nodes[0]));
 			});
 		}
 

@@ -163,6 +163,19 @@ namespace Tests.AddIn
 			TestUtil.Call("ReadSelectionProperties", new XmlTextReader(new StringReader("<SelectionProperties Selectable='true' StandardColor='false'><SelSymbol Name=''>"
 				+ "<SType Name='Single'/><SLayer Index='-1' RGBColor='255' Width='3'/></SelSymbol></SelectionProperties>")), layer);
 			Assert.Equal(3, ((ILineSymbol)layer.SelectionProps.SelSymbol).Width);
+
+			// a label class with an advanced expression and its own priority per line position
+			string[] positions = { "AboveAfter", "AboveAlong", "AboveBefore", "AboveEnd", "AboveStart", "BelowAfter", "BelowAlong", "BelowBefore", "BelowEnd", "BelowStart", "CenterAfter", "CenterAlong", "CenterBefore", "CenterEnd", "CenterStart" };
+			layer.agLayer = new FeatureLayerClass();
+			TestUtil.Call("ReadAutoLabel", new XmlTextReader(new StringReader("<AutoLabel DisplayLabels='True'><AutoLabelClass Name='Standard' Display='True' WhereClause='' MaxScale='0' MinScale='0'>"
+				+ "<Text IsSimple='False'><Expression>Function FindLabel([NAME])</Expression><Parser>VBScript</Parser></Text><LinePlacement "
+				+ string.Join(" ", positions.Select((p, i) => p + "='" + (i + 1) + "'")) + " Offset='0'/></AutoLabelClass></AutoLabel>")), layer);
+			IAnnotateLayerProperties label;
+			IElementCollection none;
+			((IGeoFeatureLayer)layer.agLayer).AnnotationProperties.QueryItem(0, out label, out none, out none);
+			ILineLabelPlacementPriorities prios = ((ILabelEngineLayerProperties)label).BasicOverposterLayerProperties.LineLabelPlacementPriorities;
+			Assert.False(((ILabelEngineLayerProperties)label).IsExpressionSimple);
+			Assert.Equal(Enumerable.Range(1, 15), positions.Select(p => (int)prios.GetType().GetProperty(p).GetValue(prios)));
 		}
 	}
 }

@@ -735,7 +735,7 @@ namespace FBTree
                             for (int j = 0; j < xxGruppe.ChildNodes.Count; j++)
                             {
                                 if (xxGruppe.ChildNodes[j].Name.ToLower() == "user")
-                                    users.Add(xxGruppe.ChildNodes[j].InnerText);
+                                    users.Add(xxGruppe.ChildNodes[j].InnerText.ToLower());
                             }
                             // A group without a name attribute or with a duplicate name throws and
                             // is skipped silently.
@@ -749,8 +749,8 @@ namespace FBTree
                     lUserGruppen.Add("tbadmin", new List<string>(new string[] { sWin }));
                 foreach (KeyValuePair<string, List<string>> kvp in lUserGruppen)
                 {
-                    // Membership is compared against the lower-cased Windows user name, so user
-                    // entries have to be written in lower case.
+                    // Membership is compared in lower case, the Windows user name's as the group's
+                    // user entries.
                     if (kvp.Value.Contains(sWin))
                         sGruppen.Add(kvp.Key);
                 }
