@@ -27,8 +27,8 @@ namespace ESRI.ArcGIS.ADF.Connection
 		internal IServerConnectionFactory m_serverConnectionFactory = null;
 		private Identity m_identity;
 		/// <summary>
-		/// Shared by all instances and keyed by the exact server type string, so each factory is
-		/// created once per type string.
+		/// Shared by all instances (synchronized) and keyed by the exact server type string, so
+		/// each factory is created once per type string.
 		/// </summary>
 		private static Hashtable m_factoryTable = null;
 
@@ -36,7 +36,7 @@ namespace ESRI.ArcGIS.ADF.Connection
 			m_conItems = new ConnectionItemCollection();
 			m_failedConnections = new Hashtable(5);
 			if (m_factoryTable == null)
-				m_factoryTable = new Hashtable();
+				m_factoryTable = Hashtable.Synchronized(new Hashtable());
 		}
 
 		public Connection(Identity identity):this()
@@ -213,7 +213,11 @@ namespace ESRI.ArcGIS.ADF.Connection
 				throw new FailoverException(this.Name);
 			IServerConnection con = m_serverConnectionFactory.CreateServerConnection(s, m_identity);
 			if (con == null || !con.IsAlive())
+			{
+				if (con != null)
+					con.Dispose();
 				throw new ConnectionFailedException(s);
+			}
 			this.m_activeIndex = -1;
 			return con;
 		}
@@ -225,18 +229,23 @@ namespace ESRI.ArcGIS.ADF.Connection
 				throw new RoundRobinException(this.m_name);
 			IServerConnection con = m_serverConnectionFactory.CreateServerConnection(s, m_identity);
 			if (con == null || !con.IsAlive())
+			{
+				if (con != null)
+					con.Dispose();
 				throw new ConnectionFailedException(s);
+			}
 			return con;
 		}
 
 		/// <summary>
 		/// Recurses through the alternates until a server answers, the attempt count reaches
-		/// m_maxAttempts, or every name, primary included, is marked failed.
+		/// m_maxAttempts, or every name, primary included, is marked failed. When every name had
+		/// failed on an earlier call, all of them are tried again.
 		/// </summary>
 		private string getServerName(string nm)
 		{
 			if (this.allConnectionsFailed())
-				throw new RecoveryFailedException(this.m_name);
+				m_failedConnections.Clear();
 
 			string serverName = this.m_name;
 
@@ -495,7 +504,7 @@ namespace ESRI.ArcGIS.ADF.Connection
                 m_serverConnectionFactory = new ESRI.ArcGIS.ADF.Connection.IMS.IMSServerConnectionFactory();
             }
 			if (m_serverConnectionFactory != null)
-				m_factoryTable.Add(serverType, m_serverConnectionFactory);
+				m_factoryTable[serverType] = m_serverConnectionFactory;
 		}
 	}
 }

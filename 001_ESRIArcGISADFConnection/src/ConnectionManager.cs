@@ -130,6 +130,7 @@ namespace ESRI.ArcGIS.ADF.Connection
 					// ConnectionNotFoundException, and the original exception is lost.
 					throw new ConnectionNotFoundException(host);
 				}
+				this.Add(con);
 				return s;
 			}			
 			return con.ServerConnection();

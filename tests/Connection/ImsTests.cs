@@ -57,6 +57,9 @@ namespace Tests.Connection
 			Assert.Equal(Req + "<GET_SERVICE_INFO toc=\"false\" toctype=\"png\" renderer=\"false\" extensions=\"false\" fields=\"false\" envelope=\"false\" /></REQUEST></ARCXML>", AxlRequests.GetServiceInfo());
 			Assert.Equal(Req + "<GET_SERVICE_INFO toc=\"true\" toctype=\"png\" renderer=\"true\" extensions=\"true\" fields=\"true\" envelope=\"true\" /></REQUEST></ARCXML>", AxlRequests.GetAllServiceInfo());
 			Assert.Equal(Req + "<GET_IMAGE><PROPERTIES><IMAGESIZE width=\"400.5\" height=\"300\" /></PROPERTIES></GET_IMAGE></REQUEST></ARCXML>", AxlRequests.GetFullExtent(400.5, 300));
+			// built on several threads at once, each request stays whole
+			string info = AxlRequests.GetServiceInfo(), all = AxlRequests.GetAllServiceInfo();
+			System.Threading.Tasks.Parallel.For(0, 4000, i => Assert.Equal(i % 2 == 0 ? info : all, i % 2 == 0 ? AxlRequests.GetServiceInfo() : AxlRequests.GetAllServiceInfo()));
 		}
 
 		[Fact]

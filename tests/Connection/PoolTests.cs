@@ -75,6 +75,17 @@ namespace Tests.Connection
 		}
 
 		[Fact]
+		public void ConnectionRecoversWhenAllServersAreBack()
+		{
+			int p = Dead(), a = Dead();
+			Pool con = Make(ConnectionMode.Failover, 5, 20, p, a);
+			Assert.Throws<RecoveryFailedException>(() => con.ServerConnection());
+			Live(p);
+			Live(a);
+			Assert.Equal(p, Port(con.ServerConnection()));
+		}
+
+		[Fact]
 		public void RoundRobinHandsOutNextLiveServer()
 		{
 			int p = Dead(), a = Live(), b = Live();

@@ -10,9 +10,11 @@ namespace ESRI.ArcGIS.ADF.Connection.IMS.XML
 		public AxlRequests(){}
 
 		/// <summary>
-		/// These fields are shared by all callers. Each builder replaces doc before it uses it.
+		/// Each thread has its own fields. Each builder replaces doc before it uses it.
 		/// </summary>
+		[ThreadStatic]
 		private static XmlDocument doc;
+		[ThreadStatic]
 		private static StringBuilder sb;
 
 		public static string GetClientServices()
