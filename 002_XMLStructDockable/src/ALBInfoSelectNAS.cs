@@ -152,7 +152,12 @@ namespace XMLStructDockable
             ArcGISFunc.m_application.StatusBar.StepProgressBar();
             
             // Get the UserControl embedded in dwALBSuchenCommand
-            if (dwALBSuchenCommandNAS.m_dockableWindow == null) return;
+            if (dwALBSuchenCommandNAS.m_dockableWindow == null)
+            {
+                ArcGISFunc.m_application.StatusBar.HideProgressBar();
+                ArcGISFunc.m_application.StatusBar.set_Message(0, "");
+                return;
+            }
 
             // The parcel details panel is reached through the other command's static window; if
             // that window is null the method returns early.

@@ -132,10 +132,9 @@ namespace XMLStructDockable
                         imageNode.AppendChild(XMLUtils.CreateTextNode(docXML, "CountBands", (lyrSrc as ImageSource).CountBands.ToString()));
                     if ((lyrSrc as ImageSource).UsedBands > 0)
                         imageNode.AppendChild(XMLUtils.CreateTextNode(docXML, "UsedBandIndex", (lyrSrc as ImageSource).UsedBands.ToString()));
-                    // For an ImgCatSource this check repeats the one in the catalogue branch
-                    // above, so a non-empty transparent colour is appended twice to the same
-                    // ImgCat node.
-                    if ((lyrSrc as ImageSource).transparentColor != "")
+                    // An ImgCatSource has written its transparent colour in the catalogue branch
+                    // above.
+                    if (!(lyrSrc is ImgCatSource) && (lyrSrc as ImageSource).transparentColor != "")
                     {
                         imageNode.AppendChild(XMLUtils.CreateTextNode(docXML, "TransparentColor", (lyrSrc as ImageSource).transparentColor));
                     }
@@ -205,7 +204,7 @@ namespace XMLStructDockable
                         {
                             for (int i = 0; i < (keys as string[]).Length; i++)
                             {
-                                ecNode.Attributes.Append(docXML.CreateAttribute((keys as string[])[i])).InnerText = (string)(values as object[])[i];
+                                ecNode.Attributes.Append(docXML.CreateAttribute((keys as string[])[i])).InnerText = Convert.ToString((values as object[])[i]);
                             }
                         }
                         catch (Exception) { }

@@ -53,6 +53,7 @@ namespace XMLStructDockable
 				// The registry value is keyed by the family name read from the file, not by the
 				// file name.
 				string realFontName = fontPFC.Families[0].Name;
+				fontPFC.Dispose();
 				// Adding installed Path to installed fonts
 				AddFontResource(finalFontPath);
 				// Inform Environment of installed Font, can be improved to give a clear Value if to be Deleted on uninstall

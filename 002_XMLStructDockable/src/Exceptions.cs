@@ -592,6 +592,7 @@ namespace XMLStructDockable
                             GetExtends(recordNode, zoomMappeName);
                         }
                     }
+                    return this.dictExtents.Count > 0;
                 }
                 else
                 {

@@ -393,6 +393,9 @@ namespace XMLStructDockable
                         T1 = T0 - (i - 1) * dy;
                         B1 = T0 - i * dy;
 
+                        // Each tile's exporter keeps its own envelopes.
+                        tileEnv = new EnvelopeClass();
+                        boundEnv = new EnvelopeClass();
                         tileEnv.PutCoords(L1, T1, R1, B1);
                         activeView.Extent = tileEnv;
                         activeView.Refresh();

@@ -155,6 +155,8 @@ namespace XMLStructDockable
 			}
 			try
 			{
+				// No second run while this one lets the form handle its events (DoEvents).
+				btnErzeugen.Enabled = false;
 				listBox1.Items.Add("Erzeuge neue Colormap...");
 				IRasterColormap3 rasterColorMap = new RasterColormapClass();
 				List<int> lRGBIndexedList = new List<int>();
@@ -164,8 +166,9 @@ namespace XMLStructDockable
 
 				#region Colormaps auslesen und eine wie angefordert (256 Farben) zusammenstellen
 				// Rasters that fail to open are skipped. Only rasters whose renderer implements
-				// IRasterRendererClassInfo contribute colours and get copied. Palette indices
-				// follow the order in which colours first appear across the catalog.
+				// IRasterRendererClassInfo and that have a colormap contribute colours and get
+				// copied. Palette indices follow the order in which colours first appear across
+				// the catalog.
 				for (int i = 0; i < rct.Size; i++)
 				{
 					IRasterDataset rDatTemp = null;
@@ -176,7 +179,7 @@ namespace XMLStructDockable
 					IRasterLayer rLayer = new RasterLayerClass();
 					rLayer.CreateFromDataset(rDatTemp);
 
-					if (rLayer.Renderer != null && rLayer.Renderer is IRasterRendererClassInfo)
+					if (rLayer.Renderer != null && rLayer.Renderer is IRasterRendererClassInfo && ((IRasterBandCollection)rLayer.Raster).Item(0).Colormap != null)
 					{
 						IRaster2 rRaster = rLayer.Raster as IRaster2;
 
@@ -310,6 +313,10 @@ namespace XMLStructDockable
 			catch (Exception ex)
 			{
 				MessageBox.Show(ex.StackTrace, ex.Message);
+			}
+			finally
+			{
+				btnErzeugen.Enabled = true;
 			}
 		}
 

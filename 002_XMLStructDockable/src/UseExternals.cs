@@ -130,7 +130,7 @@ namespace XMLStructDockable
                 FindExecutableA(htmlFile, string.Empty, sb).ToInt64();
             // FindExecutable returns a value above 32 on success; smaller values are error codes,
             // which are shown to the user.
-            if (res >= 32)
+            if (res > 32)
             {
                 stdurl = sb.ToString();
             }

@@ -503,13 +503,15 @@ namespace XMLStructDockable
                         try
                         {
                             // One trigger is created per table of the source. The table name is
-                            // passed as a string literal with single quotes doubled.
+                            // passed as a string literal with single quotes doubled. A table that
+                            // has its trigger from an earlier save does not stop the others.
                             foreach (string table in (tbLyr.lyrSrc as DBSource).Tables)
                             {
                                 queryString = "CREATE TRIGGER trig_upd_zooms AFTER " +
                                      " INSERT OR UPDATE OR DELETE ON " + table +
                                      " EXECUTE PROCEDURE public.updatezooms('" + (table ?? "").Replace("'", "''") + "');";
-                                pWorkSpace.ExecuteSQL(queryString);
+                                try { pWorkSpace.ExecuteSQL(queryString); }
+                                catch (System.Exception) { }
                             }
                         }
                         catch (System.Exception ex)

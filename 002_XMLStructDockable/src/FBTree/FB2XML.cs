@@ -72,15 +72,14 @@ namespace FBTree
                 TbplusThema thema = null;
                 DirectoryInfo di = new System.IO.DirectoryInfo(sDir);
                 // GetFiles with "*.xml" also matches longer extensions under the Windows 8.3
-                // matching rules, so the extension test below keeps only files ending exactly in
-                // ".xml". That test is case-sensitive, so ".XML" is skipped.
+                // matching rules, so the extension test below keeps only files ending in ".xml"
+                // (in any case).
                 foreach (FileInfo dktFile in di.GetFiles("*.xml", SearchOption.AllDirectories))
                 {
-                    if (dktFile.Extension == ".xml")
+                    if (dktFile.Extension.ToLower() == ".xml")
                     {
                         // The file is opened with ReadWrite|Delete sharing so that files other
-                        // programs hold open can still be read. The reader is never disposed, so
-                        // the handle stays open until finalisation.
+                        // programs hold open can still be read. The reader closes the file at the end.
                         XmlTextReader xtr = new XmlTextReader(new FileStream(dktFile.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete));
                         xtr.XmlResolver = null;
                         try
@@ -138,6 +137,10 @@ namespace FBTree
                         }
                         catch (Exception thEx)
                         { }
+                        finally
+                        {
+                            xtr.Close();
+                        }
                     }
                 }
             }
@@ -585,10 +588,10 @@ namespace FBTree
         {
             foreach (string s in list)
             {
-                // This is a plain prefix test, so "C:\Daten2" counts as being under "C:\Daten".
+                // A prefix test up to a path separator, so "C:\Daten2" is not under "C:\Daten".
                 // Only directories listed later are dropped; an earlier subdirectory stays when
                 // its parent comes after it.
-                if (s.Equals(sDir) || (sDir.Length > s.Length && sDir.StartsWith(s)))
+                if (s.Equals(sDir) || (sDir.Length > s.Length && sDir.StartsWith(s) && ("\\/".IndexOf(sDir[s.Length]) >= 0 || s.EndsWith("\\") || s.EndsWith("/"))))
                     return true;
             }
             return false;
