@@ -149,7 +149,7 @@ namespace Tests.AddIn
 		}
 
 		[Fact]
-		public void LayerReaderStopsAtGisAndReadsSelectionSymbolOfLineLayers()
+		public void LayerReaderStopsAtGisAndReadsSelectionSymbolAndLabelsOfLineLayers()
 		{
 			// <GIS> directly after </Annotation>: the reader stops there, the Geomedia title is not the layer's
 			object[] args = { new XmlTextReader(new StringReader("<NamedLayer><Name>l</Name><Title>Leitungen</Title><Annotation><Text/></Annotation>"
