@@ -313,7 +313,7 @@ namespace ESRI.ArcGIS.ADF.Connection
 				s = m_name;
 				m_activeIndex++;
 			} else {
-				s = ((ConnectionItem)m_conItems[m_activeIndex]).Name;
+				s = m_conItems[m_activeIndex].Name;
 				m_activeIndex++;
 				if(m_activeIndex >= m_conItems.Count)
 					m_activeIndex = -1;
@@ -327,7 +327,7 @@ namespace ESRI.ArcGIS.ADF.Connection
 		/// </summary>
 		private bool allConnectionsFailed(){
 			//Plus one to account for the base server name.
-			return (this.m_failedConnections.Count == (this.m_conItems.Count + 1) )? true : false;
+			return this.m_failedConnections.Count == this.m_conItems.Count + 1;
 		}
 
 		private bool checkConnection(string nm){
@@ -433,7 +433,7 @@ namespace ESRI.ArcGIS.ADF.Connection
 			mainnode.Attributes.Append(failedCheckInterval);
 
 			for(int i = 0; i < m_conItems.Count; i++){
-				XmlNode itemnode = ((ConnectionItem)m_conItems[i]).WriteXml(doc);
+				XmlNode itemnode = m_conItems[i].WriteXml(doc);
 				mainnode.AppendChild(itemnode);
 			}
 

@@ -107,7 +107,6 @@ namespace ESRI.ArcGIS.ADF.Connection
 		/// <returns></returns>
 		public IServerConnection ServerConnection(string host, string serverType)
 		{
-			IServerConnection sc;
 			Connection con;
 
 			// We should search connection manager, if there's one existing with same name.
@@ -141,7 +140,7 @@ namespace ESRI.ArcGIS.ADF.Connection
 		public XmlDocument WriteXml()
 		{
 			XmlDocument doc = new XmlDocument();
-		    // The root element is named after the namespace, and ReadXml looks for this same name.
+		    // The root element is named after the namespace.
 		    doc.LoadXml("<ESRI.ArcGIS.ADF.Connection></ESRI.ArcGIS.ADF.Connection>");
 			XmlDeclaration decl = doc.CreateXmlDeclaration("1.0", null, null);		
 			XmlNode con = doc.DocumentElement;
@@ -163,7 +162,6 @@ namespace ESRI.ArcGIS.ADF.Connection
 			XmlHelper tool = new XmlHelper();
 			// Reloads the document through its text so that XmlHelper owns its own copy.
 			tool.LoadXML(doc.OuterXml, LoadType.Xml);
-			XmlNode node = tool.GetFirstChildXmlNodeFromRoot("ESRI.ArcGIS.ADF.Connection");
 			XmlNode mainNode = tool.GetFirstChildXmlNodeFromRoot("ConnectionManager");
 
 			ArrayList list = tool.GetRecursiveChildNodesFromParent(mainNode, "Connection");

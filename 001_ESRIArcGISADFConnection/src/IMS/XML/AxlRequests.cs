@@ -1,5 +1,4 @@
 using System;
-using System.Text;
 using System.Xml;
 
 namespace ESRI.ArcGIS.ADF.Connection.IMS.XML
@@ -10,12 +9,10 @@ namespace ESRI.ArcGIS.ADF.Connection.IMS.XML
 		public AxlRequests(){}
 
 		/// <summary>
-		/// Each thread has its own fields. Each builder replaces doc before it uses it.
+		/// Each thread has its own document. Each builder replaces doc before it uses it.
 		/// </summary>
 		[ThreadStatic]
 		private static XmlDocument doc;
-		[ThreadStatic]
-		private static StringBuilder sb;
 
 		public static string GetClientServices()
 		{
@@ -30,7 +27,6 @@ namespace ESRI.ArcGIS.ADF.Connection.IMS.XML
 			// An empty standalone value leaves that attribute out, giving <?xml version="1.0"
 			// encoding="UTF-8"?>. This matches the UTF-8 encoding used when the request is sent.
 			doc.AppendChild(doc.CreateXmlDeclaration("1.0", "UTF-8", ""));
-			sb = new StringBuilder();
 
 			// ARCXML tag
 			XmlElement arcXmlTag = doc.CreateElement("ARCXML");
@@ -61,7 +57,6 @@ namespace ESRI.ArcGIS.ADF.Connection.IMS.XML
 			// AXL Request--->GET_SERVICE_INFO
 			doc = new XmlDocument();
 			doc.AppendChild(doc.CreateXmlDeclaration("1.0", "UTF-8", ""));
-			sb = new StringBuilder();
 
 			// ARCXML tag
 			XmlElement arcXmlTag = doc.CreateElement("ARCXML");
@@ -93,7 +88,6 @@ namespace ESRI.ArcGIS.ADF.Connection.IMS.XML
 			// AXL Request--->GET_FULL_EXTENT
 			doc = new XmlDocument();
 			doc.AppendChild(doc.CreateXmlDeclaration("1.0", "UTF-8", ""));
-			sb = new StringBuilder();
 
 			// ARCXML tag
 			XmlElement arcXmlTag = doc.CreateElement("ARCXML");
