@@ -127,12 +127,11 @@ namespace XMLStructDockable
             // hiding it.
             ArcGISFunc.m_application.StatusBar.ShowProgressBar("Flurstücksdetails anzeigen ...", 0, 6, 1, true);
 
-            IActiveView mactiveView = ArcGISFunc.mxDocument.ActiveView;
+            IActiveView activeView = ArcGISFunc.mxDocument.ActiveView;
 
-            IMap mmap = ArcGISFunc.mxDocument.FocusMap;
             // Converts the click from screen pixels to map coordinates of the active view, as the
             // parcel lookup expects.
-            IPoint clickPoint = mactiveView.ScreenDisplay.DisplayTransformation.ToMapPoint(X, Y);
+            IPoint clickPoint = activeView.ScreenDisplay.DisplayTransformation.ToMapPoint(X, Y);
 
             ArcGISFunc.m_application.StatusBar.StepProgressBar();
             //get the flurstücksID from the GIS topology

@@ -39,8 +39,7 @@ namespace XMLStructDockable
       public string GetParameter(string parameter)
       {
          string value;
-         bool result = Parameters.TryGetValue(parameter, out value);
-         if (result)
+         if (Parameters.TryGetValue(parameter, out value))
             return value;
          else
          {

@@ -381,7 +381,7 @@ namespace XMLStructDockable
                     dba.UpdateCommand.Parameters.AddWithValue("@json", json);
                     dba.UpdateCommand.Parameters.AddWithValue("@lfn", dsgfimap.Tables["fachbereich"].Rows[0]["lfn_fachbereich"]);
                     Logger.AppendLogMessage(dba.UpdateCommand.CommandText + "\n");
-                    int result = dba.UpdateCommand.ExecuteNonQuery();
+                    dba.UpdateCommand.ExecuteNonQuery();
                     return lfn;
                 }
                 else
@@ -558,13 +558,13 @@ namespace XMLStructDockable
                                             (lyr.Attributes.Append(xmldoc.CreateAttribute("WMS"))).InnerText = "true";
                                         } 
 
-                                        XmlNode wmsSource = lyr.AppendChild(XMLUtils.CreateTextNode(xmldoc, "MapUrl", (tblyr.lyrSrc as WMSSource).MapUrl));
+                                        XmlNode mapUrlNode = lyr.AppendChild(XMLUtils.CreateTextNode(xmldoc, "MapUrl", (tblyr.lyrSrc as WMSSource).MapUrl));
                                         // User and password are only written when a user is set,
                                         // and the password is stored as plain attribute text.
                                         if ((tblyr.lyrSrc as WMSSource).User != "")
                                         {
-                                            (wmsSource.Attributes.Append(xmldoc.CreateAttribute("User"))).InnerText = (tblyr.lyrSrc as WMSSource).User;
-                                            (wmsSource.Attributes.Append(xmldoc.CreateAttribute("Password"))).InnerText = (tblyr.lyrSrc as WMSSource).Password;
+                                            (mapUrlNode.Attributes.Append(xmldoc.CreateAttribute("User"))).InnerText = (tblyr.lyrSrc as WMSSource).User;
+                                            (mapUrlNode.Attributes.Append(xmldoc.CreateAttribute("Password"))).InnerText = (tblyr.lyrSrc as WMSSource).Password;
                                         }
                                         lyr.AppendChild(XMLUtils.CreateTextNode(xmldoc, "Version", (tblyr.lyrSrc as WMSSource).Version));
                                         lyr.AppendChild(XMLUtils.CreateTextNode(xmldoc, "SRS", (tblyr.lyrSrc as WMSSource).CRS));
@@ -710,15 +710,15 @@ namespace XMLStructDockable
                                         }
 
 
-                                        XmlNode scaleRange = xmldocsld.CreateElement("UserStyle");
-                                        scaleRange.AppendChild(XMLUtils.CreateTextNode(xmldocsld, "Title", ""));
+                                        XmlNode userStyle = xmldocsld.CreateElement("UserStyle");
+                                        userStyle.AppendChild(XMLUtils.CreateTextNode(xmldocsld, "Title", ""));
 
-                                        XmlNode InlineFeatureType = xmldocsld.CreateElement("FeatureTypeStyle");
-                                        InlineFeatureType.AppendChild(XMLUtils.CreateTextNode(xmldocsld, "Name", ""));
-                                        InlineFeatureType.AppendChild(XMLUtils.CreateTextNode(xmldocsld, "SemanticTypeIdentifier", tblyr.GeometrieTyp));
-                                        scaleRange.AppendChild(InlineFeatureType);
+                                        XmlNode featureTypeStyle = xmldocsld.CreateElement("FeatureTypeStyle");
+                                        featureTypeStyle.AppendChild(XMLUtils.CreateTextNode(xmldocsld, "Name", ""));
+                                        featureTypeStyle.AppendChild(XMLUtils.CreateTextNode(xmldocsld, "SemanticTypeIdentifier", tblyr.GeometrieTyp));
+                                        userStyle.AppendChild(featureTypeStyle);
 
-                                        SLD.AppendChild(scaleRange);
+                                        SLD.AppendChild(userStyle);
 
                                         XmlNode gis = xmldoc.CreateElement("GIS");
                                         //ArcView
@@ -728,7 +728,7 @@ namespace XMLStructDockable
                                         // WriteGIS2XMLSLD fills both the theme's ArcGIS node and
                                         // the SLD FeatureTypeStyle, so the two files describe the
                                         // layer together.
-                                        WriteGIS2XMLSLD(xmldoc, xmldocsld, tblyr, xmlArcGIS, InlineFeatureType);
+                                        WriteGIS2XMLSLD(xmldoc, xmldocsld, tblyr, xmlArcGIS, featureTypeStyle);
                                         gis.AppendChild(xmlArcGIS);
                                         //Geomedia
                                         gis.AppendChild(XMLUtils.CreateTextNode(xmldoc, "Geomedia", ""));
@@ -874,7 +874,7 @@ namespace XMLStructDockable
             xmlRelShip.AppendChild(XMLUtils.CreateTextNode(docXML, "JoinType", relShip.joinType));
             // A source table is itself a relationship and is written recursively under
             // SourceTable. A cycle in sourceTable would recurse forever.
-            if (relShip.sourceTable != null && relShip.sourceTable != null)
+            if (relShip.sourceTable != null)
             {
                 XmlNode xmlSourceTable = docXML.CreateElement("SourceTable");
                 WriteXMLRelationShip(docXML, relShip.sourceTable, xmlSourceTable);

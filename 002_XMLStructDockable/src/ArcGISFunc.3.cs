@@ -60,10 +60,10 @@ namespace XMLStructDockable {
         } else if (iRasterRenderer is IRasterStretchColorRampRenderer) {
           IColorRamp iColorRamp = (iRasterRenderer as IRasterStretchColorRampRenderer).ColorRamp;
           // -1 means "no background value"; every class with pixels is then written.
-          double bereich = -1;
+          double backgroundValue = -1;
           if (iRasterRenderer is IRasterStretch2) {
             if ((iRasterRenderer as IRasterStretch2).Background) {
-              bereich = Convert.ToDouble((iRasterRenderer as IRasterStretch2).BackgroundValue);
+              backgroundValue = Convert.ToDouble((iRasterRenderer as IRasterStretch2).BackgroundValue);
             }
           }
           IRasterDataset iRasterDataset = null;
@@ -138,16 +138,16 @@ namespace XMLStructDockable {
               if ((iRasterHistogram.Counts as double[])[histindex] > 0) {
                 IColor iColor = iColorRamp.get_Color(histindex);
                 iColor.UseWindowsDithering = true;
-                bool show2 = true;
-                if (bereich >= 0) {
-                  show2 = true;
+                bool show = true;
+                if (backgroundValue >= 0) {
+                  show = true;
                   // The class whose number equals the background value is skipped so background
                   // pixels get no colour entry.
-                  if (Utils.IntEqualsDouble(i, bereich)) {
-                    show2 = false;
+                  if (Utils.IntEqualsDouble(i, backgroundValue)) {
+                    show = false;
                   }
                 }
-                if (show2) {
+                if (show) {
                   sldCategorize.AppendChild(XMLUtils.CreateTextNode(sldXML, "Value", RGBColor2Hex(iColor.RGB)));
                   sldCategorize.AppendChild(XMLUtils.CreateTextNode(sldXML, "Threshold", i.ToString()));
                 }
@@ -254,17 +254,17 @@ namespace XMLStructDockable {
               sldFeatureTypeStyle.AppendChild(sldRuleElse);
             } else {
               if (iRasterBand.Colormap.Colors is double[]) {
-                XmlNode sldRuleNaN = sldXML.CreateElement("Rule");
-                sldRuleNaN.AppendChild(XMLUtils.CreateTextNode(sldXML, "Name", ""));
-                sldRuleNaN.AppendChild(XMLUtils.CreateTextNode(sldXML, "MinScaleDenominator", iLayer.MaximumScale.ToString()));
-                sldRuleNaN.AppendChild(XMLUtils.CreateTextNode(sldXML, "MaxScaleDenominator", iLayer.MinimumScale.ToString()));
-                sldRuleNaN.AppendChild(XMLUtils.CreateTextNode(sldXML, "Title", ""));
-                XmlNode sldCategorize = sldRuleNaN.
+                XmlNode sldRule = sldXML.CreateElement("Rule");
+                sldRule.AppendChild(XMLUtils.CreateTextNode(sldXML, "Name", ""));
+                sldRule.AppendChild(XMLUtils.CreateTextNode(sldXML, "MinScaleDenominator", iLayer.MaximumScale.ToString()));
+                sldRule.AppendChild(XMLUtils.CreateTextNode(sldXML, "MaxScaleDenominator", iLayer.MinimumScale.ToString()));
+                sldRule.AppendChild(XMLUtils.CreateTextNode(sldXML, "Title", ""));
+                XmlNode sldCategorize = sldRule.
                   AppendChild(XMLUtils.CreateTextNode(sldXML, "RasterSymbolizer", "")).
                   AppendChild(XMLUtils.CreateTextNode(sldXML, "ColorMap", "")).
                   AppendChild(XMLUtils.CreateTextNode(sldXML, "Categorize", ""));
                 int MapSize = (iRasterBand.Colormap.Colors as double[]).GetUpperBound(0) + 1;
-                double[] NaN2 = (iRasterHistogram.Counts as double[]);
+                double[] histogramCounts = (iRasterHistogram.Counts as double[]);
                 // ClassCount classes lie between ClassCount + 1 breaks.
                 double[] Grenzen = new double[(iRasterRenderer as IRasterClassifyColorRampRenderer).ClassCount + 1];
                 for (int i = 0; i <= (iRasterRenderer as IRasterClassifyColorRampRenderer).ClassCount; i++) {
@@ -280,7 +280,7 @@ namespace XMLStructDockable {
                 }
                 sldCategorize.AppendChild(XMLUtils.CreateTextNode(sldXML, "LookupValue", "Rasterdata"));
                 for (int i = 0; i < count; i++) {
-                  if ((MapSize == 16 ? NaN2[i * 17] : NaN2[i]) > 0) {
+                  if ((MapSize == 16 ? histogramCounts[i * 17] : histogramCounts[i]) > 0) {
                     // Class j lies between break j and break j + 1. The first class includes its
                     // lower break (>=); every later class excludes it (>), so a value on a shared
                     // break falls into the lower class only.
@@ -307,7 +307,7 @@ namespace XMLStructDockable {
                     }
                   }
                 }
-                sldFeatureTypeStyle.AppendChild(sldRuleNaN);
+                sldFeatureTypeStyle.AppendChild(sldRule);
               }
             }
           } catch (Exception) {
@@ -353,16 +353,13 @@ namespace XMLStructDockable {
                   // the default colour; the explicit class colours below then overwrite matching
                   // keys.
                   for (int cHist = 0; cHist < countsHistogramm.Length; cHist++) {
-                    double tempHistogramm = countsHistogramm[cHist];
-                    if (tempHistogramm > 0) {
-                      if (tempHistogramm > 0) {
-                        if (UVSize == 15) {
-                          // For 15-entry colormaps bins are 17 apart, so the bin index is divided
-                          // back to a class value, e.g. bin 34 becomes 2.
-                          dictIColor.Add(cHist / 17, iColor);
-                        } else {
-                          dictIColor.Add(cHist, iColor);
-                        }
+                    if (countsHistogramm[cHist] > 0) {
+                      if (UVSize == 15) {
+                        // For 15-entry colormaps bins are 17 apart, so the bin index is divided
+                        // back to a class value, e.g. bin 34 becomes 2.
+                        dictIColor.Add(cHist / 17, iColor);
+                      } else {
+                        dictIColor.Add(cHist, iColor);
                       }
                     }
                   }
@@ -475,13 +472,13 @@ namespace XMLStructDockable {
     }
 
     /// <summary>
-    /// Builds a point-symbol node named by p, with one child per marker layer (index -1 for a
+    /// Builds a point-symbol node whose Name attribute is name, with one child per marker layer (index -1 for a
     /// single symbol) and an optional Halo child taken from the mask.
     /// </summary>
-    private static XmlNode WriteXML_Point(XmlDocument docXML, string sNodeName, string p, ISymbol iSymbol)
+    private static XmlNode WriteXML_Point(XmlDocument docXML, string sNodeName, string name, ISymbol iSymbol)
     {
       XmlNode myNode = docXML.CreateElement(sNodeName);
-      myNode.Attributes.Append(docXML.CreateAttribute("Name")).InnerText = p;
+      myNode.Attributes.Append(docXML.CreateAttribute("Name")).InnerText = name;
       try {
         if (iSymbol is IMultiLayerMarkerSymbol) {
           XmlNode xnType = docXML.CreateElement("SType");

@@ -306,7 +306,7 @@ namespace XMLStructDockable
                 double d;
                 // The starting element's name is captured so that the loop can find its own
                 // closing tag even if the wrapper is not called "TextSymbol".
-                string s = textReaderXML.Name;
+                string startName = textReaderXML.Name;
                 while ((textReaderXML.Read()))
                 {
                     System.Xml.XmlNodeType nType = textReaderXML.NodeType;
@@ -326,10 +326,10 @@ namespace XMLStructDockable
                                 // In these files a transparency of "0" marks the colour as "no
                                 // colour" (NullColor). Any other value leaves the colour fully
                                 // opaque, and the number itself is not applied.
-                                if (textReaderXML.GetAttribute("Transparency") == "0") rgbColor.NullColor = true; ;
+                                if (textReaderXML.GetAttribute("Transparency") == "0") rgbColor.NullColor = true;
                             }
                             catch (Exception) { }
-                            textSymbol.Color = (IColor)rgbColor;
+                            textSymbol.Color = rgbColor;
                             if (double.TryParse(textReaderXML.GetAttribute("Size").Replace('.', ','), out d)) textSymbol.Size = d;
                             try
                             {
@@ -362,7 +362,7 @@ namespace XMLStructDockable
                                 // The font is assigned after the size and colour. Any failure in
                                 // building it, such as a missing style attribute, leaves the
                                 // default font in place but keeps the earlier settings.
-                                textSymbol.Font = (IFontDisp)font;
+                                textSymbol.Font = font;
                             }
                             catch (Exception) { }
                         }
@@ -410,10 +410,10 @@ namespace XMLStructDockable
                             if (int.TryParse(textReaderXML.GetAttribute("RGBColor"), out i)) rgbColor.RGB = i;
                             try
                             {
-                                if (textReaderXML.GetAttribute("Transparency") == "0") rgbColor.NullColor = true; ;
+                                if (textReaderXML.GetAttribute("Transparency") == "0") rgbColor.NullColor = true;
                             }
                             catch (Exception) { }
-                            formattedtextSymbol.ShadowColor = (IColor)rgbColor;
+                            formattedtextSymbol.ShadowColor = rgbColor;
                             if (double.TryParse(textReaderXML.GetAttribute("XOffset").Replace('.', ','), out d)) formattedtextSymbol.ShadowXOffset = d;
                             if (double.TryParse(textReaderXML.GetAttribute("YOffset").Replace('.', ','), out d)) formattedtextSymbol.ShadowYOffset = d;
                         }
@@ -422,7 +422,7 @@ namespace XMLStructDockable
                     {
                         // This stops on either name. A nested element that shares the starting
                         // element's name would end the read early.
-                        if (textReaderXML.Name == s || textReaderXML.Name == "TextSymbol")
+                        if (textReaderXML.Name == startName || textReaderXML.Name == "TextSymbol")
                         {
                             break;
                         }
@@ -562,7 +562,7 @@ namespace XMLStructDockable
                                 // throws, the exception is caught, and the previous reference is
                                 // kept.
                                 IProjectedCoordinateSystem PCSys = spRefFact.CreateProjectedCoordinateSystem(i);
-                                tbLayer.Extent.SpatialReference = PCSys as ISpatialReference;
+                                tbLayer.Extent.SpatialReference = PCSys;
                             }
                             catch (Exception) { }
                         }

@@ -119,14 +119,14 @@ namespace XMLStructDockable
             WriteRasterTags(sldXML, sldFeatureTypeStyle, tbLayer.agLayer);
         }
 
-        private static XmlNode WriteXML_Line(XmlDocument docXML, string sNodeName, string p, ISymbol iSymbol)
+        private static XmlNode WriteXML_Line(XmlDocument docXML, string sNodeName, string name, ISymbol iSymbol)
         {
-            return WriteXML_Symbol(docXML, sNodeName, p, iSymbol);
+            return WriteXML_Symbol(docXML, sNodeName, name, iSymbol);
         }
 
-        private static XmlNode WriteXML_Polygon(XmlDocument docXML, string sNodeName, string p, ISymbol iSymbol)
+        private static XmlNode WriteXML_Polygon(XmlDocument docXML, string sNodeName, string name, ISymbol iSymbol)
         {
-            return WriteXML_Symbol(docXML, sNodeName, p, iSymbol);
+            return WriteXML_Symbol(docXML, sNodeName, name, iSymbol);
         }
 
         private static XmlNode WriteXML_SLayerPoint(XmlDocument docXML, IMarkerSymbol iSymbol, int index, bool visible, bool colorLock)
@@ -138,10 +138,10 @@ namespace XMLStructDockable
         /// Line or fill symbol node, built like WriteXML_Point: SType, then one SLayer per layer of a
         /// multi-layer symbol, or one SLayer with index -1. On error the partial node is returned.
         /// </summary>
-        private static XmlNode WriteXML_Symbol(XmlDocument docXML, string sNodeName, string p, ISymbol iSymbol)
+        private static XmlNode WriteXML_Symbol(XmlDocument docXML, string sNodeName, string name, ISymbol iSymbol)
         {
             XmlNode myNode = docXML.CreateElement(sNodeName);
-            SetAttribute(myNode, "Name", p);
+            SetAttribute(myNode, "Name", name);
             try
             {
                 XmlNode xnType = myNode.AppendChild(docXML.CreateElement("SType"));
@@ -257,7 +257,7 @@ namespace XMLStructDockable
             rgbColor.UseWindowsDithering = true;
             rgbColor.RGB = i;
             if (textReaderXML.GetAttribute(prefix + "Transparency") == "0") rgbColor.NullColor = true;
-            return rgbColor as IColor;
+            return rgbColor;
         }
 
         /// <summary>
@@ -730,7 +730,7 @@ namespace XMLStructDockable
             {
                 IRgbColor rgbColor = new RgbColorClass();
                 rgbColor.RGB = i;
-                src.BackgroundColor = rgbColor as IColor;
+                src.BackgroundColor = rgbColor;
             }
             src.TransparentBackground = namedLayer["BackgroundColor"].GetAttribute("TransparentBackground").ToLower() == "true";
             if (int.TryParse(namedLayer["Transparency"].InnerText.Trim(), out i)) src.Transparency = i;
@@ -766,7 +766,7 @@ namespace XMLStructDockable
                 IWorkspaceFactory wsf = new RasterWorkspaceFactoryClass();
                 IRasterLayer rasterLayer = new RasterLayerClass();
                 rasterLayer.CreateFromDataset((wsf.OpenFromFile(src.Dir, 0) as IRasterWorkspace).OpenRasterDataset(src.File));
-                lyr = rasterLayer as ILayer;
+                lyr = rasterLayer;
             }
             else if (src is ShapeSource || src is DBaseSource || src is DBSource)
             {
@@ -795,7 +795,7 @@ namespace XMLStructDockable
                 featureLayer.FeatureClass = fws.OpenFeatureClass(name);
                 if (!string.IsNullOrEmpty(src.Definition))
                     (featureLayer as IFeatureLayerDefinition).DefinitionExpression = src.Definition;
-                lyr = featureLayer as ILayer;
+                lyr = featureLayer;
             }
             if (lyr == null)
                 throw new Exception(msg);
@@ -854,20 +854,20 @@ namespace XMLStructDockable
             ISpatialReferenceFactory spRefFact = new SpatialReferenceEnvironmentClass();
             try
             {
-                return spRefFact.CreateProjectedCoordinateSystem(code) as ISpatialReference;
+                return spRefFact.CreateProjectedCoordinateSystem(code);
             }
             catch (Exception)
             {
                 try
                 {
-                    return spRefFact.CreateGeographicCoordinateSystem(code) as ISpatialReference;
+                    return spRefFact.CreateGeographicCoordinateSystem(code);
                 }
                 catch (Exception) { return null; }
             }
         }
 
         /// <summary>Applies the stored WMS display settings (transparency, background, image format) to the layer.</summary>
-        private static void SetWMSDisplayProerties(WMSSource src, ILayer lyr)
+        private static void SetWMSDisplayProperties(WMSSource src, ILayer lyr)
         {
             try
             {

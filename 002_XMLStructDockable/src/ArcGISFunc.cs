@@ -22,11 +22,10 @@ namespace XMLStructDockable
         /// <summary>
         /// Connects a WMS group layer to src.MapUrl and returns it, or null (the error text in msgError) if anything throws.
         /// User and password are set only when a user name is given. oTBIMS forces WMS version
-        /// 1.1.0 and skips SetWMSDisplayProerties.
+        /// 1.1.0 and skips SetWMSDisplayProperties.
         /// </summary>
         private static ILayer OpenWMSLayer(WMSSource src, ref string msgError, bool oTBIMS = false)
         {
-            ILayer oLyr = null;
             try
             {
                 IWMSGroupLayer tbWMSLayer = new WMSMapLayerClass();
@@ -57,8 +56,8 @@ namespace XMLStructDockable
 
                     ILayer ly = null;
                     // Both branches of this loop body return, so only the first top-level layer
-                    // description is ever handled. Line 115 is reached only when the service
-                    // reports no layer descriptions.
+                    // description is ever handled. The code after the loop is reached only when the
+                    // service reports no layer descriptions.
                     if (layerDescription.LayerDescriptionCount == 0) //Single wmslayer
                     {
                         // CreateWMSLayer can throw for some descriptions. The error is swallowed
@@ -80,7 +79,7 @@ namespace XMLStructDockable
                             tbWMSLayer.InsertLayer(ly, 0);
                         }
                         SetWMSProjection(GetSRS(src.CRS), tbWMSLayer);
-                        if (!oTBIMS) SetWMSDisplayProerties(src, tbWMSLayer as ILayer);
+                        if (!oTBIMS) SetWMSDisplayProperties(src, tbWMSLayer as ILayer);
                         return tbWMSLayer as ILayer;
                     }
 
@@ -125,10 +124,10 @@ namespace XMLStructDockable
                     }
                     SetWMSProjection(GetSRS(src.CRS), tbWMSLayer);
                     if (!oTBIMS)
-                        SetWMSDisplayProerties(src, ly);
+                        SetWMSDisplayProperties(src, ly);
                     return ly;
                 }
-                if (!oTBIMS) SetWMSDisplayProerties(src, tbWMSLayer as ILayer);
+                if (!oTBIMS) SetWMSDisplayProperties(src, tbWMSLayer as ILayer);
                 return tbWMSLayer as ILayer;
             }
             catch (Exception x)
@@ -290,7 +289,7 @@ namespace XMLStructDockable
         /// </summary>
         private static string GetServiceUrl(string url)
         {
-            int ep = url.ToString().ToUpper().IndexOf("/REST/");
+            int ep = url.ToUpper().IndexOf("/REST/");
             return url.Substring(0, ep) + "/services";
         }
 
@@ -299,8 +298,8 @@ namespace XMLStructDockable
             // 10 is the length of "/SERVICES/". Matching ignores case. Example:
             // ".../rest/services/Geo/Karte/MapServer" gives "Geo/Karte". A trailing /MapServer or
             // /FeatureServer is cut off.
-            int sp = url.ToString().ToUpper().IndexOf("/SERVICES/") + 10;
-            string reststr = url.ToString().Substring(sp).Trim();
+            int sp = url.ToUpper().IndexOf("/SERVICES/") + 10;
+            string reststr = url.Substring(sp).Trim();
             if (reststr.ToUpper().EndsWith("/MAPSERVER"))
                 reststr = reststr.Substring(0, reststr.ToUpper().LastIndexOf("/MAPSERVER"));
             else if (reststr.ToUpper().EndsWith("/FEATURESERVER"))
@@ -315,7 +314,6 @@ namespace XMLStructDockable
         /// </summary>
         private static IFeatureLayer GetArcGisServerGroupLayer(IAGSServerObjectName3 soName)
         {
-            IFeatureLayer fLay = null;
             ILayerFactory aLayerFactory = new FeatureServerLayerFactoryClass();
             try
             {
@@ -348,7 +346,7 @@ namespace XMLStructDockable
                 if (System.Runtime.InteropServices.Marshal.IsComObject(aLayerFactory))
                     System.Runtime.InteropServices.Marshal.FinalReleaseComObject(aLayerFactory);
             }
-            return fLay;
+            return null;
         }
 
         /// <summary>
@@ -451,18 +449,18 @@ namespace XMLStructDockable
                     fieldsEdit.FieldCount_2 = 2;
 
                     // create the OID field
-                    IField geometryField = new FieldClass();
-                    IFieldEdit geometryFieldEdit = (IFieldEdit)geometryField;
-                    geometryFieldEdit.Name_2 = "ObjectID";
-                    geometryFieldEdit.AliasName_2 = "FID";
-                    geometryFieldEdit.Type_2 = esriFieldType.esriFieldTypeOID;
-                    fieldsEdit.set_Field(0, geometryField);//OID field is mandatory
+                    IField oidField = new FieldClass();
+                    IFieldEdit oidFieldEdit = (IFieldEdit)oidField;
+                    oidFieldEdit.Name_2 = "ObjectID";
+                    oidFieldEdit.AliasName_2 = "FID";
+                    oidFieldEdit.Type_2 = esriFieldType.esriFieldTypeOID;
+                    fieldsEdit.set_Field(0, oidField);//OID field is mandatory
 
                     // create a geometry definition (Geometry type, Spatial Reference)
-                    IField geometryField2 = new FieldClass();
-                    IFieldEdit geometryFieldEdit2 = (IFieldEdit)geometryField2;
-                    geometryFieldEdit2.Name_2 = "Shape";
-                    geometryFieldEdit2.Type_2 = esriFieldType.esriFieldTypeGeometry;
+                    IField shapeField = new FieldClass();
+                    IFieldEdit shapeFieldEdit = (IFieldEdit)shapeField;
+                    shapeFieldEdit.Name_2 = "Shape";
+                    shapeFieldEdit.Type_2 = esriFieldType.esriFieldTypeGeometry;
 
                     IGeometryDef geometryDef = null;
                     IGeometryDefEdit geometryDefEdit;
@@ -470,11 +468,11 @@ namespace XMLStructDockable
                     geometryDef = new GeometryDefClass();
                     geometryDefEdit = (IGeometryDefEdit)geometryDef;
                     geometryDefEdit.GeometryType_2 = esriGeometryType.esriGeometryPoint;
-                    geometryFieldEdit2.GeometryDef_2 = geometryDef;
-                    fieldsEdit.set_Field(1, geometryField2);//Geometry field is mandatory
+                    shapeFieldEdit.GeometryDef_2 = geometryDef;
+                    fieldsEdit.set_Field(1, shapeField);//Geometry field is mandatory
                     UID clsid = new UIDClass();
-                    UID uid2 = new UIDClass();
-                    ITable fs = ((IFeatureWorkspace)datasetName.WorkspaceName.WorkspaceFactory.OpenFromFile(workspaceName.PathName, 0)).CreateTable(datasetName.Name, fields, clsid, uid2, "");
+                    UID extClsid = new UIDClass();
+                    ((IFeatureWorkspace)datasetName.WorkspaceName.WorkspaceFactory.OpenFromFile(workspaceName.PathName, 0)).CreateTable(datasetName.Name, fields, clsid, extClsid, "");
                 }
                 FeatureLayer feature_layer = new FeatureLayerClass();
                 feature_layer.DataSourceType = "Shapefile Feature Class";
@@ -633,11 +631,9 @@ namespace XMLStructDockable
                             {
                                 if ((tbl.lyrSrc as WMSSource).Typ == "wms")
                                 {
-                                    int count = 0;
                                     foreach (string lyr in (tbl.lyrSrc as WMSSource).dictLayers.Keys)
                                     {
                                         name += lyr + ",";
-                                        count++;
                                     }
                                     name = name.TrimEnd(',');
                                     AGService2DB(pubNam, "wms", (tbl.lyrSrc as WMSSource).MapUrl.Trim('?'), 1, "");
@@ -734,8 +730,7 @@ namespace XMLStructDockable
             // Single-quoted JSON-like text: an array of the menu entries. Each AddMenuItems entry
             // ends with a comma, which is trimmed after the last one.
             string fb = "{'name':'" + fbNam + "','id':'" + fbfolderid + "','parent':'fb','type':'group','keep':true},";
-            string parentNode = "";
-            AddMenuItems(ref fb, parentNode, fbfolderid, tn);
+            AddMenuItems(ref fb, "", fbfolderid, tn);
             fb = "[" + fb.TrimEnd(',') + "]";
             Logger.AppendLogMessage("JSON " + fb + "\n");
             string fbNumber = JSON2FB(fbNam, fb);

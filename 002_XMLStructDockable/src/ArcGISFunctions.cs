@@ -165,10 +165,10 @@ namespace XMLStructDockable
                 {
                     sourceNode.AppendChild(XMLUtils.CreateTextNode(docXML, "BrowseName", lyrSrc.BrowseName)); //Download Zusatz
                     sourceNode.AppendChild(XMLUtils.CreateTextNode(docXML, "Definition", lyrSrc.Definition));
-                    XmlNode shapeNode = docXML.CreateElement("dBase");
-                    shapeNode.AppendChild(XMLUtils.CreateTextNode(docXML, "Dir", lyrSrc.Dir));
-                    shapeNode.AppendChild(XMLUtils.CreateTextNode(docXML, "File", lyrSrc.File));
-                    sourceNode.AppendChild(shapeNode);
+                    XmlNode dBaseNode = docXML.CreateElement("dBase");
+                    dBaseNode.AppendChild(XMLUtils.CreateTextNode(docXML, "Dir", lyrSrc.Dir));
+                    dBaseNode.AppendChild(XMLUtils.CreateTextNode(docXML, "File", lyrSrc.File));
+                    sourceNode.AppendChild(dBaseNode);
                 }
                 else if (lyrSrc is CoverageSource)
                 {
@@ -245,13 +245,13 @@ namespace XMLStructDockable
                     // fields and then its own WFS elements.
                     if (lyrSrc is WFSSource)
                     {
-                        XmlNode hlp = gdbNode.AppendChild(XMLUtils.CreateTextNode(docXML, "wfsURL", (lyrSrc as WFSSource).URL));
+                        XmlNode urlNode = gdbNode.AppendChild(XMLUtils.CreateTextNode(docXML, "wfsURL", (lyrSrc as WFSSource).URL));
                         // User and Password go onto the URL element only when User is non-empty.
                         // The password is written as plain attribute text.
                         if ((lyrSrc as WFSSource).User != "")
                         {
-                            hlp.Attributes.Append(docXML.CreateAttribute("User")).InnerText = (lyrSrc as WFSSource).User;
-                            hlp.Attributes.Append(docXML.CreateAttribute("Password")).InnerText = (lyrSrc as WFSSource).Password;
+                            urlNode.Attributes.Append(docXML.CreateAttribute("User")).InnerText = (lyrSrc as WFSSource).User;
+                            urlNode.Attributes.Append(docXML.CreateAttribute("Password")).InnerText = (lyrSrc as WFSSource).Password;
                         }
                         gdbNode.AppendChild(XMLUtils.CreateTextNode(docXML, "fdlFile", (lyrSrc as WFSSource).fdlFile));
                     }
@@ -264,15 +264,15 @@ namespace XMLStructDockable
                 {
                     // For map services, Dir holds the service URL and is written as agsURL.
                     // BrowseName and Definition are not written for this type.
-                    XmlNode hlp = docXML.CreateElement("AGServiceSource");
-                    XmlNode hlp1 = hlp.AppendChild(XMLUtils.CreateTextNode(docXML, "agsURL", (lyrSrc as AGServiceSource).Dir));
+                    XmlNode agsNode = docXML.CreateElement("AGServiceSource");
+                    XmlNode urlNode = agsNode.AppendChild(XMLUtils.CreateTextNode(docXML, "agsURL", (lyrSrc as AGServiceSource).Dir));
                     // As for WFS, credentials are written only when a user name is set.
                     if ((lyrSrc as AGServiceSource).User != "")
                     {
-                        hlp1.Attributes.Append(docXML.CreateAttribute("User")).InnerText = (lyrSrc as AGServiceSource).User;
-                        hlp1.Attributes.Append(docXML.CreateAttribute("Password")).InnerText = (lyrSrc as AGServiceSource).Password;
+                        urlNode.Attributes.Append(docXML.CreateAttribute("User")).InnerText = (lyrSrc as AGServiceSource).User;
+                        urlNode.Attributes.Append(docXML.CreateAttribute("Password")).InnerText = (lyrSrc as AGServiceSource).Password;
                     }
-                    sourceNode.AppendChild(hlp);
+                    sourceNode.AppendChild(agsNode);
                 }
 
             }

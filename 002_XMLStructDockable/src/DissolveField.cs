@@ -37,16 +37,16 @@ namespace XMLStructDockable
                 // An index outside arTrenner falls back to the plain name instead of throwing.
                 if ((this.idxTrenner < 0) || (this.idxTrenner >= arTrenner.Length))
                 {
-                    return this.Name.ToString();
+                    return this.Name;
                 }
                 string str = arTrenner[this.idxTrenner];
                 if (str.Length == 2)
                 {
-                    return (str[0].ToString() + this.Name.ToString() + str[1].ToString());
+                    return (str[0].ToString() + this.Name + str[1].ToString());
                 }
-                return (this.Name.ToString() + str);
+                return (this.Name + str);
             }
-            return this.Name.ToString();
+            return this.Name;
         }
 
         public string ToString(string value)

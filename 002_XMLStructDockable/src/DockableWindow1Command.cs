@@ -27,7 +27,7 @@ namespace XMLStructDockable
       /// This must equal the GUID of the dockable window class, or GetDockableWindow finds nothing
       /// and the command stays disabled.
       /// </summary>
-      private const string DockableWindowGuid = "{83377eb7-d83e-4b10-b877-ffc9dbb2ebeb}";
+      internal const string DockableWindowGuid = "{83377eb7-d83e-4b10-b877-ffc9dbb2ebeb}";
 
       /// <summary>
       /// The directory of this assembly's file, worked out once when the type is first used.

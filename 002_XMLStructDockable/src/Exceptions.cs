@@ -26,12 +26,12 @@ namespace XMLStructDockable
         private ActionType actionType;
         private TreeNode tnThemen;
         //
-        public TreeAction(ActionType aAT, TreeNode changedNode, bool DelOlds = false)
+        public TreeAction(ActionType actionType, TreeNode changedNode, bool DelOlds = false)
         {
             // The whole subtree under changedNode is checked once here, and a null node leaves the
             // update list empty. DelOlds makes a copy action move the files instead of creating a
             // new version.
-            this.actionType = aAT;
+            this.actionType = actionType;
             this.Themes2Update = new ThemaCollection();
             tnThemen = changedNode;
             if (tnThemen != null)
@@ -146,7 +146,7 @@ namespace XMLStructDockable
                 string[] gruppe = new string[countEintraege];
                 for (int i = 0; i < countEintraege; i++)
                 {
-                    gruppe.SetValue(arPath[i + 2], i);
+                    gruppe[i] = arPath[i + 2];
                 }
                 int[] pos;
                 // Fills one sibling index per group level, outermost first, so it lines up with
@@ -216,7 +216,7 @@ namespace XMLStructDockable
                 {
                     //Falls das Thema-Element ein "neues" ist, verschiebe/Kopiere die Datei in das entsprechende Verzeichnis
                     //Verzeichnis für die Themendefinitionen bzw. Fachbereich bestimmen
-                    string himFile = ((Thema)node2Check.Tag).Dateipfad;
+                    string oldFile = ((Thema)node2Check.Tag).Dateipfad;
                     string sFB = ((Thema)node2Check.Tag).Fachbereich;
                     // Takes the first Fachbereich in the shared configuration whose name matches
                     // exactly.
@@ -236,7 +236,7 @@ namespace XMLStructDockable
                     }
                     else
                     {
-                        string newFilePrefix = System.IO.Path.GetFileNameWithoutExtension(himFile);
+                        string newFilePrefix = System.IO.Path.GetFileNameWithoutExtension(oldFile);
                         // With DelOlds the file keeps its name and moves into the Fachbereich
                         // directory. No free-name search is made, so an existing file of that name
                         // makes the copy throw, and the error is only shown.
@@ -255,7 +255,7 @@ namespace XMLStructDockable
                             if (arNameParts.Length == 3 && int.TryParse(arNameParts[2], out iVersion))
                             {
                                 ((Thema)node2Check.Tag).Dateipfad = sFBDir + System.IO.Path.DirectorySeparatorChar +
-                                    System.IO.Path.GetFileName(himFile).Replace("_" + iVersion + ".xml",
+                                    System.IO.Path.GetFileName(oldFile).Replace("_" + iVersion + ".xml",
                                                                                  "_" + (iVersion + 1).ToString() + ".xml");
                                 iVersion++;
                             }
@@ -276,12 +276,12 @@ namespace XMLStructDockable
                         {
                             // Equal source and target means the file is already in place, so
                             // nothing is copied or deleted.
-                            if (himFile != ((Thema)node2Check.Tag).Dateipfad)
+                            if (oldFile != ((Thema)node2Check.Tag).Dateipfad)
                             {
-                                System.IO.File.Copy(himFile, ((Thema)node2Check.Tag).Dateipfad, false);
+                                System.IO.File.Copy(oldFile, ((Thema)node2Check.Tag).Dateipfad, false);
                                 // The .sld file with the same base name goes along with the
                                 // definition when it exists.
-                                string sldFile = System.IO.Path.ChangeExtension(himFile, ".sld");
+                                string sldFile = System.IO.Path.ChangeExtension(oldFile, ".sld");
                                 if (System.IO.File.Exists(sldFile))
                                 {
                                     string sldFileNew = System.IO.Path.ChangeExtension(((Thema)node2Check.Tag).Dateipfad, ".sld");
@@ -291,7 +291,7 @@ namespace XMLStructDockable
                                 {
                                     // File.Delete raises no error for a missing file, so this also
                                     // runs when there was no .sld.
-                                    System.IO.File.Delete(himFile);
+                                    System.IO.File.Delete(oldFile);
                                     System.IO.File.Delete(sldFile);
                                 }
                             }
@@ -300,7 +300,7 @@ namespace XMLStructDockable
                         {
                             // Dateipfad already holds the new path here, so UpdateFiles finds no
                             // file there and reports false for this theme.
-                            MessageBox.Show("Konnte die Datei " + himFile + "\r\nnicht nach " + ((Thema)node2Check.Tag).Dateipfad + " kopieren.\r\n" + ex.Message,
+                            MessageBox.Show("Konnte die Datei " + oldFile + "\r\nnicht nach " + ((Thema)node2Check.Tag).Dateipfad + " kopieren.\r\n" + ex.Message,
                                             "Fehler beim Umstrukturieren des Baumes", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                         }
                     }
@@ -360,7 +360,7 @@ namespace XMLStructDockable
 
         public static System.Drawing.Image PictureDispToImage(stdole.IPictureDisp pictureDisp)
         {
-            return (System.Drawing.Image)Microsoft.VisualBasic.Compatibility.VB6.Support.IPictureDispToImage(pictureDisp);
+            return Microsoft.VisualBasic.Compatibility.VB6.Support.IPictureDispToImage(pictureDisp);
         }
     }
 }
@@ -406,20 +406,20 @@ namespace XMLStructDockable
 
         public override IXsltContextFunction ResolveFunction(string prefix, string name, XPathResultType[] ArgTypes)
         {
-            IXsltContextFunction m_function = null;
+            IXsltContextFunction function = null;
 
             // Functions are matched by name only and the prefix is ignored. Unknown names return
             // null.
             if (name == "equals")
             {
-                m_function = new EqualsFunction();
+                function = new EqualsFunction();
             }
             else if (name == TrimFunction.FunctionName)
             {
-                m_function = new TrimFunction();
+                function = new TrimFunction();
             }
 
-            return m_function;
+            return function;
         }
 
         public override IXsltContextVariable ResolveVariable(string prefix, string name)
@@ -578,10 +578,9 @@ namespace XMLStructDockable
                 catch (Exception)
                 {
                 }
-                XmlNode node1 = root;
                 // Two layouts are accepted: a Table/Fields list of Record elements, each one
                 // extent, or the root element itself holding a single extent.
-                XmlNode xmlTableNode = node1.SelectSingleNode("Table/Fields");
+                XmlNode xmlTableNode = root.SelectSingleNode("Table/Fields");
                 if (xmlTableNode != null)
                 {
                     XmlNodeList xnlRecords = xmlTableNode.SelectNodes("Record");
@@ -596,7 +595,7 @@ namespace XMLStructDockable
                 }
                 else
                 {
-                    return this.GetExtends(node1, zoomMappeName);
+                    return this.GetExtends(root, zoomMappeName);
                 }
             }
             catch (Exception ex)
@@ -606,7 +605,7 @@ namespace XMLStructDockable
             return false;
         }
 
-        private bool GetExtends(XmlNode node1, string NameMappe)
+        private bool GetExtends(XmlNode extentNode, string NameMappe)
         {
             try
             {
@@ -614,25 +613,25 @@ namespace XMLStructDockable
                 double ymin = 0.0;
                 double xmax = 0.0;
                 double ymax = 0.0;
-                XmlNode est = node1.SelectSingleNode("LowerLeft");
-                if (est == null) return false;
+                XmlNode corner = extentNode.SelectSingleNode("LowerLeft");
+                if (corner == null) return false;
                 // Dots become commas before parsing with the current culture, so a decimal-comma
                 // culture is expected; for example, "3512345.67" becomes "3512345,67". A value
                 // that fails to parse stays 0.0, and a missing attribute throws and is reported.
-                double.TryParse(est.Attributes["Xmin"].Value.Replace('.', ','), out xmin);
-                double.TryParse(est.Attributes["Ymin"].Value.Replace('.', ','), out ymin);
-                est = node1.SelectSingleNode("UpperRight");
-                if (est == null) return false;
-                double.TryParse(est.Attributes["Xmax"].Value.Replace('.', ','), out xmax);
-                double.TryParse(est.Attributes["Ymax"].Value.Replace('.', ','), out ymax);
+                double.TryParse(corner.Attributes["Xmin"].Value.Replace('.', ','), out xmin);
+                double.TryParse(corner.Attributes["Ymin"].Value.Replace('.', ','), out ymin);
+                corner = extentNode.SelectSingleNode("UpperRight");
+                if (corner == null) return false;
+                double.TryParse(corner.Attributes["Xmax"].Value.Replace('.', ','), out xmax);
+                double.TryParse(corner.Attributes["Ymax"].Value.Replace('.', ','), out ymax);
 
                 IEnvelope pEnv = new EnvelopeClass();
                 pEnv.XMin = xmin;
                 pEnv.YMin = ymin;
                 pEnv.XMax = xmax;
                 pEnv.YMax = ymax;
-                int i = 0;
-                if (epsg != "" && int.TryParse(epsg, out i))
+                int epsgCode = 0;
+                if (epsg != "" && int.TryParse(epsg, out epsgCode))
                 {
                     ISpatialReferenceFactory pSRF = new SpatialReferenceEnvironmentClass();
                     try
@@ -640,8 +639,8 @@ namespace XMLStructDockable
                         // The code must name a projected system. A geographic or unknown code
                         // throws, the error is ignored, and the envelope keeps no spatial
                         // reference.
-                        IProjectedCoordinateSystem pPCS = pSRF.CreateProjectedCoordinateSystem(i);
-                        pEnv.SpatialReference = (ISpatialReference)pPCS;
+                        IProjectedCoordinateSystem pPCS = pSRF.CreateProjectedCoordinateSystem(epsgCode);
+                        pEnv.SpatialReference = pPCS;
                     }
                     catch (Exception)
                     {
@@ -649,9 +648,9 @@ namespace XMLStructDockable
                 }
                 // A record's own text overrides the collection name as its key. Records without
                 // text all fall back to the collection name.
-                if (node1.InnerText != "")
+                if (extentNode.InnerText != "")
                 {
-                    NameMappe = node1.InnerText;
+                    NameMappe = extentNode.InnerText;
                 }
 
                 // A duplicate key throws; it is reported and that record is dropped, while earlier

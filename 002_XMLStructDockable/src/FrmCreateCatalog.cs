@@ -29,7 +29,7 @@ namespace XMLStructDockable
     private static IRasterRenderer srcRenderer = null;
     private MaskedTextBox mtbName;
     private Label label3;
-    RasterConfig appi;
+    RasterConfig rasterConfig;
     CheckBox cbShowShape;
     ComboBox cboSrcDirs;
     private static bool CreateWithShape;
@@ -45,15 +45,15 @@ namespace XMLStructDockable
       // collection has to contain it.
       CreateWithShape = true;
 
-      appi = DockableWindow1Command.config.tbRasterConfig;
-       foreach (string db in appi.destDirs)
-         cboSrcDirs.Items.Add(db);
+      rasterConfig = DockableWindow1Command.config.tbRasterConfig;
+       foreach (string dir in rasterConfig.destDirs)
+         cboSrcDirs.Items.Add(dir);
     }
 
     /// <summary>
     ///Erstellt und füllt den Rasterkatalog
     /// </summary>
-    private static void OpenWorkspace()
+    private static void CreateAndFillCatalog()
     {
       try
       {
@@ -161,8 +161,6 @@ namespace XMLStructDockable
         // of the comparison and out of the new catalog layer.
         srcRenderer = null;
 
-        IMap m = ArcGISFunc.mxDocument.FocusMap;
-
         AddRasterCatalogAndShape(dataSetName);
 
         // Must run after AddRasterCatalogAndShape, because it copies the "<name>_u.dbf" written
@@ -192,10 +190,10 @@ namespace XMLStructDockable
       {
         // The combo box and the configured list are kept in step. A new folder is added to both
         // and selected; a known one is only selected.
-        if (!appi.destDirs.Contains(folderBrowserDialog1.SelectedPath))
+        if (!rasterConfig.destDirs.Contains(folderBrowserDialog1.SelectedPath))
         {
           int ix = cboSrcDirs.Items.Add(folderBrowserDialog1.SelectedPath);
-          appi.destDirs.Add(folderBrowserDialog1.SelectedPath);
+          rasterConfig.destDirs.Add(folderBrowserDialog1.SelectedPath);
           cboSrcDirs.SelectedIndex = ix;
         }
         else
@@ -229,9 +227,7 @@ namespace XMLStructDockable
         workspace = CreateShapefileWorkspace(dataSetName.WorkspaceName.PathName, dataSetName.Name);
 
         IFeatureWorkspace ws = (IFeatureWorkspace)workspace;
-        IFields fields = new FieldsClass();
-
-        fields = CreateFieldsCollectionForTable();
+        IFields fields = CreateFieldsCollectionForTable();
 
         UID uid = new UIDClass();
 
@@ -430,9 +426,7 @@ namespace XMLStructDockable
 
         IFeatureWorkspace featureWorkspace = (IFeatureWorkspace)workspace;
 
-        IFields CatalogFields = new FieldsClass();
-
-        CatalogFields = CreateFieldsCollectionForTable();
+        IFields CatalogFields = CreateFieldsCollectionForTable();
 
         //Create the feature class
         IFeatureClass pFeatureClass = null;
@@ -580,9 +574,9 @@ namespace XMLStructDockable
       IWorkspaceFactory2 workspaceFactory = new ShapefileWorkspaceFactoryClass();
       featureWorkspace = (IFeatureWorkspace)workspaceFactory.OpenFromFile(dataSetName.WorkspaceName.PathName, 0);
 
-      FeatureLayerClass featClass = new FeatureLayerClass();
+      FeatureLayerClass featureLayer = new FeatureLayerClass();
       ITable table = featureWorkspace.OpenTable(dataSetName.Name);
-      ILayer layer = featClass;
+      ILayer layer = featureLayer;
       layer.Name = dataSetName.Name;
       ArcGISFunc.mxDocument.FocusMap.AddLayer(layer);
     }

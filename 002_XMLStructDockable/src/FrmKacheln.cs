@@ -15,7 +15,7 @@ namespace XMLStructDockable
 {
     public class FrmKacheln : System.Windows.Forms.Form
     {
-        private RasterConfig appi = null;
+        private RasterConfig rasterConfig = null;
         private System.ComponentModel.IContainer components;
         private System.Windows.Forms.Label label2;
         private System.Windows.Forms.TextBox tbAnzX;
@@ -58,9 +58,9 @@ namespace XMLStructDockable
         public FrmKacheln()
         {
             InitializeComponent();
-            appi = DockableWindow1Command.config.tbRasterConfig;
+            rasterConfig = DockableWindow1Command.config.tbRasterConfig;
 
-            foreach (string sd in appi.srcDirs)
+            foreach (string sd in rasterConfig.srcDirs)
             {
                 cboSrcDirs.Items.Add(sd);
             }
@@ -132,9 +132,9 @@ namespace XMLStructDockable
             {
                 IActiveView activeView = ArcGISFunc.mxDocument.ActiveView;
 
-                // Despite its name this holds the display's resolution in dots per inch, not a map
-                // scale; it is the divisor that turns screen pixels into output pixels below.
-                double scaleDenominator = activeView.ScreenDisplay.DisplayTransformation.Resolution;
+                // The display's resolution in dots per inch; it is the divisor that turns screen
+                // pixels into output pixels below.
+                double screenResolution = activeView.ScreenDisplay.DisplayTransformation.Resolution;
 
                 IEnvelope boundEnv = new EnvelopeClass();
                 IEnvelope tileEnv = new EnvelopeClass();
@@ -185,11 +185,11 @@ namespace XMLStructDockable
                         // screen pixels times output dpi over screen dpi, truncated. For a tile
                         // 500 pixels wide on a 96 dpi screen at 300 dpi, 500 * 300 / 96 = 1562.5
                         // becomes 1562 pixels. The division runs in double because
-                        // scaleDenominator is a double.
-                        boundRect.bottom = (int)(Math.Truncate((maxY - minY) * (iAufloesung / scaleDenominator)));
+                        // screenResolution is a double.
+                        boundRect.bottom = (int)(Math.Truncate((maxY - minY) * (iAufloesung / screenResolution)));
                         boundRect.left = 0;
                         boundRect.top = 0;
-                        boundRect.right = (int)(Math.Truncate((maxX - minX) * (iAufloesung / scaleDenominator)));
+                        boundRect.right = (int)(Math.Truncate((maxX - minX) * (iAufloesung / screenResolution)));
 
                         boundEnv.PutCoords(boundRect.left, boundRect.top, boundRect.right, boundRect.bottom);
 
@@ -262,7 +262,7 @@ namespace XMLStructDockable
         }
 
         /// <summary>
-        /// Keeps the combo box and appi.srcDirs in step: a new folder is added to both and
+        /// Keeps the combo box and rasterConfig.srcDirs in step: a new folder is added to both and
         /// selected, a known one is only selected. The list is written back when the form closes.
         /// </summary>
         private void button1_Click(object sender, System.EventArgs e)
@@ -271,10 +271,10 @@ namespace XMLStructDockable
                                                "abgelegt werden sollen.";
             if (folderBrowserDialog1.ShowDialog() == DialogResult.OK)
             {
-                if (!appi.srcDirs.Contains(folderBrowserDialog1.SelectedPath))
+                if (!rasterConfig.srcDirs.Contains(folderBrowserDialog1.SelectedPath))
                 {
                     int index = cboSrcDirs.Items.Add(folderBrowserDialog1.SelectedPath);
-                    appi.srcDirs.Add(folderBrowserDialog1.SelectedPath);
+                    rasterConfig.srcDirs.Add(folderBrowserDialog1.SelectedPath);
                     cboSrcDirs.SelectedIndex = index;
                 }
                 else
@@ -367,10 +367,8 @@ namespace XMLStructDockable
             {
                 IActiveView activeView = ArcGISFunc.mxDocument.ActiveView;
 
-                double scaleDenominator = activeView.ScreenDisplay.DisplayTransformation.Resolution;
-
-                IEnvelope boundEnv = new EnvelopeClass();
-                IEnvelope tileEnv = new EnvelopeClass();
+                IEnvelope boundEnv;
+                IEnvelope tileEnv;
                 tagRECT boundRect;
 
                 double L0, T0, L1, R1, T1, B1;
@@ -482,7 +480,7 @@ namespace XMLStructDockable
                 {
                     IActiveView activeView = ArcGISFunc.mxDocument.ActiveView;
 
-                    double scaleDenominator = activeView.ScreenDisplay.DisplayTransformation.Resolution;
+                    double screenResolution = activeView.ScreenDisplay.DisplayTransformation.Resolution;
 
                     tagRECT boundRect;
 
@@ -498,10 +496,10 @@ namespace XMLStructDockable
                     activeView.ScreenDisplay.DisplayTransformation.FromMapPoint(boundEnv.Envelope.LowerRight,
                                                                                 out maxX, out maxY);
 
-                    boundRect.bottom = (int)(Math.Truncate((maxY - minY) * (300 / scaleDenominator)));
+                    boundRect.bottom = (int)(Math.Truncate((maxY - minY) * (300 / screenResolution)));
                     boundRect.left = 0;
                     boundRect.top = 0;
-                    boundRect.right = (int)(Math.Truncate((maxX - minX) * (300 / scaleDenominator)));
+                    boundRect.right = (int)(Math.Truncate((maxX - minX) * (300 / screenResolution)));
 
                     long handle = ((ESRI.ArcGIS.Output.IExporter)tiffOut).StartExporting();
                     activeView.Output((int)handle, ((IExporter)tiffOut).Resolution, ref boundRect, boundEnv, null);

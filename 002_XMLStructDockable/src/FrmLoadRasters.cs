@@ -23,7 +23,7 @@ namespace XMLStructDockable
 		/// Shared configuration object. Folders added here change its srcDirs directly, and the
 		/// form writes it back when it closes.
 		/// </summary>
-		RasterConfig appi;
+		RasterConfig rasterConfig;
 		#region Designerkram
 		private System.ComponentModel.IContainer components;
 		private System.Windows.Forms.Button btnBeenden;
@@ -50,14 +50,14 @@ namespace XMLStructDockable
 		public FrmLoadRasters()
 		{
 			InitializeComponent();
-			appi = DockableWindow1Command.config.tbRasterConfig;
-			foreach (string src in appi.srcDirs)
+			rasterConfig = DockableWindow1Command.config.tbRasterConfig;
+			foreach (string src in rasterConfig.srcDirs)
 			{
 				cboSrcDirs.Items.Add(src);
 			}
 
 			AutoCompleteStringCollection coll = new AutoCompleteStringCollection();
-			coll.AddRange(appi.srcFilters.ToArray());
+			coll.AddRange(rasterConfig.srcFilters.ToArray());
 			tbFilter.AutoCompleteMode = AutoCompleteMode.SuggestAppend;
 			tbFilter.AutoCompleteSource = AutoCompleteSource.CustomSource;
 			tbFilter.AutoCompleteCustomSource = coll;
@@ -77,10 +77,10 @@ namespace XMLStructDockable
                 // Folders not in the list yet are added to both the combo box and the
                 // configuration, so both stay in the same order. A folder already listed is only
                 // selected.
-                if (!appi.srcDirs.Contains(folderBrowserDialog1.SelectedPath))
+                if (!rasterConfig.srcDirs.Contains(folderBrowserDialog1.SelectedPath))
 				{
 					int itemIdx = cboSrcDirs.Items.Add(folderBrowserDialog1.SelectedPath);
-					appi.srcDirs.Add(folderBrowserDialog1.SelectedPath);
+					rasterConfig.srcDirs.Add(folderBrowserDialog1.SelectedPath);
 					cboSrcDirs.SelectedIndex = itemIdx;
 					return;
 				}
@@ -159,7 +159,7 @@ namespace XMLStructDockable
 			if (pView != null)
 			{
 				pMap.RecalcFullExtent();
-				pView.Extent = (pMap as IActiveView).FullExtent;
+				pView.Extent = pView.FullExtent;
 				pView.Refresh();
 			}
 		}
@@ -355,10 +355,10 @@ namespace XMLStructDockable
 		{
 			// Replaces the stored filters with the autocomplete list, including filters added in
 			// this session.
-			appi.srcFilters.Clear();
+			rasterConfig.srcFilters.Clear();
 			foreach (string filter in tbFilter.AutoCompleteCustomSource)
 			{
-				appi.srcFilters.Add(filter);
+				rasterConfig.srcFilters.Add(filter);
 			}
 
 			//store the raster config

@@ -93,9 +93,6 @@ namespace XMLStructDockable
 				// Fomel von: http://www.compuphase.com/cmetric.htm
 				for (int i = 0; i < NewCols.Count; i++)
 				{
-					int rgb = NewCols[i];
-					IRgbColor c2 = new RgbColorClass();
-					c2.RGB = rgb;
 					// Weighted distance: each channel difference is scaled, then squared. Palette
 					// (250,10,0) against old (255,0,0) gives (5*0.3)^2 + (10*0.59)^2 + 0 = 2.25 +
 					// 34.81 = 37.06.
@@ -145,7 +142,6 @@ namespace XMLStructDockable
 		/// <param name="e"></param>
 		private void btnErzeugen_Click(object sender, EventArgs e)
 		{
-			IMap map = ArcGISFunc.mxDocument.ActiveView.FocusMap;
 			IMxDocument pMxDocument = ArcGISFunc.mxDocument;
 
 			if (pMxDocument.SelectedLayer == null || !(pMxDocument.SelectedLayer is IRasterCatalogLayer))
@@ -181,7 +177,6 @@ namespace XMLStructDockable
 
 					if (rLayer.Renderer != null && rLayer.Renderer is IRasterRendererClassInfo && ((IRasterBandCollection)rLayer.Raster).Item(0).Colormap != null)
 					{
-						IRaster2 rRaster = rLayer.Raster as IRaster2;
 
 						IRasterBandCollection rbcol = (IRasterBandCollection)rLayer.Raster;
 						foreach (int col in rbcol.Item(0).Colormap.Colors as Array)
@@ -273,8 +268,8 @@ namespace XMLStructDockable
 										// index in the new palette. A value outside the byte range
 										// throws and ends the whole run via the outer catch.
 										byte bWert = Convert.ToByte(pPixelsNeu.GetValue(iWidth, iHeight));
-										int iColIdx = ((int[])rasterColorMapOld.Colors)[bWert];
-										int iIdxNew = FindClosestColIdx(lRGBIndexedList, iColIdx);
+										int iColVal = ((int[])rasterColorMapOld.Colors)[bWert];
+										int iIdxNew = FindClosestColIdx(lRGBIndexedList, iColVal);
 										pPixelsNeu.SetValue(Convert.ToByte(iIdxNew), iWidth, iHeight);
 									}
 								}

@@ -122,7 +122,6 @@ namespace XMLStructDockable
 		public override void OnMouseDown(int Button, int Shift, int X, int Y)
         {
             IActiveView activeView = ArcGISFunc.mxDocument.ActiveView;
-            IMap map = activeView.FocusMap;
             IPoint point = activeView.ScreenDisplay.DisplayTransformation.ToMapPoint(X, Y);
 
 			IMxDocument mxdoc = ArcGISFunc.mxDocument;
@@ -299,7 +298,7 @@ namespace XMLStructDockable
 					
 					// Looks up the symbol index of the clicked value's class. The symbol at that
 					// index is then replaced by a fill with a null colour, which hides the class.
-					int classValue = (catLyrRenderer as IRasterRendererUniqueValues).UniqueValues.Lookup(cellVal);
+					int classIndex = (catLyrRenderer as IRasterRendererUniqueValues).UniqueValues.Lookup(cellVal);
 					
 					ISimpleFillSymbol fillSymb = new SimpleFillSymbolClass();
 					
@@ -308,7 +307,7 @@ namespace XMLStructDockable
 
 					fillSymb.Color = color;
 
-					(catLyrRenderer as IRasterUniqueValueRenderer).set_Symbol(0, classValue, fillSymb as ISymbol);
+					(catLyrRenderer as IRasterUniqueValueRenderer).set_Symbol(0, classIndex, fillSymb as ISymbol);
 
 					catLyrRenderer.Update();
 					bApplyChange = true;
@@ -337,9 +336,9 @@ namespace XMLStructDockable
 					// Read colors and values 
 					if (raster2.AttributeTable == null)
 					{
-						((IRasterDatasetEdit2)((IRaster2)rasterLayer.Raster).RasterDataset).BuildAttributeTable();
+						((IRasterDatasetEdit2)raster2.RasterDataset).BuildAttributeTable();
 						RasterLayerClass tempRasterLayer = new RasterLayerClass();
-						tempRasterLayer.CreateFromDataset(((IRaster2)rasterLayer.Raster).RasterDataset);
+						tempRasterLayer.CreateFromDataset(raster2.RasterDataset);
 						raster2 = (IRaster2)tempRasterLayer.Raster;
 					}
 
@@ -347,7 +346,7 @@ namespace XMLStructDockable
 
 					if (table != null)
 					{
-						int count = (int)table.RowCount(null);
+						int count = table.RowCount(null);
 						// Create a new UniaueValueRenderer
 						IRasterUniqueValueRenderer uvr = new RasterUniqueValueRendererClass();
 						IRasterRenderer uvrRenderer = uvr as IRasterRenderer;
@@ -388,7 +387,7 @@ namespace XMLStructDockable
 							}
 							else if (colors != null)
 							{
-                                (rasterClassColor[i] as IRgbColor).RGB = (colormap.Colors as int[])[(int)row.Value[1]];
+                                (rasterClassColor[i] as IRgbColor).RGB = colors[(int)row.Value[1]];
 							}
 							else
 							{

@@ -764,7 +764,6 @@ public class WFSSource : PGdbSource
       ItemType = b.ItemType;
 
       BrowseName = b.BrowseName;
-      DataSetName = b.DataSetName;
 
       url = "";
       fdlFile = "";

@@ -34,7 +34,7 @@ namespace XMLStructDockable
             if (dwm != null)
             {
                 UID uid = new UIDClass();
-                uid.Value = "{83377eb7-d83e-4b10-b877-ffc9dbb2ebeb}";
+                uid.Value = DockableWindow1Command.DockableWindowGuid;
                 IDockableWindow dw = dwm.GetDockableWindow(uid);
                 if (dw != null && dw.UserData is Control)
                     tbLyr = FindTbPlusLayer(((Control)dw.UserData).Controls, lyr);

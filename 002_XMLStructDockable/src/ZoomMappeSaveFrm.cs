@@ -102,19 +102,19 @@ namespace XMLStructDockable
             if (docXML == null || parent == null || ext == null) return;
             if (!ext.IsEmpty())
             {
-                XmlNode lLayer = docXML.CreateElement(@"LowerLeft");
+                XmlNode lowerLeft = docXML.CreateElement(@"LowerLeft");
                 // ToString follows the current culture, so a decimal comma is replaced by a point.
                 // For example, 3512345,67 is written as 3512345.67.
-                lLayer.Attributes.Append(docXML.CreateAttribute(@"Xmin")).InnerText = ext.LLX.ToString().Replace(',', '.');
-                lLayer.Attributes.Append(docXML.CreateAttribute(@"Ymin")).InnerText = ext.LLY.ToString().Replace(',', '.');
-                parent.AppendChild(lLayer);
+                lowerLeft.Attributes.Append(docXML.CreateAttribute(@"Xmin")).InnerText = ext.LLX.ToString().Replace(',', '.');
+                lowerLeft.Attributes.Append(docXML.CreateAttribute(@"Ymin")).InnerText = ext.LLY.ToString().Replace(',', '.');
+                parent.AppendChild(lowerLeft);
             }
             if (!ext.IsEmpty())
             {
-                XmlNode tLayer = docXML.CreateElement(@"UpperRight");
-                tLayer.Attributes.Append(docXML.CreateAttribute(@"Xmax")).InnerText = ext.URX.ToString().Replace(',', '.');
-                tLayer.Attributes.Append(docXML.CreateAttribute(@"Ymax")).InnerText = ext.URY.ToString().Replace(',', '.');
-                parent.AppendChild(tLayer);
+                XmlNode upperRight = docXML.CreateElement(@"UpperRight");
+                upperRight.Attributes.Append(docXML.CreateAttribute(@"Xmax")).InnerText = ext.URX.ToString().Replace(',', '.');
+                upperRight.Attributes.Append(docXML.CreateAttribute(@"Ymax")).InnerText = ext.URY.ToString().Replace(',', '.');
+                parent.AppendChild(upperRight);
             }
             return ;
         }
@@ -422,9 +422,8 @@ namespace XMLStructDockable
                 {
                     // A new file gets a name built from the current day, month, year, hour, minute
                     // and second.
-                    String tempDir = "zc_" + System.DateTime.Now.Day + System.DateTime.Now.Month + System.DateTime.Now.Year + System.DateTime.Now.Hour + System.DateTime.Now.Minute + System.DateTime.Now.Second;
-                    String fullPath = DockableWindow1Command.config.ZoomsDir;
-                    SaveName = fullPath = fullPath + System.IO.Path.DirectorySeparatorChar + tempDir + ".xml";
+                    String baseName = "zc_" + System.DateTime.Now.Day + System.DateTime.Now.Month + System.DateTime.Now.Year + System.DateTime.Now.Hour + System.DateTime.Now.Minute + System.DateTime.Now.Second;
+                    SaveName = DockableWindow1Command.config.ZoomsDir + System.IO.Path.DirectorySeparatorChar + baseName + ".xml";
                 }
 					
                 //Datei schreiben

@@ -88,7 +88,6 @@ namespace FBTree
                             {
                                 if (xtr.NodeType == XmlNodeType.Element)
                                 {
-                                    string value = xtr.Value;
                                     if (xtr.Name.ToLower() == "layergroup")
                                     {
                                         thema = new TbplusThema(dktFile.FullName);
@@ -654,10 +653,10 @@ namespace FBTree
                     // cannot break the expression.
                     xnl = xdoc.SelectNodes("configuration/user[equals(@name," + XPathLiteral(sUser) + ")]/tree/dirs/dir", xslfc);
                     xnlFbs = xdoc.SelectNodes("configuration/user[equals(@name," + XPathLiteral(sUser) + ")]/fachbereiche/fb", xslfc);
-                    XmlNode x_e2tex = xdoc.SelectSingleNode("configuration/user[equals(@name," + XPathLiteral(sUser) + ")]/tbimsexport", xslfc);
+                    XmlNode xTbimsExport = xdoc.SelectSingleNode("configuration/user[equals(@name," + XPathLiteral(sUser) + ")]/tbimsexport", xslfc);
                     //Ist im Profil eine Exportdatenablage definiert so wird diese genommen, ansonsten im Verzeichnis des Programmes die Exporte ablegen
-                    if (x_e2tex != null && x_e2tex.InnerText != "")
-                        save2Dir = x_e2tex.InnerText;
+                    if (xTbimsExport != null && xTbimsExport.InnerText != "")
+                        save2Dir = xTbimsExport.InnerText;
                     else
                         save2Dir = Path.GetDirectoryName(sConfig);
                 }
@@ -782,14 +781,14 @@ namespace FBTree
             }
         }
 
-        private static List<FBPermission> ReadPermissions(XmlNode node4)
+        private static List<FBPermission> ReadPermissions(XmlNode permissionsNode)
         {            
             List<FBPermission> lP = new List<FBPermission>();
             try
             {
-                if (node4.ChildNodes != null && node4.ChildNodes.Count > 0)
+                if (permissionsNode.ChildNodes != null && permissionsNode.ChildNodes.Count > 0)
                 {
-                    foreach (XmlNode group in node4.ChildNodes)
+                    foreach (XmlNode group in permissionsNode.ChildNodes)
                     {
                         if (group.Name.ToLower() == "group")
                         {
@@ -847,10 +846,10 @@ namespace FBTree
                 else
                 {
                     xnl = xdoc.SelectNodes("configuration/user[equals(@name," + XPathLiteral(sUser) + ")]/Zooms/Zoom", xslfc);
-                    XmlNode x_e2zm = xdoc.SelectSingleNode("configuration/user[equals(@name," + XPathLiteral(sUser) + ")]/tbimsexport", xslfc);
+                    XmlNode xTbimsExport = xdoc.SelectSingleNode("configuration/user[equals(@name," + XPathLiteral(sUser) + ")]/tbimsexport", xslfc);
                     //Ist im Profil eine Exportdatenablage definiert so wird diese genommen, ansonsten im Verzeichnis des Programmes die Exporte ablegen
-                    if (x_e2zm != null && x_e2zm.InnerText != "")
-                        save2Dir = x_e2zm.InnerText;
+                    if (xTbimsExport != null && xTbimsExport.InnerText != "")
+                        save2Dir = xTbimsExport.InnerText;
                     else
                         save2Dir = Path.GetDirectoryName(sConfig);
                 }
