@@ -472,8 +472,8 @@ namespace XMLStructDockable {
     }
 
     /// <summary>
-    /// Builds a point-symbol node whose Name attribute is name, with one child per marker layer (index -1 for a
-    /// single symbol) and an optional Halo child taken from the mask.
+    /// Builds a point-symbol node whose Name attribute is name, with one child per marker layer
+    /// (index -1 for a single symbol) and an optional Halo child taken from the mask.
     /// </summary>
     private static XmlNode WriteXML_Point(XmlDocument docXML, string sNodeName, string name, ISymbol iSymbol)
     {
